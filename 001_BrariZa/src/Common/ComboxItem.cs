@@ -1,0 +1,22 @@
+namespace BrariZa.Common
+{
+    public class ComboxItem
+    {
+        public ComboxItem(string _text, string _value)
+        {
+            this.Text = _text;
+            this.Value = _value;
+        }
+
+        public string Text { get; set; }
+        public string Value { get; set; }
+
+        /// <summary>
+        /// Returns Text so a combo box lists the label while Value stays out of view.
+        /// </summary>
+        public override string ToString()
+        {
+            return this.Text;
+        }
+    }
+}

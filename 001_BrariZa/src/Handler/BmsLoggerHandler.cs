@@ -1,0 +1,9 @@
+namespace BrariZa.Handler
+{
+    public class BmsLoggerHandler
+    {
+        public void ExportLog(string file) { 
+            
+        }
+    }
+}

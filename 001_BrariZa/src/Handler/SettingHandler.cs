@@ -1,0 +1,183 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using BrariZa.Util;
+using BrariZa.Ptcl;
+using BrariZa.Commun;
+namespace BrariZa.Handler
+{
+    /// <summary>
+    /// 设置监听参数
+    /// </summary>
+    public class SettingProgressEventArgs : EventArgs
+    {
+        public int OpType { get; set; }
+        public String Message { get; set; }
+        public float Progress { get; set; }
+    }
+    /// <summary>
+    /// 设置参数处理
+    /// </summary>
+    public class SettingHandler
+    {
+        public delegate void SettingProgressEventHandler(object sender, SettingProgressEventArgs e);
+
+        public event SettingProgressEventHandler SettingProgressHandler;
+
+
+        CommunBus _communBus;
+        public EchoData EchoData { get; set; }
+        public CommunBus CommunBus
+        {
+            set
+            {
+                _communBus = value;
+                if (_communBus != null)
+                {
+                }
+            }
+        }
+
+        /// <summary>
+        /// On disconnect, clears the echo data and returns the handler to its idle state.
+        /// </summary>
+        void CommunBusConnectChanged(object sender, ConnectEventArgs e)
+        {
+            if (e.Connected)
+            {
+                EchoData = e.EchoData;
+            }
+            else
+            {
+                EchoData = null;
+                startedHandler = false;
+                op_type = 0;
+            }
+        }
+
+        IDictionary<int,Setting> reqSettings = new Dictionary<int,Setting>();
+        IDictionary<int, Setting> fileSettings = null;
+        IDictionary<int, Setting> writeSettings = null;
+
+        List<short> requestCmd = new List<short>();
+        short[] cmdCode = null;
+        /// <summary>
+        /// 0 is idle, 1 is export and 2 is import, as set by the methods below.
+        /// </summary>
+        int op_type = 0;
+        int step = 0;
+        int cmdIdx = 0;
+
+        int currentCnt = 0;
+        bool startedHandler = false;
+        String saveFile = null;
+
+        public SettingHandler()
+        {
+            // The 51 setting codes read for export and import. In batches of 15 they take 4
+            // requests: 15, 15, 15 and 6.
+            cmdCode = new short[]{
+                  22, 23, 120, 65, 69,
+                  57, 58, 59, 60, 64, 70, 68, 71,
+                  50, 51, 52, 53, 56, 90, 91, 92, 93, 94, 95, 96, 97, 99, 100, 102, 103, 104, 105, 106, 107,
+                  98, 101, 54, 55, 108,
+                  77, 78, 79, 75, 76, 80, 81, 82, 83, 84, 124, 126
+            };
+        }
+        /// <summary>
+        /// 导出参数
+        /// </summary>
+        /// <param name="file"></param>
+        public void ExportSettings(string file) { 
+            // A null or empty path is ignored and no event is raised.
+            if(file == null || file.Equals(""))
+            {
+                return;
+            }
+            op_type = 1;
+            saveFile = file;
+            startedHandler = true;
+            cmdIdx = 0;
+            LoadSettingByCount(15);
+        }
+        /// <summary>
+        /// 从文件中导入参数
+        /// </summary>
+        /// <param name="file"></param>
+        public void ImportSettings(string file) {
+            // An unreadable or empty file raises one event with Progress 1.0. OpType still holds
+            // the previous operation, since op_type is not yet set.
+            fileSettings = SettingUtil.LoadSettings(file);
+            if (fileSettings == null || fileSettings.Keys.Count == 0)
+            {
+                SettingProgressEventArgs arg = new SettingProgressEventArgs();
+                arg.OpType = op_type;
+                arg.Message = "导入文件无效!";
+                arg.Progress = 1.0f;
+                SettingProgressHandler.Invoke(this,arg);
+                return;
+            }
+            else
+            {
+                startedHandler = true;
+                op_type = 2;
+                cmdIdx = 0;
+                LoadSettingByCount(15);
+            }
+        }
+
+        /// <summary>
+        /// 按数量获取参数
+        /// </summary>
+        /// <param name="count"></param>
+        private void LoadSettingByCount(int count) {
+            requestCmd.Clear();
+            // Clamps the last batch: cmdIdx 45 with count 15 leaves 6 codes.
+            if ((cmdIdx + count) > cmdCode.Length)
+            {
+                count = cmdCode.Length - cmdIdx;
+            }
+            byte[] request = new byte[count * 2];
+            int idx = 0;
+            for (int i = 0; i < count; i++)
+            {
+                short code = cmdCode[i + cmdIdx];
+                requestCmd.Add(code);
+                // Codes are packed two bytes each, high byte first, the same as
+                // SettingCodes.ToBytes.
+                request[idx] = (byte)((code >> 8)&0xFF);
+                request[idx + 1] = (byte)(code & 0xFF);
+                idx += 2;
+            }
+            // Advances so the next call continues from the following code.
+            cmdIdx += count;
+        }
+        /// <summary>
+        /// 按一定数量写入
+        /// </summary>
+        /// <param name="count"></param>
+        private void WriteSettingByCount(int count) { 
+            if(writeSettings != null && writeSettings.Count > 0)
+            {
+                if ((cmdIdx + count) > writeSettings.Keys.Count)
+                {
+                    count = writeSettings.Count - cmdIdx;
+                }
+                byte[] writeBuff = new byte[1024];
+                int idx = 0;
+                // Keys are taken by position, so the dictionary must not change between batches.
+                int[] ckeys = writeSettings.Keys.ToArray();
+                for (int i = 0; i < count; i++)
+                {
+                    Setting setting = writeSettings[ckeys[i + cmdIdx]];
+                    byte[] cmd = null;
+                    Array.Copy(cmd, 0, writeBuff, idx, cmd.Length);
+                    idx += cmd.Length;
+                }
+                byte[] request = new byte[idx];
+                Array.Copy(writeBuff, request, idx);
+                cmdIdx += count;
+            }
+        }
+    }
+}

@@ -1,0 +1,36 @@
+using System.Windows;
+using System.Windows.Controls;
+using TeView.View.Bms.Real;
+using TeView.ViewModel.Bms;
+using TeView.ViewModel.Bms.Real;
+
+namespace TeView.View.Bms
+{
+    /// <summary>
+    /// RealDataView.xaml 的交互逻辑
+    /// </summary>
+    public partial class RealDataView : UserControl
+    {
+        public RealDataView()
+        {
+            // This must run first so the child views exist and have created their own view models.
+            this.InitializeComponent();
+
+            RealDataVm realDataVm = new RealDataVm();
+
+            this.DataContext = realDataVm;
+
+            // RealDataVm holds the same instances the child views bind to. If a child's
+            // DataContext is of another type, `as` yields null.
+            BaseDataVm baseDataVm = baseDataView.DataContext as BaseDataVm;
+
+            realDataVm.BaseDataVm = baseDataVm; 
+
+            VoltChartVm voltChartVm  = voltChartView.DataContext as VoltChartVm;  
+
+            realDataVm.VoltChartVm = voltChartVm;
+
+            realDataVm.WarnStatusVm = warnStatusView.DataContext as WarnStatusVm;
+        }
+    }
+}

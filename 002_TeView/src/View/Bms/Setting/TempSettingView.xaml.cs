@@ -1,0 +1,19 @@
+namespace TeView.View.Bms.Setting
+{
+    using System.Windows;
+    using System.Windows.Controls;
+    using TeView.ViewModel.Bms.Setting;
+
+    /// <summary>
+    /// TempSettingView.xaml 的交互逻辑
+    /// </summary>
+    public partial class TempSettingView : UserControl
+    {
+        public TempSettingView()
+        {
+            this.InitializeComponent();
+            // Each instance gets its own view model, so no state is shared between instances.
+            this.DataContext = new TempSettingVm();
+        }
+    }
+}

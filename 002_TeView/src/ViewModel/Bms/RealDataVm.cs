@@ -1,0 +1,99 @@
+using NLog;
+using System.Windows;
+using System.Windows.Threading;
+using BrariZa.Commun;
+using BrariZa.Ptcl;
+using TeView.Common;
+using TeView.ViewModel.Base;
+using BrariZa.System;
+using BrariZa.Dev;
+using TeView.ViewModel.Bms.Real;
+namespace TeView.ViewModel.Bms
+{
+    /// <summary>
+    /// Passes BMS data for the active device to the base-data, voltage-chart and warning view
+    /// models.
+    /// </summary>
+    public class RealDataVm : CommunBusVm
+    {
+        
+        public RealDataVm()
+        {
+        }
+
+        public VoltChartVm VoltChartVm { get; set; }
+        public VoltCurrentChartVm VoltCurrentChartVm { get; set; }
+        public BaseDataVm BaseDataVm { get; set; }
+        public WarnStatusVm WarnStatusVm { get; set; }
+
+        private Device lastDev = null;
+
+        protected override void ConnectChanged(CommunBusStatus busStatus, string channel, Device dev)
+        {
+            // Shutdown clears the displays but keeps lastDev, unlike Disconnect and Closed.
+            if (busStatus == CommunBusStatus.Shutdown)
+            {
+                BaseDataVm.Clear();
+                VoltChartVm.Clear();
+                WarnStatusVm.Clear();
+
+            }
+            else if (busStatus == CommunBusStatus.Disconnect)
+            {
+                var chanel = SystemContext.ActiveChannel;
+                // Displays are cleared only when the dropped device is the active device on the
+                // active channel.
+                if (chanel != null && chanel.Id == channel)
+                {
+                    if (chanel.ActiveDevice != null && chanel.ActiveDevice.Identifier == dev.Identifier)
+                    {
+                        BaseDataVm.Clear();
+                        VoltChartVm.Clear();
+                        WarnStatusVm.Clear();
+                        lastDev = null;
+                    }
+                }
+            }
+            else if(busStatus == CommunBusStatus.Closed)
+            {
+                BaseDataVm.Clear();
+                VoltChartVm.Clear();
+                WarnStatusVm.Clear();
+                lastDev = null;
+            }
+        }
+
+        protected override void DataReceived(string channel, EvbebexMsg msg)
+        {
+            if (msg == null || msg.Payload == null || SystemContext.ActiveChannel == null)
+                return;
+            var dev = SystemContext.ActiveChannel.ActiveDevice;
+            // With DevType 1, messages from any identifier are accepted. Otherwise the identifier
+            // must match the active device. The channel argument is not checked.
+            if (dev != null && (dev.DevType == 1 || dev.Identifier == msg.Identifier))
+            {
+                // BmsData goes to all three view models, volt data only to the chart, and Settings
+                // only to the base data.
+                if (msg.Payload is BmsData)
+                {
+                    BmsData bdd = (BmsData)msg.Payload;
+                    BaseDataVm.BDD = bdd;
+                    VoltChartVm.BDD = bdd;
+                    WarnStatusVm.BDD = bdd;
+                }
+                if (msg.Payload is BmsVoltsData)
+                {
+                    BmsVoltsData bvd = (BmsVoltsData)msg.Payload;
+                    VoltChartVm.BIDD = bvd;
+                }
+                if (msg.Payload is Settings)
+                {
+                    Settings settings = (Settings)msg.Payload;
+                    BaseDataVm.Settings = settings;
+                    
+                }
+            }
+        }
+
+    }
+}
