@@ -11,7 +11,7 @@ namespace BrariZa.Util
         /// <returns></returns>
         public static string GetRandomNum(int numCount)
         {
-            var sb = new System.Text.StringBuilder();
+            var sb = new global::System.Text.StringBuilder();
             using (var ran = new RNGCryptoServiceProvider())
             {
                 byte[] one = new byte[1];
