@@ -116,6 +116,10 @@ namespace BrariZa.Commun
 			{
 				busStatus = CommunBusStatus.CHANNEL_DEV_ACTIVE_CHANGED;
 			}
+			else if(status == ChannelStatus.OPEN_FAILED)
+			{
+				busStatus = CommunBusStatus.CHANNEL_OPEN_FAILED;
+			}
 			else
 			{
 				// Unlisted statuses are not forwarded to listeners.

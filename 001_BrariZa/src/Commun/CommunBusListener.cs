@@ -27,7 +27,7 @@ namespace BrariZa.Commun
 	}
 
 	/// <summary>
-	/// Members take values 0 to 4 in declaration order, so reordering changes any value stored or
+	/// Members take values 0 to 5 in declaration order, so reordering changes any value stored or
 	/// compared as a number.
 	/// </summary>
 	public enum CommunBusStatus
@@ -51,6 +51,10 @@ namespace BrariZa.Commun
 		/// <summary>
 		/// 设备切换事件
 		/// </summary>
-		CHANNEL_DEV_ACTIVE_CHANGED
+		CHANNEL_DEV_ACTIVE_CHANGED,
+		/// <summary>
+		/// 打开失败
+		/// </summary>
+		CHANNEL_OPEN_FAILED
 	}
 }

@@ -23,7 +23,7 @@ namespace BrariZa.Commun.Channel
 		}
 
 		/// <summary>
-		/// Only CON_OK and DIS_CON matter here, mapped to OPEND and CLOSED.
+		/// CON_OK, DIS_CON and CON_FAILED are mapped to OPEND, CLOSED and OPEN_FAILED.
 		/// </summary>
 		public void HandlerChanged(CommunHandlerEvent type)
 		{
@@ -34,6 +34,10 @@ namespace BrariZa.Commun.Channel
 			else if (type == CommunHandlerEvent.DIS_CON)
 			{
 				fireChannelEvent(ChannelStatus.CLOSED, null);
+			}
+			else if (type == CommunHandlerEvent.CON_FAILED)
+			{
+				fireChannelEvent(ChannelStatus.OPEN_FAILED, null);
 			}
 		}
 	}

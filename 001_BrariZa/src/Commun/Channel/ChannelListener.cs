@@ -15,6 +15,6 @@ namespace BrariZa.Commun.Channel
 
 	public enum ChannelStatus
 	{
-		OPEND, CLOSED, SUSPEND, DEV_CON_OK, DEV_DIS_CON, DEV_ACTIVE_CHANGED
+		OPEND, CLOSED, SUSPEND, DEV_CON_OK, DEV_DIS_CON, DEV_ACTIVE_CHANGED, OPEN_FAILED
     }
 }

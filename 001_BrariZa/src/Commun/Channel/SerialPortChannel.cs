@@ -21,7 +21,7 @@ namespace BrariZa.Commun.Channel
 		}
 
 		/// <summary>
-		/// Other handler events, such as CON_FAILED, leave the channel status unchanged.
+		/// CON_FAILED is passed on as OPEN_FAILED; other handler events leave the channel status unchanged.
 		/// </summary>
 		public void HandlerChanged(CommunHandlerEvent type)
 		{
@@ -32,6 +32,10 @@ namespace BrariZa.Commun.Channel
 			else if (type == CommunHandlerEvent.DIS_CON)
 			{
 				fireChannelEvent(ChannelStatus.CLOSED, null);
+			}
+			else if (type == CommunHandlerEvent.CON_FAILED)
+			{
+				fireChannelEvent(ChannelStatus.OPEN_FAILED, null);
 			}
 		}
 	}

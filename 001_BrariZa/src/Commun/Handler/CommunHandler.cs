@@ -38,7 +38,7 @@ namespace BrariZa.Commun.Handler
 	public enum CommunHandlerEvent
 	{
 		/// <summary>
-		/// The channels shown act only on CON_OK and DIS_CON and ignore the other values.
+		/// The channels act on CON_OK, CON_FAILED and DIS_CON and ignore the other values.
 		/// </summary>
 		DEV_SCAN_START, DEV_SCAN_STOP, DEV_FOUND, CON_OK, CON_FAILED, DIS_CON
 	}
