@@ -507,7 +507,7 @@ namespace ZenviRix.Ptcl
                         switch (cmdcode)
                         {
                             case 2:
-                                if (startIndex + 6 > payload.Length)
+                                if (startIndex + 3 + 6 > payload.Length)
                                 {
                                     decoded = false;
                                     break;
@@ -515,13 +515,13 @@ namespace ZenviRix.Ptcl
                                 byte[] wifiBytes = new byte[6];
                                 for (int i = 0; i < 6; i++)
                                 {
-                                    wifiBytes[i] = payload[i + startIndex];
+                                    wifiBytes[i] = payload[i + startIndex + 3];
                                 }
                                 strData = ByteHexUtil.ByteArrayToHexString(wifiBytes);
                                 startIndex += 6 + 3;
                                 break;
                             case 7:
-                                if (startIndex + 8 > payload.Length)
+                                if (startIndex + 3 + 8 > payload.Length)
                                 {
                                     decoded = false;
                                     break;
@@ -529,7 +529,7 @@ namespace ZenviRix.Ptcl
                                 byte[] deviceId = new byte[8];
                                 for (int i = 0; i < 8; i++)
                                 {
-                                    deviceId[i] = payload[i + startIndex];
+                                    deviceId[i] = payload[i + startIndex + 3];
                                 }
                                 strData = ByteHexUtil.ByteArrayToHexString(deviceId);
                                 startIndex += 8 + 3;
