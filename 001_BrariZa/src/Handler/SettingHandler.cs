@@ -4,6 +4,7 @@ using System.Linq;
 using BrariZa.Util;
 using BrariZa.Ptcl;
 using BrariZa.Commun;
+using BrariZa.System;
 namespace BrariZa.Handler
 {
     /// <summary>
@@ -18,7 +19,7 @@ namespace BrariZa.Handler
     /// <summary>
     /// 设置参数处理
     /// </summary>
-    public class SettingHandler
+    public class SettingHandler : CommunBusListener
     {
         public delegate void SettingProgressEventHandler(object sender, SettingProgressEventArgs e);
 
@@ -34,6 +35,7 @@ namespace BrariZa.Handler
                 _communBus = value;
                 if (_communBus != null)
                 {
+                    _communBus.AddCommunBusListener(this);
                 }
             }
         }
@@ -98,6 +100,7 @@ namespace BrariZa.Handler
             saveFile = file;
             startedHandler = true;
             cmdIdx = 0;
+            reqSettings.Clear();
             LoadSettingByCount(15);
         }
         /// <summary>
@@ -122,6 +125,7 @@ namespace BrariZa.Handler
                 startedHandler = true;
                 op_type = 2;
                 cmdIdx = 0;
+                reqSettings.Clear();
                 LoadSettingByCount(15);
             }
         }
@@ -151,6 +155,7 @@ namespace BrariZa.Handler
             }
             // Advances so the next call continues from the following code.
             cmdIdx += count;
+            SendToActiveDevice(0xA1, request);
         }
         /// <summary>
         /// 按一定数量写入
@@ -170,14 +175,100 @@ namespace BrariZa.Handler
                 for (int i = 0; i < count; i++)
                 {
                     Setting setting = writeSettings[ckeys[i + cmdIdx]];
-                    byte[] cmd = null;
+                    byte[] cmd = setting.ToBytes(13, SystemContext.ActiveChannel.ActiveDevice.SoftVer);
                     Array.Copy(cmd, 0, writeBuff, idx, cmd.Length);
                     idx += cmd.Length;
                 }
                 byte[] request = new byte[idx];
                 Array.Copy(writeBuff, request, idx);
                 cmdIdx += count;
+                SendToActiveDevice(0xA0, request);
             }
+        }
+
+        /// <summary>
+        /// Sent as the settings pages send: no identifier in single mode, priority 1.
+        /// </summary>
+        private void SendToActiveDevice(int type2, byte[] request)
+        {
+            CommunChannel channel = SystemContext.ActiveChannel;
+            if (_communBus != null && channel != null && channel.ActiveDevice != null)
+            {
+                EvbebexMsg msg = EvbebexMsg.Encode(0, type2, 13, new BytesPayload(request));
+                msg.Identifier = SystemConfig.Ins().AppMode == 0 ? null : channel.ActiveDevice.Identifier;
+                _communBus.Send(channel.Id, msg, 1);
+            }
+        }
+
+        public void CommunBusChanged(CommunBusStatus busStatus, string channel, Dev.Device dev)
+        {
+        }
+
+        /// <summary>
+        /// Each Settings answer asks for the next batch; after the last one export saves the file
+        /// and import writes the file's changed values, a batch per 0/0xA0 response.
+        /// </summary>
+        public void MessageReceived(string channel, EvbebexMsg msg)
+        {
+            if (!startedHandler)
+            {
+                return;
+            }
+            if (msg.Payload is Settings)
+            {
+                foreach (Setting setting in ((Settings)msg.Payload).ToList())
+                {
+                    reqSettings[setting.Code] = setting;
+                }
+                if (cmdIdx < cmdCode.Length)
+                {
+                    RaiseProgress((float)cmdIdx / cmdCode.Length);
+                    LoadSettingByCount(15);
+                }
+                else if (op_type == 1)
+                {
+                    SettingUtil.Save(reqSettings, saveFile);
+                    Finish();
+                }
+                else if (op_type == 2)
+                {
+                    writeSettings = fileSettings.Where(s => reqSettings.ContainsKey(s.Key) && s.Value.Value != reqSettings[s.Key].Value)
+                        .ToDictionary(s => s.Key, s => s.Value);
+                    cmdIdx = 0;
+                    WriteNextOrFinish();
+                }
+            }
+            else if (msg.Payload is Response && op_type == 2 && ((Response)msg.Payload).CmdType2 == 0xA0)
+            {
+                WriteNextOrFinish();
+            }
+        }
+
+        private void WriteNextOrFinish()
+        {
+            if (cmdIdx < writeSettings.Count)
+            {
+                WriteSettingByCount(15);
+            }
+            else
+            {
+                Finish();
+            }
+        }
+
+        private void Finish()
+        {
+            RaiseProgress(1.0f);
+            startedHandler = false;
+            op_type = 0;
+        }
+
+        private void RaiseProgress(float progress)
+        {
+            SettingProgressEventArgs arg = new SettingProgressEventArgs();
+            arg.OpType = op_type;
+            arg.Progress = progress;
+            SettingProgressHandler?.Invoke(this, arg);
         }
     }
 }
