@@ -186,6 +186,7 @@ namespace ZenviRix.Ptcl
                 }
             }
 
+            data.BalanceRaw = cellStatus;
             // multi pieces bms
             cellStatus = (payload[13] & 0xFF) << 8;
             cellStatus |= (payload[14] & 0xFF);
@@ -201,6 +202,7 @@ namespace ZenviRix.Ptcl
                     balanceStatus[i + 16] = 0;
                 }
             }
+            data.BalanceRaw |= cellStatus << 16;
             data.BalanceStatus = balanceStatus;
             
             //protection status
