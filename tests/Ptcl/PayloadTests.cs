@@ -37,6 +37,7 @@ namespace BrariZa.Tests
                 "1472 04D2 01F4 2166 000C 10 8001 0001 8001 09 03 0BA5 0AAB 0A47 0007 0003 0201 1230"));
             Assert.Equal((5234, 12340, 5000, 8550, 12, 16), (bd.Volt, bd.Electric, bd.ResCap, bd.Soc, bd.LoopCount, bd.BunchCount));
             Assert.Equal(new[] { 0, 15, 16 }, Enumerable.Range(0, 32).Where(i => bd.BalanceStatus[i] == 1));
+            Assert.Equal(0x18001, bd.BalanceRaw);
             Assert.True(bd.ProtectStatus.DxVolt && bd.ProtectStatus.OV && !bd.ProtectStatus.SCD && !bd.ProtectStatus.OCD);
             Assert.Equal((true, false, 2), (bd.ChgMos, bd.DsgMos, bd.RunStatus));
             Assert.Equal(3, bd.NtcCount);
