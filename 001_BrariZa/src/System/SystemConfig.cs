@@ -126,7 +126,6 @@ namespace BrariZa.System
                         sw.Flush();
                     }
 
-                    userInfo.Password = null;
                     if (userInfo.Password != null)
                     {
                         userInfo.Password = userInfo.Password.Substring(6);
@@ -161,10 +160,8 @@ namespace BrariZa.System
 
         public UserInfo UserInfo { get; set; }
         
-        [JsonIgnore]
         public string GwUrl { get; set; }
 
-        [JsonIgnore]
         public string SoftUrl { get; set; }
 
         [JsonIgnore]
