@@ -7,7 +7,7 @@ namespace TeView.Common
         /// Returns null when the resource "setting_code_&lt;Code&gt;" is missing or empty, so the
         /// language resources decide which codes exist.
         /// </summary>
-        public static Setting CreateByCode(int Code, int CellType,string Value)
+        public static Setting CreateByCode(int Code, int CellType,string Value = null)
         {
             string name = ResourcesHelper.GetResource("setting_code_" + Code);
 

@@ -8,7 +8,6 @@ using BrariZa.Common;
 using TeView.ViewModel.Bms.Parallel;
 using BrariZa.System;
 using NLog;
-using TeView.Commun;
 
 namespace TeView.ViewModel.Bms
 {
@@ -43,7 +42,7 @@ namespace TeView.ViewModel.Bms
 
         protected override void ConnectChanged(CommunBusStatus busStatus, string channel, Device dev)
         {
-            if (busStatus == CommunBusStatus.Disconnect)
+            if (busStatus == CommunBusStatus.CHANNEL_DEV_LOST)
             {
                 var key = dev.Identifier;
                 if (_devicesDict.ContainsKey(key))
@@ -53,7 +52,7 @@ namespace TeView.ViewModel.Bms
                     db.Clear();
                 }
             }
-            else if (busStatus == CommunBusStatus.Closed)
+            else if (busStatus == CommunBusStatus.CHANNEL_CLOSED)
             {
                 foreach (DeviceBoardVm db in _devicesDict.Values)
                 {

@@ -30,15 +30,15 @@ namespace TeView.ViewModel.Bms
 
         protected override void ConnectChanged(CommunBusStatus busStatus, string channel, Device dev)
         {
-            // Shutdown clears the displays but keeps lastDev, unlike Disconnect and Closed.
-            if (busStatus == CommunBusStatus.Shutdown)
+            // A change of active device clears the displays but keeps lastDev, unlike a lost device or a closed channel.
+            if (busStatus == CommunBusStatus.CHANNEL_DEV_ACTIVE_CHANGED)
             {
                 BaseDataVm.Clear();
                 VoltChartVm.Clear();
                 WarnStatusVm.Clear();
 
             }
-            else if (busStatus == CommunBusStatus.Disconnect)
+            else if (busStatus == CommunBusStatus.CHANNEL_DEV_LOST)
             {
                 var chanel = SystemContext.ActiveChannel;
                 // Displays are cleared only when the dropped device is the active device on the
@@ -54,7 +54,7 @@ namespace TeView.ViewModel.Bms
                     }
                 }
             }
-            else if(busStatus == CommunBusStatus.Closed)
+            else if(busStatus == CommunBusStatus.CHANNEL_CLOSED)
             {
                 BaseDataVm.Clear();
                 VoltChartVm.Clear();

@@ -15,7 +15,6 @@ using BrariZa.Commun.Channel;
 using TeView.ViewModel.Base;
 using BrariZa.JsonModel;
 using BrariZa.Ptcl;
-using BrariZa.Service;
 using TeView.View;
 using BrariZa.Commun.Handler.Serial;
 using BrariZa.Commun.Handler;
@@ -148,7 +147,7 @@ namespace TeView.ViewModel.Framework
                             // Connected: close and reset. Not connected and no attempt pending:
                             // open and show progress. Attempt pending: this press cancels it by
                             // closing.
-                            if (ch.Status == ChannelStatus.Connected)
+                            if (ch.Status == ChannelStatus.OPEND)
                             {
                                 this.ConnectTipText = ResourcesHelper.GetResource("tip_connect_dev");
                                 ShowProgress = false;
@@ -291,14 +290,14 @@ namespace TeView.ViewModel.Framework
 
         protected override void ConnectChanged(CommunBusStatus busStatus, string channel, Device dev)
         {
-            if(busStatus == CommunBusStatus.Connected)
+            if(busStatus == CommunBusStatus.CHANNEL_OPENED)
             {
                 this.ConnectColor = ColorUtil.OnColor;
                 this.ConnectText = ResourcesHelper.GetResource("btn_disconnect_dev");
                 this.CanChange = false;
                 
             }
-            else if (busStatus == CommunBusStatus.Disconnected)
+            else if (busStatus == CommunBusStatus.CHANNEL_CLOSED)
             {
                 // Clear hides the progress bar, but it is shown again when a connect attempt was
                 // pending.
@@ -310,11 +309,11 @@ namespace TeView.ViewModel.Framework
                 start_connect = false;
                 this.CanChange = true;
             }
-            else if (busStatus == CommunBusStatus.PortOpenFailed)
+            else if (busStatus == CommunBusStatus.CHANNEL_OPEN_FAILED)
             {
                 ShowProgress = false;
             }
-            else if (busStatus == CommunBusStatus.EchoReceived)
+            else if (busStatus == CommunBusStatus.CHANNEL_DEV_ADDED)
             {
                 // The connection only counts as complete once an active device exists.
                 // SystemContext.ActiveChannel must be non-null when an echo arrives.
@@ -326,7 +325,7 @@ namespace TeView.ViewModel.Framework
                     this.ConnectText = ResourcesHelper.GetResource("btn_disconnect_dev");
                 }
             }
-            else if(busStatus == CommunBusStatus.Error)
+            else if(busStatus == CommunBusStatus.CHANNEL_DEV_LOST)
             {
                 // An error resets the button only in Single app mode, and only while no progress
                 // bar is showing.

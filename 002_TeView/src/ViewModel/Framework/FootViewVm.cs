@@ -1,6 +1,5 @@
 using LiveCharts.Wpf;
 using LiveCharts;
-using MaterialDesignThemes.Wpf;
 using NLog;
 using System;
 using System.Windows;
@@ -12,7 +11,6 @@ using BrariZa.System;
 using TeView.Common;
 using TeView.ViewModel.Base;
 using TeView.ViewModel.Bms.Real;
-using TeView.ViewModel.CircleQueue;
 using BrariZa.Ptcl;
 using BrariZa.Common;
 using BrariZa.Model;
@@ -36,7 +34,7 @@ namespace TeView.ViewModel.Framework
             ConnectedDeviceInfo = ResourcesHelper.GetResource("welcome_using_soft");
             DevCompany = "--- " + ResourcesHelper.GetResource("evbebex_company_name") + " ---";
             DataCenter dataCenter = SystemContext.DataCenter;
-            DataStore ds = dataCenter.GetStore(DataStoreType.FILE);
+            DataStore ds = dataCenter.GetStore(DataStoreType.FIlE);
             // Only a FileDataStore is subscribed. With any other store type, or none, store
             // changes do not update the saved-record count.
             if (ds != null && ds is FileDataStore)
@@ -169,17 +167,17 @@ namespace TeView.ViewModel.Framework
 
         protected override void ConnectChanged(CommunBusStatus busStatus, string channel, Device dev)
         {
-            if (busStatus == CommunBusStatus.CONNECTING)
+            if (busStatus == CommunBusStatus.CHANNEL_OPENED)
             {
             }
-            else if (busStatus == CommunBusStatus.DISCONNECTED)
+            else if (busStatus == CommunBusStatus.CHANNEL_CLOSED)
             {
                 Clear();
                 // "-" shows the count as unknown while disconnected. BaseDataVm must be set before
                 // a disconnect is reported.
                 BaseDataVm.SaveRecCount = "-";
             }
-            else if (busStatus == CommunBusStatus.CONNECTED)
+            else if (busStatus == CommunBusStatus.CHANNEL_DEV_ADDED)
             {
                 UpdateInfo(dev);
                 if(fileStore != null)

@@ -13,7 +13,6 @@ using BrariZa;
 using System.Windows.Media.TextFormatting;
 using BrariZa.Model;
 using static TeView.View.Bms.Parallel.GridAdjuster;
-using TeView.ViewModel.Bms.Yw;
 using TeView.ViewModel.Bms.Parallel;
 
 namespace TeView.View.Bms.Parallel

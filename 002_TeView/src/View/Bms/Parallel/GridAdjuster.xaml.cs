@@ -11,7 +11,6 @@ using System.Xml.Linq;
 using BrariZa;
 using System.Windows.Media.TextFormatting;
 using BrariZa.Model;
-using TeView.ViewModel.Bms.Yw;
 using TeView.ViewModel.Bms.Parallel;
 
 namespace TeView.View.Bms.Parallel

@@ -321,7 +321,7 @@ namespace TeView.ViewModel.Bms.Product
         {
             switch (busStatus)
             {
-                case CommunBusStatus.CONNECTED:
+                case CommunBusStatus.CHANNEL_DEV_ADDED:
                     {
                         CommunChannel ch = SystemContext.ActiveChannel;
                         if (ch.Id != channel)
@@ -362,8 +362,8 @@ namespace TeView.ViewModel.Bms.Product
                         break;
                     }
                 // Events on other channels leave the panel untouched.
-                case CommunBusStatus.CONNECTING:
-                case CommunBusStatus.DISCONNECTED:
+                case CommunBusStatus.CHANNEL_OPENED:
+                case CommunBusStatus.CHANNEL_CLOSED:
                     {
                         if (chl_id == channel)
                         {

@@ -1,5 +1,4 @@
 using LiveCharts;
-using LiveCharts.Definitions.Charts;
 using System;
 using BrariZa.Common;
 using BrariZa.Ptcl;

@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace TeView
+{
+    public partial class App : Application
+    {
+    }
+}

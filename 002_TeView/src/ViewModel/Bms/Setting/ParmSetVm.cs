@@ -1,0 +1,8 @@
+using TeView.ViewModel.Base;
+
+namespace TeView.ViewModel.Bms.Setting
+{
+    public class ParmSetVm : BaseViewModel
+    {
+    }
+}
