@@ -31,6 +31,8 @@ namespace TeView.View.Bms
             realDataVm.VoltChartVm = voltChartVm;
 
             realDataVm.WarnStatusVm = warnStatusView.DataContext as WarnStatusVm;
+
+            realDataVm.VoltCurrentChartVm = voltCurentChartView.DataContext as VoltCurrentChartVm;
         }
     }
 }

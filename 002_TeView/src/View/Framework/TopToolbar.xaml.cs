@@ -1,4 +1,6 @@
+using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 
 namespace TeView.View.Framework
 {
@@ -7,6 +9,13 @@ namespace TeView.View.Framework
         public TopToolbar()
         {
             InitializeComponent();
+        }
+
+        // The main window has no title bar: it is moved by the toolbar.
+        protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
+        {
+            base.OnMouseLeftButtonDown(e);
+            Window.GetWindow(this)?.DragMove();
         }
     }
 }

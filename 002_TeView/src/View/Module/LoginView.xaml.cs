@@ -1,4 +1,5 @@
 using System.Windows;
+using TeView.ViewModel.Module;
 
 namespace TeView.View.Module
 {
@@ -7,6 +8,10 @@ namespace TeView.View.Module
         public LoginView()
         {
             InitializeComponent();
+            LoginVm vm = new LoginVm();
+            // LoginVm closes this window when the sign-in succeeds.
+            vm.Win = this;
+            DataContext = vm;
         }
     }
 }

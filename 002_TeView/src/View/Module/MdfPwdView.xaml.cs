@@ -1,4 +1,5 @@
 using System.Windows;
+using TeView.ViewModel.Module;
 
 namespace TeView.View.Module
 {
@@ -7,6 +8,9 @@ namespace TeView.View.Module
         public MdfPwdView()
         {
             InitializeComponent();
+            MdfPwdVm vm = new MdfPwdVm();
+            vm.Win = this;
+            DataContext = vm;
         }
     }
 }

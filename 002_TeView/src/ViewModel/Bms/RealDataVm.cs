@@ -72,14 +72,15 @@ namespace TeView.ViewModel.Bms
             // must match the active device. The channel argument is not checked.
             if (dev != null && (dev.DevType == 1 || dev.Identifier == msg.Identifier))
             {
-                // BmsData goes to all three view models, volt data only to the chart, and Settings
-                // only to the base data.
+                // BmsData goes to all four view models, volt data only to the cell chart, and
+                // Settings only to the base data.
                 if (msg.Payload is BmsData)
                 {
                     BmsData bdd = (BmsData)msg.Payload;
                     BaseDataVm.BDD = bdd;
                     VoltChartVm.BDD = bdd;
                     WarnStatusVm.BDD = bdd;
+                    VoltCurrentChartVm.BDD = bdd;
                 }
                 if (msg.Payload is BmsVoltsData)
                 {

@@ -17,6 +17,7 @@ using BrariZa.Model;
 using System.Threading;
 using BrariZa.Handler;
 using TeView.View.Framework;
+using TeView.View.Module;
 
 namespace TeView.ViewModel.Framework
 {
@@ -68,6 +69,8 @@ namespace TeView.ViewModel.Framework
         private ResponseResult result=null;
 
         private FileDataStore fileStore=null;
+
+        private BmsDataOutputHandler outputHandler = null;
 
         /// <summary>
         /// BaseDataVm must be assigned before the store raises a change, because it is dereferenced
@@ -139,6 +142,11 @@ namespace TeView.ViewModel.Framework
             if (dev.Identifier != msg.Identifier)
             {
                 return;
+            }
+            BmsDataOutputHandler recorder = outputHandler;
+            if (recorder != null)
+            {
+                recorder.Msg = msg;
             }
             if (msg.Payload is BmsData)
             {
@@ -352,15 +360,19 @@ namespace TeView.ViewModel.Framework
         {
             get => Cmd() ?? RegCmd(() =>
                 {
-                    // Only the flag and its indicator colour change here. Nothing in this command
-                    // starts or stops recording.
+                    // Recording writes one row a second of the active device's data.
                     m_save_rec = !m_save_rec;
                     if (m_save_rec)
                     {
+                        outputHandler = new BmsDataOutputHandler();
+                        outputHandler.OutputProgressHandler += DataOutputHandler;
+                        outputHandler.Start(1);
                         RecDataColor = ColorUtil.OnColor;
                     }
                     else
                     {
+                        outputHandler.Stop();
+                        outputHandler = null;
                         RecDataColor = ColorUtil.OffColor;
                     }
                 },
@@ -385,6 +397,7 @@ namespace TeView.ViewModel.Framework
         {
             get => Cmd() ?? RegCmd(() =>
                 {
+                    new HelpWin().Show();
             },
                  TimeSpan.FromMilliseconds(300), true,
                                  ex => { logger.Error("-->> " + ex); }

@@ -39,14 +39,14 @@ namespace TeView.ViewModel.Module
             // ignored.
             if(e.Tag== "mdf_pwd")
             {
-                // On success the message is set and the window held in winMdf is closed only when
-                // that field is set.
+                // On success the message is set and the window the command came from is closed,
+                // through its Dispatcher since the answer arrives on a pool thread.
                 if (e.Status == 1)
                 {
                     this.ErrorMsg = ResourcesHelper.GetResource("user_mdf_pwd_ok");
                     if (winMdf != null)
                     {
-                        this.winMdf.Close();
+                        this.winMdf.Dispatcher.BeginInvoke(new Action(() => this.winMdf.Close()));
                     }
                 }
                 else
@@ -83,6 +83,7 @@ namespace TeView.ViewModel.Module
                                         string pwdTxt3= win.PwdTxt3.Password;
                                        // The second and third boxes must match, otherwise no
                                        // request is sent.
+                                       winMdf = win;
                                        if(pwdTxt2!=pwdTxt3)
                                        {
                                             this.ErrorMsg = "new password not ";
