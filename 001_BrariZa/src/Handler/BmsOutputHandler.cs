@@ -167,10 +167,11 @@ namespace BrariZa.Handler
                         float val = 0;
                         record.Id = CurrentNum;
                         record.BmsId = msg.Identifier;
-                        // Raw values are in hundredths: Volt 5312 is written as "53.12".
+                        // Volt and SOC are in hundredths: Volt 5312 is written as "53.12". Current
+                        // is in mA.
                         val = (float)BDD.Volt / (float)100; ;
                         record.PackVolt = val.ToString("F2");
-                        val = (float)BDD.Electric / (float)100;
+                        val = (float)BDD.Electric / (float)1000;
                         record.Current = val.ToString("F2");
                         val = (float)BDD.Soc / (float)100;
                         record.Soc = val.ToString("F2");
@@ -232,6 +233,8 @@ namespace BrariZa.Handler
                         cache.Add(content.ToString());
 
                         CurrentNum++;
+                        _lastBdd = BDD;
+                        _lastBidd = BIDD;
                         ProgressEventArgs rs = new ProgressEventArgs();
                         rs.Total = CurrentNum;
                         rs.BDD = BDD;

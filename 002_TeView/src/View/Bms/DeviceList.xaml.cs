@@ -87,16 +87,8 @@ namespace TeView.View.Bms
 
                     DeviceBoardVm deviceBoardVm = deviceBoard.DataContext as DeviceBoardVm;
 
-                    // Pads to two digits, so 7 becomes "07" and 12 stays "12". Ids of 100 and up
-                    // get three digits.
-                    if(uid<10)
-                    {
-                        deviceBoardVm.IdStr = "0"+uid.ToString();
-                    }
-                    else
-                    {
-                        deviceBoardVm.IdStr = uid.ToString();
-                    }
+                    // Two-digit uppercase hex, as devices are keyed: 7 becomes "07" and 12 "0C".
+                    deviceBoardVm.IdStr = uid.ToString("X2");
 
                     deviceBoardVm.Id = uid;
 

@@ -82,19 +82,10 @@ namespace TeView.View.Bms.Parallel
                     // Inside this block vm is the list's view model; the board's own one is
                     // this.vm.
                     ViewModel.Bms.DeviceListVm vm = deviceList.DataContext as ViewModel.Bms.DeviceListVm;
-                    // Resets boards "00" to "09" and "10" to "15" to the normal colour before
-                    // colouring this one.
+                    // Resets boards "00" to "0F" to the normal colour before colouring this one.
                     for (int i = 0; i < 16; i++)
                     {
-                        string id = "00";
-                        if (i < 10)
-                        {
-                            id = "0" + i; 
-                        }
-                        else
-                        {
-                            id = i.ToString();
-                        }
+                        string id = i.ToString("X2");
                         DeviceBoardVm dbVm = vm.GetDeviceBoard(id);
                         dbVm.SelectedColor = "#1CB2FC";
                     }
