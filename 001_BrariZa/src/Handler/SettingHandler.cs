@@ -214,7 +214,9 @@ namespace BrariZa.Handler
             {
                 return;
             }
-            if (msg.Payload is Settings)
+            // The channel's polling also reads settings: only an answer to this handler's request
+            // counts.
+            if (msg.Payload is Settings && ((Settings)msg.Payload).ToList().All(s => requestCmd.Contains((short)s.Code)))
             {
                 foreach (Setting setting in ((Settings)msg.Payload).ToList())
                 {
@@ -222,7 +224,7 @@ namespace BrariZa.Handler
                 }
                 if (cmdIdx < cmdCode.Length)
                 {
-                    RaiseProgress((float)cmdIdx / cmdCode.Length);
+                    RaiseProgress(op_type, (float)cmdIdx / cmdCode.Length);
                     LoadSettingByCount(15);
                 }
                 else if (op_type == 1)
@@ -256,17 +258,21 @@ namespace BrariZa.Handler
             }
         }
 
+        /// <summary>
+        /// Returns to idle before the event, so a listener may start the next operation.
+        /// </summary>
         private void Finish()
         {
-            RaiseProgress(1.0f);
+            int opType = op_type;
             startedHandler = false;
             op_type = 0;
+            RaiseProgress(opType, 1.0f);
         }
 
-        private void RaiseProgress(float progress)
+        private void RaiseProgress(int opType, float progress)
         {
             SettingProgressEventArgs arg = new SettingProgressEventArgs();
-            arg.OpType = op_type;
+            arg.OpType = opType;
             arg.Progress = progress;
             SettingProgressHandler?.Invoke(this, arg);
         }
