@@ -122,6 +122,7 @@ namespace TeView.View.Bms
         /// <param name="e"></param>
         private void DeviceList_MouseMove(object sender, MouseEventArgs e)
         {
+            adjust_Cols_And_Rows(sender, e);
         }
 
 

@@ -82,22 +82,22 @@ namespace TeView.View.Bms.Parallel
             if (this.edgeType == (int)EdgeTypes.TopLeft)
             {
                 deviceList.adjust_Offset_X = pos.X;
-                deviceList.adjust_Offset_X = pos.Y;
+                deviceList.adjust_Offset_Y = pos.Y;
             }
             else if (this.edgeType == (int)EdgeTypes.TopRight)
             {
                 deviceList.adjust_Offset_X = devBorder.ActualWidth - pos.X;
-                deviceList.adjust_Offset_X = pos.Y;
+                deviceList.adjust_Offset_Y = pos.Y;
             }
             if (this.edgeType == (int)EdgeTypes.BottomLeft)
             {
                 deviceList.adjust_Offset_X = pos.X;
-                deviceList.adjust_Offset_X = devBorder.ActualHeight - pos.Y;
+                deviceList.adjust_Offset_Y = devBorder.ActualHeight - pos.Y;
             }
             else if (this.edgeType == (int)EdgeTypes.BottomRight)
             {
                 deviceList.adjust_Offset_X = devBorder.ActualWidth - pos.X;
-                deviceList.adjust_Offset_X = devBorder.ActualHeight - pos.Y;
+                deviceList.adjust_Offset_Y = devBorder.ActualHeight - pos.Y;
             }
 
         }

@@ -20,7 +20,11 @@ namespace TeView.ViewModel.Bms.Parallel
         /// <summary>
         /// Id 字符串
         /// </summary>
-        public string IdStr { get; set; }
+        public string IdStr
+        {
+            get { return Get<string>(); }
+            set { Set(value); }
+        }
         /// <summary>
         /// 是否选中
         /// </summary>
