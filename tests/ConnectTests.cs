@@ -24,16 +24,13 @@ namespace BrariZa.Tests
         {
             using var line = new PackLine();
             var pack = line.Packs.Packs[0];
-            var fileStore = (FileDataStore)SystemContext.DataCenter.GetStore(DataStoreType.FIlE);
-            long stored = 0;
-            FileDataStore.StoreChangedHandler counter = (s, e) => Interlocked.Increment(ref stored);
-            fileStore.OnStoreChanged += counter;
+            pack.DeviceId = "5E71A1000001";
+            long stored = PackLine.StoredRows;
+            var ch = Connect.Serial(line.ProgramEnd);
+            var bus = new BusEvents(SystemContext.CommunBus, ch.Id);
             try
             {
-                var ch = Connect.Serial(line.ProgramEnd);
-                var bus = new BusEvents(SystemContext.CommunBus, ch.Id);
                 ch.Open();
-
                 Assert.True(bus.WaitFor(CommunBusStatus.CHANNEL_OPENED));
                 Assert.Equal(ChannelStatus.OPEND, ch.Status);
                 Device dev = bus.WaitForDevice(CommunBusStatus.CHANNEL_DEV_ADDED);
@@ -63,7 +60,7 @@ namespace BrariZa.Tests
                 string[] rows = File.ReadAllLines(files[0]);
                 Assert.StartsWith("DataTime,DevId,Volt(V)", rows[0]);
                 Assert.True(rows.Length >= 10);
-                Assert.True(Interlocked.Read(ref stored) >= 9);
+                Assert.True(PackLine.StoredRows - stored >= 9);
 
                 int before = bus.Events.Count;
                 ch.Close();
@@ -73,7 +70,95 @@ namespace BrariZa.Tests
             }
             finally
             {
-                fileStore.OnStoreChanged -= counter;
+                ch.Close();
+            }
+        }
+
+        [Fact]
+        public void UsbCanConnectFindsAndPollsThePack()
+        {
+            using var line = PackLine.ForControlCan();
+            var pack = line.Packs.Packs[0];
+            var ch = Connect.UsbCan();
+            var bus = new BusEvents(SystemContext.CommunBus, ch.Id);
+            try
+            {
+                ch.Open();
+                Assert.True(bus.WaitFor(CommunBusStatus.CHANNEL_OPENED));
+                Device dev = bus.WaitForDevice(CommunBusStatus.CHANNEL_DEV_ADDED);
+                Assert.Equal(pack.DeviceId, dev?.DeviceId);
+                Assert.NotNull(bus.NextMessage(m => m.Payload is Settings));
+                BatteryData data = SystemContext.DataCenter.GetLatest(ch.Id).GetByIdentifier("00");
+                Assert.Equal(pack.CellMv.Sum() / 10, data.PackVolt);
+                Assert.Equal(string.Join(",", pack.CellMv), data.Volts);
+            }
+            finally
+            {
+                ch.Close();
+            }
+            Assert.Equal(CommunBusStatus.CHANNEL_CLOSED, bus.Events.Last().Status);
+        }
+
+        [Fact]
+        public void MissingSerialPortGivesOpenFailedOnly()
+        {
+            var ch = Connect.Serial(Path.Combine(Path.GetTempPath(), "no-such-port-" + Guid.NewGuid().ToString("N")));
+            var bus = new BusEvents(SystemContext.CommunBus, ch.Id);
+            ch.Open();
+            Assert.Equal(new[] { CommunBusStatus.CHANNEL_OPEN_FAILED }, bus.Events.Select(e => e.Status));
+            Assert.Equal(ChannelStatus.CLOSED, ch.Status);
+        }
+
+        [Fact]
+        public void SilentPackIsLost()
+        {
+            using var line = new PackLine();
+            var ch = Connect.Serial(line.ProgramEnd);
+            var bus = new BusEvents(SystemContext.CommunBus, ch.Id);
+            try
+            {
+                ch.Open();
+                Device dev = bus.WaitForDevice(CommunBusStatus.CHANNEL_DEV_ADDED);
+                Assert.NotNull(dev);
+                line.Packs.Packs[0].Powered = false;
+                int before = bus.Events.Count;
+                Thread.Sleep(500);
+                dev.ActiveTime -= 26 * 1000;
+                Assert.True(bus.WaitFor(CommunBusStatus.CHANNEL_DEV_LOST, from: before, dev: d => d == dev));
+                Assert.False(dev.Connected);
+                Assert.Null(ch.ActiveDevice);
+            }
+            finally
+            {
+                ch.Close();
+            }
+        }
+
+        [Fact]
+        public void ParallelModeFindsAndPollsEveryPack()
+        {
+            using var line = new PackLine("00", "01");
+            var ch = Connect.Serial(line.ProgramEnd, "115200");
+            var bus = new BusEvents(SystemContext.CommunBus, ch.Id);
+            SystemConfig.Ins().AppMode = 1;
+            SystemContext.TaskCenter.Mode = 1;
+            try
+            {
+                ch.Open();
+                Assert.True(bus.WaitFor(CommunBusStatus.CHANNEL_DEV_ADDED, dev: d => d.Identifier == "00"));
+                Assert.True(bus.WaitFor(CommunBusStatus.CHANNEL_DEV_ADDED, dev: d => d.Identifier == "01"));
+                Assert.Equal(line.Packs.Pack("01").DeviceId, ch.Devices["01"].DeviceId);
+                Assert.NotNull(bus.NextMessage(m => m.Identifier == "00" && m.Payload is BmsVoltsData, 10000));
+                Assert.NotNull(bus.NextMessage(m => m.Identifier == "01" && m.Payload is BmsVoltsData, 10000));
+                ChannelData data = SystemContext.DataCenter.GetLatest(ch.Id);
+                Assert.True(data.GetByIdentifier("00").PackVolt > 0);
+                Assert.True(data.GetByIdentifier("01").PackVolt > 0);
+            }
+            finally
+            {
+                SystemConfig.Ins().AppMode = 0;
+                SystemContext.TaskCenter.Mode = 0;
+                ch.Close();
             }
         }
     }

@@ -3,6 +3,8 @@ using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using BmsDevice;
+using BrariZa.Data;
+using BrariZa.System;
 
 namespace BrariZa.Tests.Support
 {
@@ -21,8 +23,13 @@ namespace BrariZa.Tests.Support
         {
         }
 
-        /// <summary>As above, with the program's end linked at programEnd (e.g. CONTROLCAN_PORT).</summary>
-        public PackLine(string programEnd, params string[] ids)
+        /// <summary>As above, with ProgramEnd at CONTROLCAN_PORT, where the ControlCAN stand-in opens it.</summary>
+        public static PackLine ForControlCan(params string[] ids)
+        {
+            return new PackLine(Environment.GetEnvironmentVariable("CONTROLCAN_PORT"), ids);
+        }
+
+        private PackLine(string programEnd, string[] ids)
         {
             folder = Path.Combine(Path.GetTempPath(), "packline-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
@@ -51,7 +58,25 @@ namespace BrariZa.Tests.Support
                 throw new InvalidOperationException("socat did not start");
             }
             Packs = new PackPort(packEnd, ids);
+            lock (typeof(PackLine))
+            {
+                if (!subscribed)
+                {
+                    var store = (FileDataStore)SystemContext.DataCenter.GetStore(DataStoreType.FIlE);
+                    store.OnStoreChanged += (s, e) => Interlocked.Increment(ref storedRows);
+                    subscribed = true;
+                }
+            }
         }
+
+        static bool subscribed;
+        static long storedRows;
+
+        /// <summary>
+        /// Rows FileDataStore has stored, counted by an OnStoreChanged subscriber that stays for
+        /// the run, as FootViewVm's does in the program (the store calls it unchecked).
+        /// </summary>
+        public static long StoredRows => Interlocked.Read(ref storedRows);
 
         public string ProgramEnd { get; }
 
