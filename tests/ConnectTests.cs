@@ -79,6 +79,8 @@ namespace BrariZa.Tests
         {
             using var line = PackLine.ForControlCan();
             var pack = line.Packs.Packs[0];
+            // Firmware up to 2.00 is polled for its settings with 3/0xA1 rather than 0/0xA1.
+            pack.SoftVer = 200;
             var ch = Connect.UsbCan();
             var bus = new BusEvents(SystemContext.CommunBus, ch.Id);
             try
@@ -87,8 +89,9 @@ namespace BrariZa.Tests
                 Assert.True(bus.WaitFor(CommunBusStatus.CHANNEL_OPENED));
                 Device dev = bus.WaitForDevice(CommunBusStatus.CHANNEL_DEV_ADDED);
                 Assert.Equal(pack.DeviceId, dev?.DeviceId);
-                Assert.NotNull(bus.NextMessage(m => m.Payload is Settings));
+                Assert.NotNull(bus.NextMessage(m => m.Type1 == 3 && m.Payload is Settings));
                 BatteryData data = SystemContext.DataCenter.GetLatest(ch.Id).GetByIdentifier("00");
+                Assert.Equal(9800, data.DsgCap);
                 Assert.Equal(pack.CellMv.Sum() / 10, data.PackVolt);
                 Assert.Equal(string.Join(",", pack.CellMv), data.Volts);
             }
