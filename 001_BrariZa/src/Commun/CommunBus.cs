@@ -151,8 +151,11 @@ namespace BrariZa.Commun
 
 		public void AddCommunBusListener(CommunBusListener listener)
 		{
-			// No duplicate check; a listener added twice receives every event twice.
-			listeners.Add(listener);
+			// No duplicate check; a listener added twice receives every event twice. A new list, so
+			// an event being delivered on a port thread keeps enumerating the old one.
+			List<CommunBusListener> added = new List<CommunBusListener>(listeners);
+			added.Add(listener);
+			listeners = added;
 		}
 
 	}

@@ -55,8 +55,8 @@ namespace BrariZa.Commun.Handler.Serial
                 // The 50 ms pause lets bytes still arriving land in the buffer, so one reply is
                 // usually handed to listeners as one chunk.
                 Thread.Sleep(50);
-                // Restart closes and nulls the port under this same lock, so the read never
-                // overlaps that close.
+                // Restart and Disconnect close and null the port under this same lock, so the read
+                // never overlaps that close.
                 if (serialPort != null && serialPort.IsOpen)
                 {
                     int len = serialPort.BytesToRead;
@@ -175,25 +175,27 @@ namespace BrariZa.Commun.Handler.Serial
 
         public void Disconnect()
         {
-            try
+            lock (lockObj)
             {
-                if (serialPort != null && serialPort.IsOpen)
+                try
                 {
-                    serialPort.Close();
+                    if (serialPort != null && serialPort.IsOpen)
+                    {
+                        serialPort.Close();
 
+                    }
                 }
+                catch (Exception e)
+                {
+                    logger.Error("[ERROR] -[SerialPortHandler]" + e.Message);
+                }
+                // DIS_CON is sent even when no port was open.
+                foreach (CommunHandlerListener listener in listeners)
+                {
+                    listener.HandlerChanged(CommunHandlerEvent.DIS_CON);
+                }
+                serialPort = null;
             }
-            catch (Exception e)
-            {
-                logger.Error("[ERROR] -[SerialPortHandler]" + e.Message);
-            }
-            // DIS_CON is sent even when no port was open.
-            foreach (CommunHandlerListener listener in listeners)
-            {
-                listener.HandlerChanged(CommunHandlerEvent.DIS_CON);
-            }
-            serialPort = null;
-
         }
 
         public void Send(string devId, byte[] data)
