@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Threading;
 using BrariZa.Commun;
-using BrariZa.Data;
 using BrariZa.Handler;
 using BrariZa.Ptcl;
 using BrariZa.System;
@@ -46,10 +45,6 @@ namespace BrariZa.Tests
             var bus = new BusEvents(SystemContext.CommunBus, ch.Id);
             var feed = new ActiveDeviceFeed();
             SystemContext.CommunBus.AddCommunBusListener(feed);
-            // FootViewVm is always subscribed to the file store.
-            var fileStore = (FileDataStore)SystemContext.DataCenter.GetStore(DataStoreType.FIlE);
-            FileDataStore.StoreChangedHandler counter = (s, e) => { };
-            fileStore.OnStoreChanged += counter;
             try
             {
                 ch.Open();
@@ -78,7 +73,6 @@ namespace BrariZa.Tests
             finally
             {
                 feed.Recorder = null;
-                fileStore.OnStoreChanged -= counter;
                 SystemConfig.Ins().DataPath = dataPath;
                 ch.Close();
             }

@@ -24,16 +24,12 @@ namespace BrariZa.Tests
         readonly string folder = Path.Combine(Path.GetTempPath(), "settings_" + Guid.NewGuid().ToString("N"));
         readonly List<SettingProgressEventArgs> progress = new List<SettingProgressEventArgs>();
         readonly SettingHandler handler = new SettingHandler { CommunBus = SystemContext.CommunBus };
-        // The footer (FootViewVm) listens to the file store whenever the program runs.
-        readonly FileDataStore fileStore = (FileDataStore)SystemContext.DataCenter.GetStore(DataStoreType.FIlE);
-        readonly FileDataStore.StoreChangedHandler footer = (s, e) => { };
         PackLine line;
         CommunChannel channel;
 
         public SettingHandlerTests()
         {
             Directory.CreateDirectory(folder);
-            fileStore.OnStoreChanged += footer;
             handler.SettingProgressHandler += (s, e) =>
             {
                 lock (progress)
@@ -155,7 +151,6 @@ namespace BrariZa.Tests
         {
             channel?.Close();
             line?.Dispose();
-            fileStore.OnStoreChanged -= footer;
             Directory.Delete(folder, true);
         }
     }
