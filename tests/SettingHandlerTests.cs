@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading;
 using BmsDevice;
 using BrariZa.Commun;
-using BrariZa.Data;
 using BrariZa.Handler;
 using BrariZa.Ptcl;
 using BrariZa.System;
