@@ -151,8 +151,10 @@ namespace BrariZa.Tests
             string oldToken = SystemConfig.Ins().UserInfo.Sign.Token;
             // Saved again before the restart, as TopToolbarVm's app mode switch does.
             SystemConfig.Ins().UpdateInfo();
+            string dataPath = SystemConfig.Ins().DataPath;
             SystemConfig.Ins().LoadConfig();
             SystemConfig.Ins().ConfigPath = Path.Combine(folder, "Config");
+            SystemConfig.Ins().DataPath = dataPath;
             Assert.Equal("http://127.0.0.1", SystemConfig.Ins().GwUrl);
             Assert.Equal(Hex(SHA256.HashData(Encoding.UTF8.GetBytes("secret1"))), SystemConfig.Ins().UserInfo.Password);
             ManualResetEventSlim loaded = new ManualResetEventSlim();
