@@ -75,6 +75,7 @@ namespace BrariZa.Tests
                 feed.Recorder = null;
                 SystemConfig.Ins().DataPath = dataPath;
                 ch.Close();
+                Directory.Delete(folder, true);
             }
         }
     }
