@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using BrariZa.Commun;
-using BrariZa.Data;
 using BrariZa.Dev;
 using BrariZa.Handler;
 using BrariZa.Ptcl;
@@ -16,28 +15,11 @@ namespace BrariZa.Tests
 {
     /// <summary>
     /// The product page's firmware update (BurnSoftVm.UpdateByBinFile and its progress handler)
-    /// against the pack stand-in's boot loader. The footer (FootViewVm) listens to the file store
-    /// while the program runs; so do these tests. Their packs have ids of their own, so the
-    /// files they leave under DataPath are theirs.
+    /// against the pack stand-in's boot loader. Their packs have ids of their own, so the files
+    /// they leave under DataPath are theirs.
     /// </summary>
-    public class FirmwareTests : IDisposable
+    public class FirmwareTests
     {
-        readonly FileDataStore fileStore = (FileDataStore)SystemContext.DataCenter.GetStore(DataStoreType.FIlE);
-
-        public FirmwareTests()
-        {
-            fileStore.OnStoreChanged += StoreChanged;
-        }
-
-        public void Dispose()
-        {
-            fileStore.OnStoreChanged -= StoreChanged;
-        }
-
-        static void StoreChanged(object sender, StoreChangedEvent e)
-        {
-        }
-
         static string WriteFile(byte[] bytes)
         {
             string file = Path.Combine(Path.GetTempPath(), "fw-" + Guid.NewGuid().ToString("N") + ".bin");
