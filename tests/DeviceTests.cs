@@ -135,6 +135,7 @@ namespace BrariZa.Tests
                 SystemContext.CommunBus.Send(ch.Id, 0, 10, 13, null, 0);
                 var echo = (EchoData)bus.NextMessage(m => m.Payload is EchoData)?.Payload;
                 Assert.Equal("1234567890ABCDEF", echo.Sn);
+                Assert.Equal("1234567890ABCDEF", SystemContext.ActiveChannel.ActiveDevice.SN);
                 Assert.Equal(dev.DeviceId, echo.DeviceId);
             }
             finally

@@ -254,6 +254,22 @@ namespace BrariZa.Tests
         }
 
         [Fact]
+        public void LatestFirmwareOfATypeWithoutFirmwareRaisesTheGatewaysMessage()
+        {
+            Login("alice", "secret1");
+            BlockingCollection<ApiEventArgs> results = new BlockingCollection<ApiEventArgs>();
+            DeviceSoftApi api = new DeviceSoftApi();
+            api.ApiResult += (s, e) => results.Add(e);
+
+            api.LoadLatestDeviceSoft(SystemConfig.Ins().GwUrl + "/device/soft/of/type/" + 5 + "/latest", 5);
+
+            ApiEventArgs none = Next(results);
+            Assert.Equal(0, none.Status);
+            Assert.Equal("0", none.Tag);
+            Assert.Equal("No firmware for device type 5", none.Message);
+        }
+
+        [Fact]
         public void LoadDeviceSoftListsTheTypesFirmwareLatestLast()
         {
             Login("alice", "secret1");
@@ -300,7 +316,7 @@ namespace BrariZa.Tests
             dc.AddStore(new HttpDataStore(SystemConfig.Ins().GwUrl + "/data/bdd/upload"));
             string uploads = Path.Combine(folder, "uploads.txt");
             EvbebexMsg echo = new EvbebexMsg { Identifier = "00", Payload = new EchoData { DeviceId = "A1B2C3D4E5F6" } };
-            EvbebexMsg bdd = new EvbebexMsg { Identifier = "00", Payload = new BmsData { Volt = 5230, Electric = -1500, Soc = 9550, ProtectStatus = new ProtectStatus() } };
+            EvbebexMsg bdd = new EvbebexMsg { Identifier = "00", Payload = new BmsData { Volt = 5230, Electric = -1500, Soc = 9550, ChgMos = true, ProtectStatus = new ProtectStatus() } };
             EvbebexMsg bidd = new EvbebexMsg { Identifier = "00", Payload = new BmsVoltsData { Volt = new List<int> { 3300, 3301 } } };
 
             dc.AddData("COM1", echo);
@@ -321,6 +337,8 @@ namespace BrariZa.Tests
             Assert.Equal(5230, (int)posted["packVolt"]);
             Assert.Equal(-1500, (int)posted["current"]);
             Assert.Equal("3300,3301", (string)posted["volts"]);
+            Assert.Equal(1, (int)posted["mosInput"]);
+            Assert.Equal(0, (int)posted["mosOutput"]);
         }
 
         [Fact]

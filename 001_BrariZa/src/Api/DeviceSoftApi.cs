@@ -140,7 +140,9 @@ namespace BrariZa.Api
                             else
                             {
                                 args.Status = 0;
+                                args.Tag = "0";
                                 args.Message = (string)resultObj["message"];
+                                ApiResult(this, args);
                             }
                         }
                     })

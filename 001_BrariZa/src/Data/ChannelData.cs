@@ -68,6 +68,8 @@ namespace BrariZa.Data
 				BD.ProtectSts = dt.ProtectStatus.Raw;
 				BD.ProtectCnt = dt.ProtectCount;
 				BD.RestartCnt = dt.RestartCount;
+				BD.MosInput = dt.ChgMos ? 1 : 0;
+				BD.MosOutput = dt.DsgMos ? 1 : 0;
 
 				if(dt.TempStatus != null) {
 					TempStatus tst = dt.TempStatus;

@@ -272,7 +272,7 @@ namespace BrariZa.Commun.Channel
 
 		/// <summary>
 		/// One data chunk may yield several messages or none. Any message from a known device
-		/// refreshes ActiveTime and Connected. Only an echo from an unknown device creates it and
+		/// refreshes ActiveTime and Connected, an echo also its SN. Only an echo from an unknown device creates it and
 		/// raises DEV_CON_OK.
 		/// </summary>
 		protected void fireChannelDataReceivedEvent(byte[] data)
@@ -292,6 +292,7 @@ namespace BrariZa.Commun.Channel
 							device = Devices[msg.Identifier];
 							device.ActiveTime = DateTime.Now.Ticks / 10000;
 							device.Connected = true;
+							device.SN = echoData.Sn;
 							if (ActiveDevice == null)
 							{
 								ActiveDevice = device;

@@ -312,8 +312,10 @@ namespace TeView.ViewModel.Framework
             else if (busStatus == CommunBusStatus.CHANNEL_OPEN_FAILED)
             {
                 ShowProgress = false;
+                start_connect = false;
+                this.CanChange = true;
             }
-            else if (busStatus == CommunBusStatus.CHANNEL_DEV_ADDED)
+            else if (busStatus == CommunBusStatus.CHANNEL_DEV_ACTIVE_CHANGED)
             {
                 // The connection only counts as complete once an active device exists.
                 // SystemContext.ActiveChannel must be non-null when an echo arrives.

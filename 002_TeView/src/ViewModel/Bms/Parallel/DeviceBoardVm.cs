@@ -20,11 +20,7 @@ namespace TeView.ViewModel.Bms.Parallel
         /// <summary>
         /// Id 字符串
         /// </summary>
-        public string IdStr
-        {
-            get { return Get<string>(); }
-            set { Set(value); }
-        }
+        public string IdStr { get; set; }
         /// <summary>
         /// 是否选中
         /// </summary>

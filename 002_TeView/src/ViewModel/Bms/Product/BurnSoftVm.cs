@@ -381,6 +381,12 @@ namespace TeView.ViewModel.Bms.Product
                         }
                     }
                 }
+                else if (e.Tag == "0")
+                {
+                    // A lookup that finds nothing drops the previous type's paths.
+                    softTarget = null;
+                    softUrl = null;
+                }
             }
         }
 
