@@ -60,13 +60,18 @@ namespace BrariZa.Tests
                 string[] rows = File.ReadAllLines(files[0]);
                 Assert.StartsWith("DataTime,DevId,Volt(V)", rows[0]);
                 Assert.True(rows.Length >= 10);
-                Assert.True(PackLine.StoredRows - stored >= 9);
+                Assert.True(SpinWait.SpinUntil(() => PackLine.StoredRows - stored > rows.Length - 1, 5000));
 
                 int before = bus.Events.Count;
                 ch.Close();
                 Assert.True(bus.WaitFor(CommunBusStatus.CHANNEL_DEV_LOST, from: before, dev: d => d.Identifier == "00"));
                 Assert.Equal(CommunBusStatus.CHANNEL_CLOSED, bus.Events.Last().Status);
                 Assert.Empty(ch.Devices);
+                // A new connection starts new files; the rows still buffered reach this one.
+                SystemContext.DataCenter.GetStore(DataStoreType.FIlE).Flush();
+                rows = File.ReadAllLines(files[0]);
+                Assert.Equal(PackLine.StoredRows - stored, rows.Length - 1);
+                Assert.Equal(new[] { "9.800", "9.900" }, rows[^1].Split(',')[5..7]);
             }
             finally
             {

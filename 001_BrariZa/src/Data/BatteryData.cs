@@ -121,8 +121,8 @@ namespace BrariZa.Data
 			sb.Append((Current / 1000f).ToString() + ",");
 			float soc = Soc / 100f;
 			sb.Append(soc.ToString() + ",");
-			sb.Append(DsgCap.ToString() + ",");
-			sb.Append(ChgCap.ToString() + ",");
+			sb.Append((DsgCap / 1000f).ToString("f3") + ",");
+			sb.Append((ChgCap / 1000f).ToString("f3") + ",");
 			sb.Append(LoopCnt.ToString() + ",");
 			sb.Append(BalanceSts.ToString() + ",");
 			sb.Append(ProtectSts.ToString() + ",");

@@ -245,6 +245,7 @@ namespace BrariZa.Data
 						if (info.LastNum != 0 && info.LastNum % 5000 == 0)
 						{
                             String ts = "EVBEBEX_BMS_" + BD.BmsId + "_" + DateTime.Now.ToString("yyyyMMddHHmmss");
+							SaveCache(info.StoreFile, info.Cache);
 							info.StoreFile = filePath + "//" + ts + ".txt";
 							info.Cache.Clear();
 							info.HasHeader = false;
@@ -288,8 +289,15 @@ namespace BrariZa.Data
 
 		public void Flush()
 		{
-			// Forgets all per-pack state without writing buffered lines; the next Store for each
+			// Writes the buffered lines and forgets all per-pack state; the next Store for each
 			// pack opens a new file.
+			foreach (CacheInfo info in caches.Values)
+			{
+				if (info.Cache.Count > 0)
+				{
+					SaveCache(info.StoreFile, info.Cache);
+				}
+			}
 			caches.Clear();
 		}
 

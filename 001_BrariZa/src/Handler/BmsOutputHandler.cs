@@ -157,6 +157,10 @@ namespace BrariZa.Handler
                     // differ.
                     if (filePath == null || (CurrentNum != 0 && CurrentNum % 5000 == 0))
                     {
+                        if (filePath != null)
+                        {
+                            SaveCache();
+                        }
                         outFile = DateTime.Now.ToString("yyyyMMddHHmmss")+"_"+cnt.ToString();
                         filePath = SystemConfig.Ins().DataPath + "//Evbebex_Bms_" + outFile + ".txt";
                         cache.Add(record.GetHeaderStr());

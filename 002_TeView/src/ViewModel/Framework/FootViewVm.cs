@@ -85,8 +85,9 @@ namespace TeView.ViewModel.Framework
 
 
         /// <summary>
-        /// Resets the footer to its disconnected look: blank identity and every indicator off. The
-        /// switch flags m_chg_open and m_dsg_open keep their last values.
+        /// Resets the footer to its disconnected look: blank identity and every indicator off but
+        /// the record one, which follows a recording that goes on. The switch flags m_chg_open and
+        /// m_dsg_open keep their last values.
         /// </summary>
         private void Clear()
         {
@@ -96,7 +97,7 @@ namespace TeView.ViewModel.Framework
             DsgMosColor = ColorUtil.OffColor;
             ChgMosColor = ColorUtil.OffColor;
             CloudLockColor = ColorUtil.OffColor;
-            RecDataColor = ColorUtil.OffColor;
+            RecDataColor = m_save_rec ? ColorUtil.OnColor : ColorUtil.OffColor;
             ResetParmColor = ColorUtil.OffColor;
             HelpParmColor = ColorUtil.OffColor;
 

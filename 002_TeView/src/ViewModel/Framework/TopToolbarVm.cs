@@ -40,6 +40,7 @@ namespace TeView.ViewModel.Framework
             else
             {
                 ChgAppModeText = ResourcesHelper.GetResource("app_mode_single");
+                DevListWidth = 90;
             }
 
         }

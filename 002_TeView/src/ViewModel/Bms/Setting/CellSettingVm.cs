@@ -451,7 +451,7 @@ namespace TeView.ViewModel.Bms.Setting
                 {
                     21,22,23,43,120,
                     65,69,
-                    57,58, 59,60,64,70,68,71,
+                    57,58, 59,60,62,64,66,70,68,71,
                     50, 51, 52, 53, 56
                 };
             SettingCodes request = new SettingCodes();
