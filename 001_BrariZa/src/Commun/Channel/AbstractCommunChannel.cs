@@ -272,8 +272,8 @@ namespace BrariZa.Commun.Channel
 
 		/// <summary>
 		/// One data chunk may yield several messages or none. Any message from a known device
-		/// refreshes ActiveTime and Connected, an echo also its SN. Only an echo from an unknown device creates it and
-		/// raises DEV_CON_OK.
+		/// refreshes ActiveTime and Connected, an echo also its SN. Only an echo from an unknown
+		/// device creates it and raises DEV_CON_OK.
 		/// </summary>
 		protected void fireChannelDataReceivedEvent(byte[] data)
 		{
