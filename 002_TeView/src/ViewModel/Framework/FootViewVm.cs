@@ -1,7 +1,10 @@
 using LiveCharts.Wpf;
 using LiveCharts;
+using Microsoft.Win32;
 using NLog;
 using System;
+using System.IO;
+using System.IO.Compression;
 using System.Windows;
 using System.Windows.Input;
 using BrariZa.Commun;
@@ -409,6 +412,23 @@ namespace TeView.ViewModel.Framework
         {
             get => Cmd() ?? RegCmd(() =>
                 {
+                    SaveFileDialog dialog = new SaveFileDialog
+                    {
+                        Title = "Export Log",
+                        Filter = "Zip|*.zip",
+                        FileName = "Log_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".zip",
+                        RestoreDirectory = true
+                    };
+                    if (dialog.ShowDialog() == true)
+                    {
+                        using (ZipArchive zip = new ZipArchive(File.Create(dialog.FileName), ZipArchiveMode.Create))
+                        {
+                            foreach (string file in Directory.GetFiles(SystemConfig.Ins().LogPath))
+                            {
+                                zip.CreateEntryFromFile(file, Path.GetFileName(file));
+                            }
+                        }
+                    }
                 },
                  TimeSpan.FromMilliseconds(300), true,
                                  ex => { logger.Error("-->> " + ex); }

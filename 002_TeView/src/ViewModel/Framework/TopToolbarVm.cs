@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using System.Windows;
 using System.Windows.Input;
 using BrariZa.Commun;
@@ -166,6 +167,8 @@ namespace TeView.ViewModel.Framework
         {
             get => Cmd() ?? RegCmd(tabName =>
                 {
+                    string title = ResourcesHelper.GetResource("app_title");
+                    MessageBox.Show(title + " " + Assembly.GetExecutingAssembly().GetName().Version, title);
                 },
                  TimeSpan.FromMilliseconds(300), true,
                                  ex => { logger.Error(ex.ToString()); }
