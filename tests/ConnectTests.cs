@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using BrariZa.Commun;
 using BrariZa.Commun.Channel;
+using BrariZa.Commun.Handler.Serial;
 using BrariZa.Data;
 using BrariZa.Dev;
 using BrariZa.Ptcl;
@@ -77,6 +79,64 @@ namespace BrariZa.Tests
             {
                 ch.Close();
             }
+        }
+
+        [Fact]
+        public void FileStoreWritesEveryThirdPollWithoutASubscriberUntilStoringIsDisabled()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "store-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            try
+            {
+                DataCenter dc = new DataCenter();
+                dc.AddStore(new FileDataStore(folder));
+                EvbebexMsg bdd = new EvbebexMsg { Identifier = "00", Payload = new BmsData { Volt = 5230, NtcCount = 1, TempStatus = new TempStatus { TempValues = new List<float> { 25f } }, ProtectStatus = new ProtectStatus() } };
+                dc.AddData("COM9", new EvbebexMsg { Identifier = "00", Payload = new EchoData { DeviceId = "A1B2C3D4E5F7" } });
+                dc.AddData("COM9", new EvbebexMsg { Identifier = "00", Payload = new BmsVoltsData { Volt = new List<int> { 3300, 3301 } } });
+                for (int i = 0; i < 30; i++)
+                {
+                    dc.AddData("COM9", bdd);
+                }
+                dc.EnableStore(false);
+                for (int i = 0; i < 30; i++)
+                {
+                    dc.AddData("COM9", bdd);
+                }
+                Assert.Equal(5230, dc.GetLatest("COM9").GetByIdentifier("00").PackVolt);
+                dc.GetStore(DataStoreType.FIlE).Flush();
+
+                string[] rows = File.ReadAllLines(Assert.Single(Directory.GetFiles(folder)));
+                Assert.Equal(11, rows.Length);
+                Assert.StartsWith("DataTime,DevId,Volt(V)", rows[0]);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public void RemovingTheOtherChannelsClosesThemAndKeepsTheGivenOne()
+        {
+            CommunBus bus = new CommunBus(SystemContext.TaskCenter, new DataCenter());
+            CommunChannel Add(string port)
+            {
+                ConnectInfo con = new ConnectInfo { Name = port, Method = port, BuadRate = 9600 };
+                CommunChannel ch = new SerialPortChannel(port + "_9600", new SerialPortHandler(con));
+                bus.AddChanel(ch);
+                return ch;
+            }
+            CommunChannel keep = Add("COMKEEP");
+            Add("COMOTHER");
+            var kept = new BusEvents(bus, "COMKEEP_9600");
+            var other = new BusEvents(bus, "COMOTHER_9600");
+
+            bus.RemoveOtherExcludeChl("COMKEEP_9600");
+
+            Assert.Same(keep, bus.GetChannel("COMKEEP_9600"));
+            Assert.Null(bus.GetChannel("COMOTHER_9600"));
+            Assert.Empty(kept.Events);
+            Assert.Equal(new[] { CommunBusStatus.CHANNEL_CLOSED }, other.Events.Select(e => e.Status));
         }
 
         [Fact]

@@ -147,6 +147,15 @@ namespace BrariZa.Tests
                 Assert.Equal(pack.DevType, dev.DevType);
                 Assert.False(pack.BootLoader);
                 Assert.Single(events);
+
+                // A start that fails leaves the handler idle: what the pack sends next is ignored.
+                var idle = new SoftUpdateHandler();
+                idle.UpdateStageHandler += (s, e) => events.Add(e);
+                idle.BinFile = file;
+                idle.StartUpdate();
+                Assert.Equal(0, events[1].Status);
+                idle.MessageReceived(ch.Id, bus.NextMessage(m => m.Payload is BmsData));
+                Assert.Equal(2, events.Count);
             }
             finally
             {

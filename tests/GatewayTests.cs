@@ -251,6 +251,11 @@ namespace BrariZa.Tests
             Assert.Equal("1", done.Tag);
             Assert.Equal(target, done.Result);
             Assert.Equal(firmware, File.ReadAllBytes(target));
+
+            api.DownloadSoft(SystemConfig.Ins().SoftUrl + "bms_v103.bin", Path.Combine(folder, "fw103.bin"));
+
+            ApiEventArgs failed = Next(results);
+            Assert.Equal((0, "1"), (failed.Status, failed.Tag));
         }
 
         [Fact]

@@ -23,11 +23,13 @@ namespace BrariZa.Tests
         public void EchoDecodesTheDeviceIdentity()
         {
             EchoData echo = Assert.IsType<EchoData>(Receive(0, 0x0B,
-                "0010 00C9 3065 112233445566 00000025 00000001 00000002 00000003 0123456789ABCDEF 000000 5A 00"));
+                "0010 00C9 3065 112233445566 00000025 00000001 00000002 00000003 0123456789ABCDEF 01C502 5A 00"));
             Assert.Equal((16, 201, "2024-3-5"), (echo.DevType, echo.SoftVer, echo.SoftDate));
             Assert.Equal(("112233445566", "0123456789ABCDEF"), (echo.DeviceId, echo.Sn));
             Assert.Equal((0x25, 1, 2, 3), (echo.Cid0, echo.Cid1, echo.Cid2, echo.Cid3));
             Assert.Equal(0x5A, echo.DialCode);
+            // Byte 36 and the top two bits of byte 37 give the protocol, the rest the version.
+            Assert.Equal((7, 0x502), (echo.Ptcl, echo.PtclVer));
         }
 
         [Fact]

@@ -83,7 +83,7 @@ namespace BrariZa.Api
         public void DownloadSoft(string softUrl, string targetFile)
         {
             // The URL is used as given, without signing. Progress goes only to the console;
-            // completion raises Status 1 with the target path as Result.
+            // completion raises Status 1 with the target path as Result, a failure Status 0.
             ApiEventArgs args = new ApiEventArgs();
             Http.Get(softUrl)
                 .DownloadTo(targetFile,
@@ -98,6 +98,13 @@ namespace BrariZa.Api
                      args.Tag = "1";
                      this.ApiResult(this, args);
                  })
+                .OnFail(webexception =>
+                {
+                    args.Message = webexception.Message;
+                    args.Status = 0;
+                    args.Tag = "1";
+                    this.ApiResult(this, args);
+                })
             .Go();
         }
 

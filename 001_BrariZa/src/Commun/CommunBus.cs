@@ -71,13 +71,17 @@ namespace BrariZa.Commun
 
 		public void RemoveOtherExcludeChl(String chl_id)
 		{
-			// Closes every registered channel and empties the map.
+			// Closes every registered channel but chl_id and keeps only that one in the map.
+			CommunChannel kept = GetChannel(chl_id);
 			foreach (String id in channels.Keys) {
-				if (channels[id] != null) {
+				if (id != chl_id && channels[id] != null) {
 					channels[id].Close ();
 				}
 			}
 			channels.Clear ();
+			if (kept != null) {
+				channels.Add(chl_id, kept);
+			}
 		}
 
 		public void ChannelChanged(ChannelStatus status, string channel, BrariZa.Dev.Device dev)

@@ -231,7 +231,7 @@ namespace BrariZa.Data
                         StoreChangedEvent evt = new StoreChangedEvent();
                         evt.TotalCount = info.TotalCount;
                         // Raised for each buffered row, before that row reaches disk.
-                        OnStoreChanged(this, evt);
+                        OnStoreChanged?.Invoke(this, evt);
 
                         // The header counts as a line, so the first write holds the header plus
                         // nine rows.
@@ -321,8 +321,8 @@ namespace BrariZa.Data
 		Boolean enableStore = true;
 
 		/// <summary>
-		/// Each message updates its channel's data, then the whole channel is handed to every store
-		/// in the order they were added.
+		/// Each message updates its channel's data, then, while storing is enabled, the whole channel
+		/// is handed to every store in the order they were added.
 		/// </summary>
 		public void AddData(String channel, EvbebexMsg msg)
 		{
@@ -342,6 +342,10 @@ namespace BrariZa.Data
 			chl.ChannelId = channel;
 			chl.AddMsg(msg);
 
+			if (!enableStore)
+			{
+				return;
+			}
 			foreach(DataStore store in dataStores)
 			{
 				store.Store(chl);

@@ -163,7 +163,10 @@ namespace BrariZa.Handler
                         }
                         outFile = DateTime.Now.ToString("yyyyMMddHHmmss")+"_"+cnt.ToString();
                         filePath = SystemConfig.Ins().DataPath + "//Evbebex_Bms_" + outFile + ".txt";
-                        cache.Add(record.GetHeaderStr());
+                        lock (lockObj)
+                        {
+                            cache.Add(record.GetHeaderStr());
+                        }
                         cnt++;
                     }
                     if (msg != null)
@@ -234,7 +237,10 @@ namespace BrariZa.Handler
                         {
                             SaveCache();
                         }
-                        cache.Add(content.ToString());
+                        lock (lockObj)
+                        {
+                            cache.Add(content.ToString());
+                        }
 
                         CurrentNum++;
                         _lastBdd = BDD;

@@ -53,7 +53,6 @@ namespace BrariZa.Handler
 
 		public void StartUpdate()
 		{
-			_started = true;
 			BinData = HexBinFileUtil.DecryptFile(BinFile);
 			if (BinData == null)
 			{
@@ -70,6 +69,7 @@ namespace BrariZa.Handler
 				return;
 			}
 
+			_started = true;
 			DoUpdate();
 		}
 

@@ -41,10 +41,13 @@ namespace BrariZa.Tsk
         {
             if (started)
             {
-                foreach (String key in tasks.Keys)
+                lock (tasks)
                 {
-                    Task task = tasks[key];
-                    task.Run(Mode);
+                    foreach (String key in tasks.Keys)
+                    {
+                        Task task = tasks[key];
+                        task.Run(Mode);
+                    }
                 }
             }
         }
@@ -80,7 +83,10 @@ namespace BrariZa.Tsk
         /// <param name="task">任务</param>
         public void AddTask(Task task)
         {
-            tasks.Add(task.Name, task);
+            lock (tasks)
+            {
+                tasks.Add(task.Name, task);
+            }
         }
 
         public Task GetTask(String task)

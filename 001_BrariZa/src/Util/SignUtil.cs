@@ -45,7 +45,7 @@ namespace BrariZa.Util
             sb.Clear();
             foreach (String key in parms.Keys)
             {
-                String tmp = key + "=" + parms[key];
+                String tmp = key + "=" + Uri.EscapeDataString(parms[key]);
                 sb.Append(tmp);
                 if (n != size) sb.Append("&");
                 n++;
@@ -86,7 +86,7 @@ namespace BrariZa.Util
             sb.Clear();
             foreach (String key in newParam.Keys)
             {
-                String tmp = key + "=" + newParam[key];
+                String tmp = key + "=" + Uri.EscapeDataString(newParam[key]);
                 sb.Append(tmp);
                 if (n != size)
                     sb.Append("&");

@@ -95,7 +95,7 @@ namespace BrariZa.Commun.Channel
 	                            }
 	                        } else
 							{
-	                            if (Devices.ContainsKey(msg.Identifier))
+	                            if (msg.Identifier != null && Devices.ContainsKey(msg.Identifier))
 	                            {
 	                                Device dev = Devices[msg.Identifier];
 	                                if (dev != null)
@@ -111,10 +111,15 @@ namespace BrariZa.Commun.Channel
 				}
 			}
 
-			// DEV_DIS_CON repeats on every tick for as long as the device stays silent.
-			foreach (string id in Devices.Keys)
+			// DEV_DIS_CON repeats on every tick for as long as the device stays silent. The devices
+			// are copied under the map's lock, as the receive thread adds new ones under it.
+			List<Device> devices;
+			lock (Devices)
 			{
-				Device dev = Devices[id];
+				devices = new List<Device>(Devices.Values);
+			}
+			foreach (Device dev in devices)
+			{
 				// Ticks / 10000 gives milliseconds. With ActiveTime 1,000,000 and now 1,026,000
 				// the gap is 26,000 > 25,000, so the device times out.
 				long currentTime = DateTime.Now.Ticks / 10000;
@@ -178,10 +183,6 @@ namespace BrariZa.Commun.Channel
         /// </summary>
         public void SendMsg(EvbebexMsg msg, int priority)
 		{
-			if (priority != 0 || msgs.Count > 16)
-			{
-				msgs.Clear();
-			}
 			int softVer = 200;
 			if (msg.Identifier != null && Devices.ContainsKey(msg.Identifier))
 			{
@@ -190,6 +191,10 @@ namespace BrariZa.Commun.Channel
 
 			lock (lckObj)
 			{
+				if (priority != 0 || msgs.Count > 16)
+				{
+					msgs.Clear();
+				}
 				// With more than three queued, a message whose encoded bytes match a queued one is
 				// dropped. Each side is encoded with its own device's soft version.
 				if (msgs.Count > 3)
@@ -249,9 +254,15 @@ namespace BrariZa.Commun.Channel
 					ds.Connected = false;
 					fireChannelEvent(ChannelStatus.DEV_DIS_CON, ds);
 				}
-				Devices.Clear();
+				lock (Devices)
+				{
+					Devices.Clear();
+				}
 				SystemContext.TaskCenter.StopTasks(Id);
-				msgs.Clear();
+				lock (lckObj)
+				{
+					msgs.Clear();
+				}
 			}
 			else if (sts == ChannelStatus.DEV_DIS_CON)
 			{
@@ -301,7 +312,10 @@ namespace BrariZa.Commun.Channel
 						else
 						{
 							device = Device.FromEcho(echoData, msg.Identifier, Id);
-							Devices[msg.Identifier] = device;
+							lock (Devices)
+							{
+								Devices[msg.Identifier] = device;
+							}
 							// A new device that is not DevType 1 takes over from an active DevType
 							// 1 device.
 							if (ActiveDevice == null || (ActiveDevice.DevType == 1 && device.DevType != 1))
@@ -377,7 +391,10 @@ namespace BrariZa.Commun.Channel
         /// </summary>
         public void Clear()
         {
-			this.msgs.Clear();
+			lock (lckObj)
+			{
+				this.msgs.Clear();
+			}
         }
     }
 }

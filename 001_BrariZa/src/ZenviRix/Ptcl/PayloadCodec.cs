@@ -79,14 +79,14 @@ namespace ZenviRix.Ptcl
             data.Sn = ByteHexUtil.ByteArrayToHexString(sn);
 
             int ptcl = payload[36] << 2;
-            ptcl |= payload[37] & 0x3;
+            ptcl |= (payload[37] >> 6) & 0x3;
             data.Ptcl = ptcl;
 
             int ptclVer = (payload[37] & 0x3F) << 8;
             ptclVer |= payload[38] & 0xFF;
             data.PtclVer = ptclVer;
 
-            if (payload.Length > 40)
+            if (payload.Length > 39)
             {
                 data.DialCode = payload[39];
             }

@@ -270,11 +270,9 @@ namespace TeView.View.Bms
                     width = width + DeviceGrid.ColumnDefinitions[i].ActualWidth;
                 }
 
-                if (colType == (int)Adjust_To_Col.Left)
+                // The first column has no left neighbour to resize; its rows still follow the drag.
+                if (colType == (int)Adjust_To_Col.Left && adjust_ColNr >= 1)
                 {
-
-                    // The first column has no left neighbour to resize.
-                    if (adjust_ColNr < 1) return;
 
                     //偏移
                     double delete_X1 = width + adjust_Offset_X - mouseX;
@@ -291,12 +289,13 @@ namespace TeView.View.Bms
                     ColumnDefinition colLeft = DeviceGrid.ColumnDefinitions[adjust_ColNr - 1];
 
                     double w1 = colLeft.ActualWidth - delete_X1;
-                    // GridLength rejects negative sizes, so this drag step is dropped.
-                    if (w1 < 0) return;
-
-                    colLeft.Width = new GridLength(w1);
+                    // GridLength rejects negative sizes, so this step leaves the column as it is.
+                    if (w1 >= 0)
+                    {
+                        colLeft.Width = new GridLength(w1);
+                    }
                 }
-                else
+                else if (colType == (int)Adjust_To_Col.Right)
                 {
                     // Guards the index used below.
                     if(adjust_ColNr >= DeviceGrid.ColumnDefinitions.Count) return;
@@ -325,9 +324,10 @@ namespace TeView.View.Bms
                     //计算宽度
                     double w1 = colLeft.ActualWidth - delete_X1;
                     // Negative widths are skipped, as on the left side.
-                    if (w1 < 0) return;
-
-                    colLeft.Width = new GridLength(w1);
+                    if (w1 >= 0)
+                    {
+                        colLeft.Width = new GridLength(w1);
+                    }
 
                 }
 

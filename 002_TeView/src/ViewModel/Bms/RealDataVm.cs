@@ -65,11 +65,11 @@ namespace TeView.ViewModel.Bms
 
         protected override void DataReceived(string channel, EvbebexMsg msg)
         {
-            if (msg == null || msg.Payload == null || SystemContext.ActiveChannel == null)
+            if (msg == null || msg.Payload == null || SystemContext.ActiveChannel == null || SystemContext.ActiveChannel.Id != channel)
                 return;
             var dev = SystemContext.ActiveChannel.ActiveDevice;
-            // With DevType 1, messages from any identifier are accepted. Otherwise the identifier
-            // must match the active device. The channel argument is not checked.
+            // Only the active channel's messages count. With DevType 1, messages from any
+            // identifier are accepted. Otherwise the identifier must match the active device.
             if (dev != null && (dev.DevType == 1 || dev.Identifier == msg.Identifier))
             {
                 // BmsData goes to all four view models, volt data only to the cell chart, and

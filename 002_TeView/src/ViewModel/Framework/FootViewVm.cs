@@ -90,7 +90,7 @@ namespace TeView.ViewModel.Framework
         /// <summary>
         /// Resets the footer to its disconnected look: blank identity and every indicator off but
         /// the record one, which follows a recording that goes on. The switch flags m_chg_open and
-        /// m_dsg_open keep their last values.
+        /// m_dsg_open go off with their indicators.
         /// </summary>
         private void Clear()
         {
@@ -103,6 +103,8 @@ namespace TeView.ViewModel.Framework
             RecDataColor = m_save_rec ? ColorUtil.OnColor : ColorUtil.OffColor;
             ResetParmColor = ColorUtil.OffColor;
             HelpParmColor = ColorUtil.OffColor;
+            m_chg_open = false;
+            m_dsg_open = false;
 
             DisconnectProgress = false;
         }

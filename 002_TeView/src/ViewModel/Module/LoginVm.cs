@@ -40,7 +40,7 @@ namespace TeView.ViewModel.Module
                 this.UserName = "";
             }
             // The handler is shared through SystemContext, so every LoginVm created adds its own
-            // LoginResult subscriber to it.
+            // LoginResult subscriber to it; LoginView removes it when the window closes.
             LoginHandler = SystemContext.LoginHandler;
             LoginHandler.LoginResult += handler_LoginResult;
           
@@ -116,7 +116,7 @@ namespace TeView.ViewModel.Module
         /// <summary>
         /// Status 1 means success; any other status shows the handler's message.
         /// </summary>
-        private void handler_LoginResult(object sender, LoginEventArgs e)
+        internal void handler_LoginResult(object sender, LoginEventArgs e)
         {
             if(e.Status ==1)
             {

@@ -212,6 +212,7 @@ namespace BrariZa.Commun.Handler.Can
                 ConnectEventArgs args = new ConnectEventArgs();
                 if (ctrlCan.CloseCan())
                 {
+                    m_bOpen = false;
                     args.Connected = false;
                     args.ExMsg = "关闭成功";
 
@@ -221,15 +222,15 @@ namespace BrariZa.Commun.Handler.Can
                         timer.Dispose();
                         timer = null;
                     }
+                    foreach (CommunHandlerListener listener in listeners)
+                    {
+                        listener.HandlerChanged(CommunHandlerEvent.DIS_CON);
+                    }
                 }
                 else
                 {
                     args.Connected = true;
                     args.ExMsg = "关闭失败";
-                }
-                foreach (CommunHandlerListener listener in listeners)
-                {
-                    listener.HandlerChanged(CommunHandlerEvent.DIS_CON);
                 }
             }
         }

@@ -359,10 +359,8 @@ namespace BrariZa.Commun.Handler.Can
 
             if (VCI_InitCAN(canDevice.DevType, canDevice.DevID, canDevice.CanID, ref config_temp) == (uint)Constants.STATUS_ERR)
             {
-                if (!ClearBuffer())
-                {
-                    return false;
-                }
+                ClearBuffer();
+                return false;
             }
             return true;
         }
@@ -517,7 +515,7 @@ namespace BrariZa.Commun.Handler.Can
             // this check, and every checked method throws from then on.
             if (Interlocked.Exchange(ref disposed, 1) == 0)
             {
-                if (Interlocked.Exchange(ref disposed, 1) == 0)
+                if (disposing)
                 {
                     //关闭 CAN 设备
                     if (VCI_CloseDevice(canDevice.DevType, canDevice.DevID) == (uint)Constants.STATUS_ERR)

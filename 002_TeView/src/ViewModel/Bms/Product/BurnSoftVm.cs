@@ -309,9 +309,9 @@ namespace TeView.ViewModel.Bms.Product
         #endregion
 
         /// <summary>
-        /// Handles deviceSoftApi results under lockObj. Only Status 1 is acted on: Tag "0" carries
-        /// the latest firmware info and Tag "1" the path of a downloaded file. Other statuses and
-        /// tags are ignored.
+        /// Handles deviceSoftApi results under lockObj. With Status 1, Tag "0" carries the latest
+        /// firmware info and Tag "1" the path of a downloaded file; otherwise a failed lookup drops
+        /// the paths and a failed download shows its message.
         /// </summary>
         private void DeviceSoftApi_ApiResult(object sender, ApiEventArgs e)
         {
@@ -345,17 +345,19 @@ namespace TeView.ViewModel.Bms.Product
                             NewSoftDate = test.ReleaseTime.ToShortDateString();
                             string softurl = test.SoftUrl;
                             string name = test.Name;
-                            // Paths are built only when the entry has no SoftUrl. The download
-                            // address is the configured SoftUrl plus the name, and the target is
-                            // the name inside SoftPath, e.g. "D:\fw" and "a.bin" give
-                            // "D:\fw\a.bin".
-                            if (softurl == null || softurl == "")
+                            // The download address is the entry's own SoftUrl, or else the
+                            // configured SoftUrl plus the name, and the target is the name inside
+                            // SoftPath, e.g. "D:\fw" and "a.bin" give "D:\fw\a.bin". An entry
+                            // without a name drops the paths.
+                            if (name == null || name == "")
                             {
-                                if (name == null || name == "")
-                                {
-                                    ErrorInfo = ResourcesHelper.GetResource("error_update_soft_no_soft");
-                                }
-                                softUrl = SystemConfig.Ins().SoftUrl + test.Name;
+                                ErrorInfo = ResourcesHelper.GetResource("error_update_soft_no_soft");
+                                softTarget = null;
+                                softUrl = null;
+                            }
+                            else
+                            {
+                                softUrl = (softurl == null || softurl == "") ? SystemConfig.Ins().SoftUrl + test.Name : softurl;
                                 softTarget = SystemConfig.Ins().SoftPath + "\\" + name;
                             }
                         }
@@ -386,6 +388,10 @@ namespace TeView.ViewModel.Bms.Product
                     // A lookup that finds nothing drops the previous type's paths.
                     softTarget = null;
                     softUrl = null;
+                }
+                else if (e.Tag == "1")
+                {
+                    ErrorInfo = e.Message;
                 }
             }
         }
@@ -423,7 +429,7 @@ namespace TeView.ViewModel.Bms.Product
             if (ch != null && ch.ActiveDevice != null)
             {
                 // Update mode is entered for the channel before the handler starts. It is left
-                // again only when progress reaches TotalBytes.
+                // again when progress reaches TotalBytes or the handler reports a failure.
                 SystemContext.TaskCenter.StartUpdateMode(SystemContext.ActiveChannel.Id);
                 softUpdateHandler.BinFile = file;
                 softUpdateHandler.StartUpdate();
@@ -435,8 +441,9 @@ namespace TeView.ViewModel.Bms.Product
         }
 
         /// <summary>
-        /// Progress callback. A TotalBytes of zero, or any Status other than 1, only shows and logs
-        /// e.Message. Checking for zero also keeps the percentage from dividing by zero.
+        /// Progress callback. A TotalBytes of zero, or any Status other than 1, is a failure: it shows
+        /// and logs e.Message and leaves update mode. Checking for zero also keeps the percentage
+        /// from dividing by zero.
         /// </summary>
         private void SoftUpdateHandler_UpdateStageHandler(object sender, UpdateProgressEventArgs e)
         {
@@ -480,6 +487,9 @@ namespace TeView.ViewModel.Bms.Product
                     {
                         ErrorInfo = e.Message;
                         logger.Error(">>" + e.Message);
+                        startUpdateCmd = false;
+                        ShowProgress = false;
+                        SystemContext.TaskCenter.StopUpdateMode(SystemContext.ActiveChannel.Id);
                     }
 
                 }
@@ -487,6 +497,9 @@ namespace TeView.ViewModel.Bms.Product
                 {
                     ErrorInfo = e.Message;
                     logger.Error(">>" + e.Message);
+                    startUpdateCmd = false;
+                    ShowProgress = false;
+                    SystemContext.TaskCenter.StopUpdateMode(SystemContext.ActiveChannel.Id);
                 }
 
 

@@ -141,6 +141,7 @@ namespace TeView.ViewModel.Bms.Real
                     {
                         _volt = bVlu;
                         _current = bVluCur;
+                        Status = bdd.RunStatus;
                     }
 
                 }

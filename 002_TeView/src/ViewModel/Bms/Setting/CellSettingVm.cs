@@ -220,10 +220,10 @@ namespace TeView.ViewModel.Bms.Setting
                         #region 标称容量
                         if (setting.Code == 23)
                         {
-                            // The device value is in thousandths and is shown with two decimals,
-                            // so "50000" shows as "50.00" and "1234" shows as "1.23".
+                            // The device value is in thousandths and is shown with three decimals,
+                            // so "50000" shows as "50.000" and "1234" shows as "1.234".
                             var tmpxx = float.Parse(setting.Value)/1000.0f;
-                            this.StdCap = tmpxx.ToString("f2");
+                            this.StdCap = tmpxx.ToString("f3");
                             _lastValues[23] = setting;
                         }
                         #endregion
@@ -250,7 +250,7 @@ namespace TeView.ViewModel.Bms.Setting
                         if (setting.Code == 120)
                         {
                             var tmpxx = float.Parse(setting.Value) / 1000.0f;
-                            this.UseCap = tmpxx.ToString("f2");
+                            this.UseCap = tmpxx.ToString("f3");
                             _lastValues[120] = setting;
                         }
                         #endregion
@@ -515,7 +515,11 @@ namespace TeView.ViewModel.Bms.Setting
                                     {
                                         tmpId = System.Int32.Parse(this.CanExtId, System.Globalization.NumberStyles.HexNumber).ToString();
                                     }
-                                    catch { }
+                                    catch
+                                    {
+                                        // Text that is not hex leaves the stored value, so nothing is sent.
+                                        tmpId = item.Value;
+                                    }
                                 }
                                 if (tmpId != item.Value)
                                 {
@@ -557,10 +561,10 @@ namespace TeView.ViewModel.Bms.Setting
                         case 23:
                             if (this.StdCap != null && this.StdCap != "")
                             {
-                                // Reverses the thousandths scaling. The int cast truncates, so
-                                // "50.00" gives 50000 and "50.0049" gives 50004.
+                                // Reverses the thousandths scaling, rounded, so "50.00" gives 50000
+                                // and "50.0049" gives 50005.
                                 var tmpxx = float.Parse(this.StdCap);
-                                var tmpnxx = (int)(tmpxx * 1000);
+                                var tmpnxx = (int)System.Math.Round(tmpxx * 1000);
                                 if (tmpnxx.ToString() != item.Value)
                                 {
                                     item.Value = tmpnxx.ToString();
@@ -584,7 +588,10 @@ namespace TeView.ViewModel.Bms.Setting
                                         // Text without the prefix is read as hex here too.
                                         tmpId = System.Int32.Parse(this.ModbusAddr, System.Globalization.NumberStyles.HexNumber).ToString();
                                     }
-                                    catch { }
+                                    catch
+                                    {
+                                        tmpId = item.Value;
+                                    }
                                 }
                                 if (tmpId != item.Value)
                                 {
@@ -597,7 +604,7 @@ namespace TeView.ViewModel.Bms.Setting
                             if (this.UseCap != null && this.UseCap != "")
                             {
                                 var tmpxx = float.Parse(this.UseCap);
-                                var tmpnxx = (int)(tmpxx * 1000);
+                                var tmpnxx = (int)System.Math.Round(tmpxx * 1000);
                                 if (tmpnxx.ToString() != item.Value)
                                 {
                                     item.Value = tmpnxx.ToString();

@@ -76,7 +76,11 @@ namespace TeView.ViewModel.Bms.Setting
         /// </summary>
         private int saveSetting = 0;
         private double current = 0;
-        int last_ad_sel = 0;
+        /// <summary>
+        /// -1 until a mode is first chosen, so the first choice of either mode reads its
+        /// coefficients.
+        /// </summary>
+        int last_ad_sel = -1;
         public CurrentAdjustVm() {
             RealCurrent = "";
             MeasureCurrent = "";
@@ -208,11 +212,11 @@ namespace TeView.ViewModel.Bms.Setting
             if (!double.IsNaN(a) && !double.IsNaN(b))
             {
                 ErrorInfo = "";
-                // b uses a after it has been scaled by a0. Example: pairs (m=1, r=2) and (2, 4)
-                // fit to a=2, b=0. With a0=1 and b0=0.5 this gives a=2 and b=1, written as 200000
-                // and 100000.
-                a = a * ad_a0;
+                // b uses a before it is scaled by a0. Example: pairs (m=1, r=2) and (2, 4) fit to
+                // a=2, b=0. With a0=2 and b0=0.5 this gives a=4 and b=1, written as 400000 and
+                // 100000.
                 b = a * ad_b0 + b;
+                a = a * ad_a0;
                 // The cast truncates toward zero, e.g. 1.234567 becomes 123456.
                 ai = (int)(a * 100000.0);
                 bi = (int)(b * 100000.0);
@@ -257,9 +261,9 @@ namespace TeView.ViewModel.Bms.Setting
         public ICommand WriteToBmsCmd => Cmd()?? RegCmd(() =>
         {
             ErrorInfo = null;
-            // Nothing is written while either scaled coefficient is zero, which is the state left
-            // by fewer than two samples or by a reset.
-            if (ai == 0 || bi == 0)
+            // Nothing is written while the scaled gain is zero, which is the state left by fewer
+            // than two samples or by a reset. A zero offset is a valid fit.
+            if (ai == 0)
             {
                 return;
             }
@@ -332,7 +336,7 @@ namespace TeView.ViewModel.Bms.Setting
                 return;
             }
             // Pairs with opposite signs are rejected, but a zero on either side passes.
-            // Non-numeric text throws here and only reaches the console handler.
+            // Non-numeric text throws here, and the handler asks for the currents again.
             if ((double.Parse(MeasureCurrent) * double.Parse(RealCurrent))<0)
             {
                 ErrorInfo = ResourcesHelper.GetResource("error_current_input_is_neg");
@@ -372,7 +376,11 @@ namespace TeView.ViewModel.Bms.Setting
             // Shown even when CalAB returned early. In that case Ad_A/Ad_B still hold the previous
             // or stored values.
             ParmAB = "a: "+Ad_A+ " , b: "+Ad_B;
-        }, window: TimeSpan.FromMilliseconds(300), onException: (ex) => Console.WriteLine("-->> " + ex));
+        }, window: TimeSpan.FromMilliseconds(300), onException: (ex) =>
+        {
+            Console.WriteLine("-->> " + ex);
+            ErrorInfo = ResourcesHelper.GetResource("error_current_input_null");
+        });
         internal void CmdRespone(Response cmdResp)
         {
             //写入电流系数回应

@@ -96,6 +96,7 @@ namespace TeView.ViewModel.Bms.Setting
         public ICommand SaveSetting => Cmd() ?? RegCmd(() =>
         {
             LogInfo = "";
+            _chg.Clear();
             // A field that is null or empty is skipped, so a blank box never writes. Values are
             // compared as text, so "25" against "25.0" counts as a change.
             foreach (var se in _lastValues.Values)
