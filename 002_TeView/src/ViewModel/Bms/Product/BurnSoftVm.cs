@@ -487,7 +487,6 @@ namespace TeView.ViewModel.Bms.Product
                     {
                         ErrorInfo = e.Message;
                         logger.Error(">>" + e.Message);
-                        startUpdateCmd = false;
                         ShowProgress = false;
                         SystemContext.TaskCenter.StopUpdateMode(SystemContext.ActiveChannel.Id);
                     }
@@ -497,7 +496,6 @@ namespace TeView.ViewModel.Bms.Product
                 {
                     ErrorInfo = e.Message;
                     logger.Error(">>" + e.Message);
-                    startUpdateCmd = false;
                     ShowProgress = false;
                     SystemContext.TaskCenter.StopUpdateMode(SystemContext.ActiveChannel.Id);
                 }
