@@ -121,9 +121,9 @@ namespace BrariZa.Tests
             CommunBus bus = new CommunBus(SystemContext.TaskCenter, new DataCenter());
             CommunChannel Add(string port)
             {
-                ConnectInfo con = new ConnectInfo { Name = port, Method = port, BuadRate = 9600 };
+                ConnectInfo con = new ConnectInfo { Name = port, Method = port, BaudRate = 9600 };
                 CommunChannel ch = new SerialPortChannel(port + "_9600", new SerialPortHandler(con));
-                bus.AddChanel(ch);
+                bus.AddChannel(ch);
                 return ch;
             }
             CommunChannel keep = Add("COMKEEP");

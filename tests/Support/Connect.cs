@@ -22,9 +22,9 @@ namespace BrariZa.Tests.Support
                 ConnectInfo con = new ConnectInfo();
                 con.Name = port;
                 con.Method = port;
-                con.BuadRate = Int32.Parse(baudRate);
+                con.BaudRate = Int32.Parse(baudRate);
                 ch = new SerialPortChannel(key, new SerialPortHandler(con));
-                SystemContext.CommunBus.AddChanel(ch);
+                SystemContext.CommunBus.AddChannel(ch);
             }
             return ch;
         }
@@ -37,12 +37,12 @@ namespace BrariZa.Tests.Support
             {
                 ConnectInfo con = new ConnectInfo();
                 con.Method = "UsbCan";
-                con.BuadRate = 500000;
+                con.BaudRate = 500000;
                 con.CanDevType = 4;
                 con.CanDevId = 0;
                 con.CanId = 0;
                 ch = new CanbusChannel(key, new CanBusHandler(con));
-                SystemContext.CommunBus.AddChanel(ch);
+                SystemContext.CommunBus.AddChannel(ch);
             }
             return ch;
         }

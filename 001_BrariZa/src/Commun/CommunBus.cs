@@ -29,7 +29,7 @@ namespace BrariZa.Commun
 
 		private Dictionary<String, CommunChannel> channels = new Dictionary<string, CommunChannel>();
 
-		public void AddChanel(CommunChannel chl)
+		public void AddChannel(CommunChannel chl)
 		{
 			if(chl != null)
 			{

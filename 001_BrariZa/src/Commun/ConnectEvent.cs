@@ -30,7 +30,7 @@ namespace BrariZa.Commun
 
 		public String Method { get; set; }
 
-		public int BuadRate { get; set; }
+		public int BaudRate { get; set; }
 
 		public int CanDevType { get; set; }
 
@@ -45,8 +45,8 @@ namespace BrariZa.Commun
 
 		public String MethodName { get; set; }
 
-		public int BuadRate { get; set; }
+		public int BaudRate { get; set; }
 
-		public String BuadRateName { get; set; }
+		public String BaudRateName { get; set; }
 	}
 }

@@ -86,11 +86,11 @@ namespace BrariZa.Data
 									.Body("application/json", json)
 									.OnSuccess((result) => {
 
-										Newtonsoft.Json.Linq.JObject reponse = Newtonsoft.Json.Linq.JObject.Parse(result);
-										if(reponse != null)
+										Newtonsoft.Json.Linq.JObject response = Newtonsoft.Json.Linq.JObject.Parse(result);
+										if(response != null)
 										{
 
-											Model.ResponseResult respResult = reponse.ToObject<Model.ResponseResult>();
+											Model.ResponseResult respResult = response.ToObject<Model.ResponseResult>();
 											if(respResult.Status == "OK")
 											{
 											}

@@ -4,10 +4,10 @@ namespace BrariZa.Model
     {
         public ValueModel() { }
 
-        public ValueModel(string name, string lable, string value)
+        public ValueModel(string name, string label, string value)
         {
             Name = name;
-            Label = lable;
+            Label = label;
             Value = value;
         }
         public string Name { get; set; }

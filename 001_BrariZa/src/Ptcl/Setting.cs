@@ -15,7 +15,7 @@ namespace BrariZa.Ptcl
         public string Value { get; set; }
         public int MaxValue { get;set;}
         public int MinValue { get; set; }
-        #region costruction
+        #region construction
         /// <summary>
         /// Code -1 marks an unset setting. ToBytes returns no bytes for it, and Settings.Add
         /// ignores it.

@@ -12,7 +12,7 @@ namespace BrariZa.Ptcl
         /// </summary>
         public static int HIGH = 1;
         public static int LOW = 0;
-        public static int INAVLID = -1;
+        public static int INVALID = -1;
 
         /// <summary>
         /// temperature list

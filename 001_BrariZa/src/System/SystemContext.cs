@@ -86,11 +86,11 @@ namespace BrariZa.System
                     //进行初始化
                     DataStore fileStore = new FileDataStore(SystemConfig.Ins().DataPath);
                     string dataUrl = SystemConfig.Ins().GwUrl + "/data/bdd/upload";
-                    DataStore httpStroe = new HttpDataStore(dataUrl);
+                    DataStore httpStore = new HttpDataStore(dataUrl);
 
                     dataCenter = new DataCenter();
                     dataCenter.AddStore(fileStore);
-                    dataCenter.AddStore(httpStroe);
+                    dataCenter.AddStore(httpStore);
                 }
                 return dataCenter;
             }

@@ -5,7 +5,7 @@ namespace BrariZa.Util
 {
     public class HexBinFileUtil
     {
-        public static int EncryFile(string inPath, string outPath)
+        public static int EncryptFile(string inPath, string outPath)
         {
             return 0;
         }

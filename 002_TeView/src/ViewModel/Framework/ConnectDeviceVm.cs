@@ -141,7 +141,7 @@ namespace TeView.ViewModel.Framework
                             {
                                 ch = this.CreateChannel(chanel, CurrentMethod, CurrentBaudRate);
                                 
-                                BrariZa.System.SystemContext.CommunBus.AddChanel(ch);
+                                BrariZa.System.SystemContext.CommunBus.AddChannel(ch);
                             }
 
                             // Connected: close and reset. Not connected and no attempt pending:
@@ -223,7 +223,7 @@ namespace TeView.ViewModel.Framework
 
                 ConnectInfo con = new ConnectInfo();
                 con.Method = method;
-                con.BuadRate = rate;
+                con.BaudRate = rate;
 
                 con.CanDevType = 4;
                 con.CanDevId =  0;
@@ -243,7 +243,7 @@ namespace TeView.ViewModel.Framework
                 // Only the serial connect info gets a Name, the port name.
                 con.Name = method;
                 con.Method = method;
-                con.BuadRate = rate1;
+                con.BaudRate = rate1;
 
                 SerialPortHandler handler = new SerialPortHandler(con);
 

@@ -35,11 +35,11 @@ namespace BrariZa.Commun.Handler.Can
             this.info = connectInfo;
         }
 
-        private void Connect(uint devType, UInt32 devId, UInt32 canId, UInt32 boudRate)
+        private void Connect(uint devType, UInt32 devId, UInt32 canId, UInt32 baudRate)
         {
             // Every connect builds a new device description and driver wrapper, so a changed
             // ConnectInfo takes effect on the next Connect.
-            canDevice = new CanDevice(devType, devId, boudRate, 2000, canId);
+            canDevice = new CanDevice(devType, devId, baudRate, 2000, canId);
             ctrlCan = new ControlCan(canDevice);
             if (m_bOpen)
             {
@@ -71,19 +71,19 @@ namespace BrariZa.Commun.Handler.Can
                     CanConfig.Timing1 = 0x1C;
                     // Timing0 and Timing1 are chosen per rate. Any other rate keeps Timing0 at 0
                     // and Timing1 at 0x1C, the same pair used for 500000.
-                    if (boudRate == 125000)
+                    if (baudRate == 125000)
                     {
                         CanConfig.Timing0 = 0x03;
                     }
-                    else if (boudRate == 250000)
+                    else if (baudRate == 250000)
                     {
                         CanConfig.Timing0 = 0x01;
                     }
-                    else if (boudRate == 500000)
+                    else if (baudRate == 500000)
                     {
                         CanConfig.Timing0 = 0x0;
                     }
-                    else if (boudRate == 1000000)
+                    else if (baudRate == 1000000)
                     {
                         CanConfig.Timing0 = 0x0;
                         CanConfig.Timing1 = 0x14;
@@ -183,7 +183,7 @@ namespace BrariZa.Commun.Handler.Can
             {
                 // Reconnects with the stored device values, including a channel that StartCan may
                 // have changed.
-                Connect(canDevice.DevType, canDevice.DevID, canDevice.CanID, canDevice.BoudRate);
+                Connect(canDevice.DevType, canDevice.DevID, canDevice.CanID, canDevice.BaudRate);
 
             }
         }
@@ -201,7 +201,7 @@ namespace BrariZa.Commun.Handler.Can
         public void Connect()
         {
 
-            Connect((uint)info.CanDevType, (uint)info.CanDevId, (uint)info.CanId, (uint)info.BuadRate);
+            Connect((uint)info.CanDevType, (uint)info.CanDevId, (uint)info.CanId, (uint)info.BaudRate);
 
         }
 

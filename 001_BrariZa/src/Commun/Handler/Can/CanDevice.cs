@@ -8,11 +8,11 @@ namespace BrariZa.Commun.Handler.Can
     /// </summary>
     public class CanDevice
     {
-        public CanDevice(uint devType, UInt32 devId, UInt32 boudRate, int sendTimeout, UInt32 canId)
+        public CanDevice(uint devType, UInt32 devId, UInt32 baudRate, int sendTimeout, UInt32 canId)
         {
             DevType = devType;
             DevID = devId;
-            BoudRate = boudRate;
+            BaudRate = baudRate;
             SendTimeout = sendTimeout;
             CanID = canId;
         }
@@ -20,7 +20,7 @@ namespace BrariZa.Commun.Handler.Can
         public uint DevType { get; }
         public UInt32 DevID { get; }
         public UInt32 CanID { get; set; }
-        public UInt32 BoudRate { get; }
+        public UInt32 BaudRate { get; }
         public int SendTimeout { get; }
     }
 

@@ -141,7 +141,7 @@ namespace BrariZa.Commun.Handler.Can
                 canDevice.CanID = canId;
             }
             // A failed baud-rate setting is only logged, and the start still goes ahead.
-            if (!SetBaudRate(canDevice.BoudRate))
+            if (!SetBaudRate(canDevice.BaudRate))
             {
                 logger.Error("[ERROR]-[ControlCan] 波特率设置失败");
             }
@@ -180,42 +180,42 @@ namespace BrariZa.Commun.Handler.Can
             // Reference type 0x10 with an 11-byte block. Only the four listed rates fill bytes 5,
             // 9 and 10. Any other rate leaves them 0 and the block is still sent.
             UInt32 REF_TYPE = 0x10;
-            byte[] bauRateByte = new byte[11];
+            byte[] baudRateBytes = new byte[11];
             for (int i = 0; i < 4; i++)
             {
-                bauRateByte[i] = 0;
+                baudRateBytes[i] = 0;
             }
-            bauRateByte[4] = 1;
+            baudRateBytes[4] = 1;
             switch (baudRate)
             {
                 case 1000000:
-                    bauRateByte[5] = 1;
-                    bauRateByte[9] = 4;
-                    bauRateByte[10] = 4;
+                    baudRateBytes[5] = 1;
+                    baudRateBytes[9] = 4;
+                    baudRateBytes[10] = 4;
                     break;
                 case 500000:
-                    bauRateByte[5] = 2;
-                    bauRateByte[9] = 4;
-                    bauRateByte[10] = 4;
+                    baudRateBytes[5] = 2;
+                    baudRateBytes[9] = 4;
+                    baudRateBytes[10] = 4;
                     break;
                 case 250000:
-                    bauRateByte[5] = 4;
-                    bauRateByte[9] = 4;
-                    bauRateByte[10] = 4;
+                    baudRateBytes[5] = 4;
+                    baudRateBytes[9] = 4;
+                    baudRateBytes[10] = 4;
                     break;
                 case 125000:
-                    bauRateByte[5] = 8;
-                    bauRateByte[9] = 4;
-                    bauRateByte[10] = 4;
+                    baudRateBytes[5] = 8;
+                    baudRateBytes[9] = 4;
+                    baudRateBytes[10] = 4;
                     break;
             }
-            bauRateByte[6] = 0;
-            bauRateByte[7] = 1;
-            bauRateByte[8] = 7;
+            baudRateBytes[6] = 0;
+            baudRateBytes[7] = 1;
+            baudRateBytes[8] = 7;
 
             // The unmanaged block is freed in the finally below, even when the driver call throws.
-            IntPtr ptr = Marshal.AllocHGlobal(bauRateByte.Length);
-            Marshal.Copy(bauRateByte, 0, ptr, bauRateByte.Length);
+            IntPtr ptr = Marshal.AllocHGlobal(baudRateBytes.Length);
+            Marshal.Copy(baudRateBytes, 0, ptr, baudRateBytes.Length);
 
             try
             {

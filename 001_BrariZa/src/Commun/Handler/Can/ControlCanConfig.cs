@@ -39,11 +39,11 @@ namespace BrariZa.Commun.Handler.Can
     [Serializable]
     public class CardType
     {
-        public String TyPeName { get; set; }
+        public String TypeName { get; set; }
         public uint TypeId { get; set; }
     }
     [Serializable]
-    public class BoudRoute
+    public class BaudRate
     {
         public String RateName { get; set; }
         public uint RateValue { get; set; }

@@ -119,7 +119,7 @@ namespace BrariZa.Commun.Handler.Serial
             }
             serialPort = new SerialPort();
             serialPort.PortName = info.Method;
-            serialPort.BaudRate = info.BuadRate;
+            serialPort.BaudRate = info.BaudRate;
             serialPort.DataBits = 8;
             serialPort.StopBits = StopBits.One;
             serialPort.Parity = Parity.None;
