@@ -77,8 +77,6 @@ namespace BrariZa.Commun.Channel
 						send_cnt++;
 						handler.Send(msg.Identifier, bytes);
 
-						var sx = BitConverter.ToString(bytes, 0, bytes.Length).Replace("-", string.Empty).ToUpper();
-
 						// For Type1 0 with Type2 1 or 5, the device is marked disconnected as soon
 						// as the bytes go out, without waiting for a reply. In AppMode 0 the
 						// target is the active device of SystemContext.ActiveChannel; otherwise it
@@ -87,11 +85,11 @@ namespace BrariZa.Commun.Channel
 						{
 	                        if(SystemConfig.Ins().AppMode == 0)
 							{
-	                            Device ActiveDevice = SystemContext.ActiveChannel.ActiveDevice;
-	                            if (ActiveDevice != null)
+	                            Device activeDevice = SystemContext.ActiveChannel.ActiveDevice;
+	                            if (activeDevice != null)
 	                            {
-	                                ActiveDevice.Connected = false;
-	                                fireChannelEvent(ChannelStatus.DEV_DIS_CON, ActiveDevice);
+	                                activeDevice.Connected = false;
+	                                fireChannelEvent(ChannelStatus.DEV_DIS_CON, activeDevice);
 	                            }
 	                        } else
 							{
@@ -199,16 +197,16 @@ namespace BrariZa.Commun.Channel
 				// dropped. Each side is encoded with its own device's soft version.
 				if (msgs.Count > 3)
 				{
-					foreach (EvbebexMsg yx in msgs)
+					foreach (EvbebexMsg queued in msgs)
 					{
-						int vv = 200;
-						if (yx.Identifier != null && Devices.ContainsKey(yx.Identifier))
+						int queuedSoftVer = 200;
+						if (queued.Identifier != null && Devices.ContainsKey(queued.Identifier))
 						{
-							vv = Devices[yx.Identifier].SoftVer;
+							queuedSoftVer = Devices[queued.Identifier].SoftVer;
 						}
-						var sx = BitConverter.ToString(yx.ToBytes(vv), 0).ToUpper();
-						var sy = BitConverter.ToString(msg.ToBytes(softVer), 0).ToUpper();
-						if (sx == sy)
+						var queuedHex = BitConverter.ToString(queued.ToBytes(queuedSoftVer), 0).ToUpper();
+						var msgHex = BitConverter.ToString(msg.ToBytes(softVer), 0).ToUpper();
+						if (queuedHex == msgHex)
 						{
 							return;
 						}
@@ -250,9 +248,9 @@ namespace BrariZa.Commun.Channel
 				// are dropped.
 				foreach (String s in Devices.Keys)
 				{
-					Device ds = Devices[s];
-					ds.Connected = false;
-					fireChannelEvent(ChannelStatus.DEV_DIS_CON, ds);
+					Device device = Devices[s];
+					device.Connected = false;
+					fireChannelEvent(ChannelStatus.DEV_DIS_CON, device);
 				}
 				lock (Devices)
 				{
