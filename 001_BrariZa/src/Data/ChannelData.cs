@@ -42,34 +42,34 @@ namespace BrariZa.Data
 		/// </summary>
 		public void AddMsg(EvbebexMsg msg)
 		{
-			BatteryData BD = null;
+			BatteryData battery = null;
 			if (!bdd.ContainsKey(msg.Identifier))
 			{
-				BD = new BatteryData();
-				bdd.Add(msg.Identifier, BD);
+				battery = new BatteryData();
+				bdd.Add(msg.Identifier, battery);
 			}
 
-			BD = bdd[msg.Identifier];
+			battery = bdd[msg.Identifier];
 
 			if (msg.Payload is EchoData)
 			{
 				EchoData dt = (EchoData)msg.Payload;
-				BD.BmsId = dt.DeviceId;
+				battery.BmsId = dt.DeviceId;
 			}
 
 			if (msg.Payload is BmsData)
 			{
 				BmsData dt = (BmsData)msg.Payload;
-				BD.PackVolt = dt.Volt;
-				BD.Current = dt.Electric;
-				BD.Soc = dt.Soc;
-				BD.LoopCnt = dt.LoopCount;
-				BD.BalanceSts = dt.BalanceRaw;
-				BD.ProtectSts = dt.ProtectStatus.Raw;
-				BD.ProtectCnt = dt.ProtectCount;
-				BD.RestartCnt = dt.RestartCount;
-				BD.MosInput = dt.ChgMos ? 1 : 0;
-				BD.MosOutput = dt.DsgMos ? 1 : 0;
+				battery.PackVolt = dt.Volt;
+				battery.Current = dt.Electric;
+				battery.Soc = dt.Soc;
+				battery.LoopCnt = dt.LoopCount;
+				battery.BalanceSts = dt.BalanceRaw;
+				battery.ProtectSts = dt.ProtectStatus.Raw;
+				battery.ProtectCnt = dt.ProtectCount;
+				battery.RestartCnt = dt.RestartCount;
+				battery.MosInput = dt.ChgMos ? 1 : 0;
+				battery.MosOutput = dt.DsgMos ? 1 : 0;
 
 				if(dt.TempStatus != null) {
 					TempStatus tst = dt.TempStatus;
@@ -87,7 +87,7 @@ namespace BrariZa.Data
 								temp += ",";
 							}
 						}
-						BD.Temp = temp;
+						battery.Temp = temp;
 					}
 				}
 			}
@@ -105,7 +105,7 @@ namespace BrariZa.Data
 						volts += ",";
 					}
 				}
-				BD.Volts = volts;
+				battery.Volts = volts;
 			}
 
 			if(msg.Payload is Settings)
@@ -117,19 +117,17 @@ namespace BrariZa.Data
 				{
                     // Settings 25 and 27 are parsed as integers; int.Parse throws on a non-integer
                     // value.
-                    int val = int.Parse(dsgCap.Value);
-                    BD.DsgCap = val;
+                    battery.DsgCap = int.Parse(dsgCap.Value);
 				}
 				Setting chgCap = set.Get(27);
 				if(chgCap != null)
 				{
-                    int val = int.Parse(chgCap.Value);
-                    BD.ChgCap = val;
+                    battery.ChgCap = int.Parse(chgCap.Value);
 				}
 			}
 
 			// Refreshed for every message, including payload types that changed nothing.
-			BD.DataTime = DateTime.Now.ToString("yyyyMMddHHmmss");
+			battery.DataTime = DateTime.Now.ToString("yyyyMMddHHmmss");
 		}
 	}
 }

@@ -33,52 +33,50 @@ namespace BrariZa.Data
 			}
 			if (data != null)
 			{
-				Dictionary<String, BatteryData> ValueBd = data.GetAll();
-				foreach (String key in ValueBd.Keys)
+				Dictionary<String, BatteryData> batteries = data.GetAll();
+				foreach (String key in batteries.Keys)
 				{
-					BatteryData BD = ValueBd[key];
+					BatteryData battery = batteries[key];
 					// Falls back to the identifier key. This writes into the shared BatteryData,
 					// so every store sees it.
-					if(BD.BmsId == null)
+					if(battery.BmsId == null)
 					{
-						BD.BmsId = key;
+						battery.BmsId = key;
 					}
                   
-                    if (BD.IsCompleted())
+                    if (battery.IsCompleted())
 					{
 						// Ticks / 10000 gives milliseconds.
 						long now = DateTime.Now.Ticks / 10000;
 
 						// The first sighting only records the time, so the first post comes on a
 						// later call more than 5000 ms on.
-						if(BD.BmsId != null && !caches.ContainsKey(BD.BmsId))
+						if(battery.BmsId != null && !caches.ContainsKey(battery.BmsId))
 						{
-							caches.Add(BD.BmsId, now);
+							caches.Add(battery.BmsId, now);
 						}
 
-                        if (now - caches[BD.BmsId] > 5000)
+                        if (now - caches[battery.BmsId] > 5000)
 						{
-							caches[BD.BmsId] = now;
+							caches[battery.BmsId] = now;
 							try
 							{
 								Dictionary<String, String> reqParam = new Dictionary<string, string>();
 								// Every field is flattened to a string and signed into the query
 								// string. The same object is also sent as the JSON body.
-								Newtonsoft.Json.Linq.JObject res = Newtonsoft.Json.Linq.JObject.FromObject(BD);
+								Newtonsoft.Json.Linq.JObject res = Newtonsoft.Json.Linq.JObject.FromObject(battery);
 								if (res != null)
 								{
 									foreach (KeyValuePair<String, Newtonsoft.Json.Linq.JToken> tk in res)
 									{
-										String key2 = tk.Key;
-										String value = tk.Value.ToString();
-										reqParam[key2] = value;
+										reqParam[tk.Key] = tk.Value.ToString();
 									}
 								}
 
 								String arg = Util.SignUtil.BuildPostJson(reqParam, System.SystemConfig.Ins().UserInfo.Sign);
 
 								String url = httpUrl + "?" + arg;
-								String json = Newtonsoft.Json.JsonConvert.SerializeObject(BD);
+								String json = Newtonsoft.Json.JsonConvert.SerializeObject(battery);
 
 								// The request completes asynchronously. The catch below covers
 								// only exceptions thrown while building or starting it.
@@ -185,27 +183,27 @@ namespace BrariZa.Data
 		{
             if (data != null)
 			{
-				Dictionary<String, BatteryData> ValueBd = data.GetAll();
-				foreach (String key in ValueBd.Keys)
+				Dictionary<String, BatteryData> batteries = data.GetAll();
+				foreach (String key in batteries.Keys)
 				{
-					BatteryData BD = ValueBd[key];
-					if(BD.BmsId == null)
+					BatteryData battery = batteries[key];
+					if(battery.BmsId == null)
 					{
-						BD.BmsId = key;
+						battery.BmsId = key;
 					}
 
 					// An unseen pack gets a new file named from its id and the current second.
 					CacheInfo info = new CacheInfo();
-					if (caches.ContainsKey(BD.BmsId))
+					if (caches.ContainsKey(battery.BmsId))
 					{
-						info = caches[BD.BmsId];
+						info = caches[battery.BmsId];
 					}
 					else
 					{
-                        String ts = "EVBEBEX_BMS_" + BD.BmsId + "_" + DateTime.Now.ToString("yyyyMMddHHmmss");
+                        String ts = "EVBEBEX_BMS_" + battery.BmsId + "_" + DateTime.Now.ToString("yyyyMMddHHmmss");
                         info.StoreFile = filePath + "//" + ts + ".txt";
                         info.LastNum = 0;
-                        caches.Add(BD.BmsId, info);
+                        caches.Add(battery.BmsId, info);
 					}
 
 					// A row is written only on every third Store call for a pack. While no header
@@ -214,7 +212,7 @@ namespace BrariZa.Data
 					info.WaitCnt++;
 					if (!info.HasHeader)
 					{
-						String header = BD.GetHeader();
+						String header = battery.GetHeader();
 						if (header != null)
 						{
 							info.Cache.Add(header);
@@ -224,7 +222,7 @@ namespace BrariZa.Data
 
 					if(info.WaitCnt >= 3 && info.HasHeader)
 					{
-						info.Cache.Add(BD.ToString());
+						info.Cache.Add(battery.ToString());
 
 						info.LastNum++;
 						info.TotalCount++;
@@ -244,7 +242,7 @@ namespace BrariZa.Data
 						// header. TotalCount keeps counting across files.
 						if (info.LastNum != 0 && info.LastNum % 5000 == 0)
 						{
-                            String ts = "EVBEBEX_BMS_" + BD.BmsId + "_" + DateTime.Now.ToString("yyyyMMddHHmmss");
+                            String ts = "EVBEBEX_BMS_" + battery.BmsId + "_" + DateTime.Now.ToString("yyyyMMddHHmmss");
 							SaveCache(info.StoreFile, info.Cache);
 							info.StoreFile = filePath + "//" + ts + ".txt";
 							info.Cache.Clear();
@@ -270,10 +268,10 @@ namespace BrariZa.Data
 			{
 				try
 				{
-					using (FileStream sw_0 = new FileStream(storeFile,FileMode.Append,FileAccess.Write))
+					using (FileStream fs = new FileStream(storeFile,FileMode.Append,FileAccess.Write))
 					{
-						sw_0.Position = sw_0.Length;
-						StreamWriter sw = new StreamWriter(sw_0);
+						fs.Position = fs.Length;
+						StreamWriter sw = new StreamWriter(fs);
 						foreach (String c in cache)
 						{
 							sw.WriteLine(c);
@@ -331,8 +329,6 @@ namespace BrariZa.Data
 				
 				return; 
 			}
-			String key = channel + msg.Identifier;
-
 			if(!chl_data.ContainsKey(channel))
 			{
 				chl_data[channel] = new ChannelData();
