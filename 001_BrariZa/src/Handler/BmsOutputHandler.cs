@@ -21,9 +21,9 @@ namespace BrariZa.Handler
     /// <summary>
     /// One CSV row. It always has 5 temperature and 25 voltage columns, and unfilled ones show "-".
     /// </summary>
-    public class DataRecord2
+    public class DataRecord
     {
-        public DataRecord2()
+        public DataRecord()
         {
             Temp = new string[] { "-", "-", "-", "-", "-" };
             Volts = new string[] { "-", "-", "-", "-", "-", "-", "-", "-", "-", "-", "-", "-", "-", "-", "-", "-", "-", "-", "-", "-", "-", "-", "-", "-", "-" };
@@ -108,16 +108,13 @@ namespace BrariZa.Handler
                 if (msg != null) { 
                     if (msg.Payload is BmsData)
                     {
-                        BmsData bdd = (BmsData)msg.Payload;
-                        BDD = bdd;
+                        BDD = (BmsData)msg.Payload;
                     }
                     if (msg.Payload is BmsVoltsData) {
-                        BmsVoltsData bidd = (BmsVoltsData)msg.Payload;
-                        BIDD = bidd;
+                        BIDD = (BmsVoltsData)msg.Payload;
                     }
                     if (msg.Payload is Settings) {
-                        Settings bs = (Settings)msg.Payload;
-                        Settings = bs;
+                        Settings = (Settings)msg.Payload;
                     }
                 }
             }
@@ -134,7 +131,7 @@ namespace BrariZa.Handler
         public void Start(double gap) {
             timer = new global::System.Timers.Timer();
             timer.Enabled = true;
-            timer.Interval = gap * (double)1000;
+            timer.Interval = gap * 1000;
             timer.Start();
             Started = true;
             timer.Elapsed += new ElapsedEventHandler((sender, args) => {
@@ -151,7 +148,7 @@ namespace BrariZa.Handler
                         }
                     }
                     StringBuilder content = new StringBuilder();
-                    DataRecord2 record = new DataRecord2();
+                    DataRecord record = new DataRecord();
                     // Starts a new file on the first row and after every 5000 rows. The name is a
                     // timestamp plus a running counter, so two files made in the same second still
                     // differ.
@@ -176,11 +173,11 @@ namespace BrariZa.Handler
                         record.BmsId = msg.Identifier;
                         // Volt and SOC are in hundredths: Volt 5312 is written as "53.12". Current
                         // is in mA.
-                        val = (float)BDD.Volt / (float)100; ;
+                        val = BDD.Volt / 100f;
                         record.PackVolt = val.ToString("F2");
-                        val = (float)BDD.Electric / (float)1000;
+                        val = BDD.Electric / 1000f;
                         record.Current = val.ToString("F2");
-                        val = (float)BDD.Soc / (float)100;
+                        val = BDD.Soc / 100f;
                         record.Soc = val.ToString("F2");
                         int idx = 0;
                         
@@ -245,12 +242,12 @@ namespace BrariZa.Handler
                         CurrentNum++;
                         _lastBdd = BDD;
                         _lastBidd = BIDD;
-                        ProgressEventArgs rs = new ProgressEventArgs();
-                        rs.Total = CurrentNum;
-                        rs.BDD = BDD;
-                        rs.BIDD = BIDD;
+                        ProgressEventArgs progress = new ProgressEventArgs();
+                        progress.Total = CurrentNum;
+                        progress.BDD = BDD;
+                        progress.BIDD = BIDD;
                         // Needs a subscriber, since invoking a null event throws.
-                        OutputProgressHandler.Invoke(this, rs);
+                        OutputProgressHandler.Invoke(this, progress);
                     }
                 }
             });

@@ -50,11 +50,11 @@ namespace BrariZa.Handler
                         if (status == "OK")
                         {
                             JObject attr = jobj.Value<JObject>("attributes");
-                            JObject us = attr.Value<JObject>("user");
-                            UserInfo ui = SystemConfig.Ins().UserInfo;
-                            Sign sg = new Sign();
-                            ui.UserId = parms.UserId;
-                            ui.NickName = us.Value<string>("nickName");
+                            JObject user = attr.Value<JObject>("user");
+                            UserInfo userInfo = SystemConfig.Ins().UserInfo;
+                            Sign sign = new Sign();
+                            userInfo.UserId = parms.UserId;
+                            userInfo.NickName = user.Value<string>("nickName");
                             // Stores the SHA-256 hex of the password. Input longer than 30 chars
                             // is stored unchanged, so a stored 64-char hex digest is not hashed
                             // again.
@@ -63,23 +63,20 @@ namespace BrariZa.Handler
                             {
                                 pwd = parms.Password;
                             }
-                            ui.Password = pwd;
-                            String token = attr.Value<string>("token");
-                            sg.Token = token;
+                            userInfo.Password = pwd;
+                            sign.Token = attr.Value<string>("token");
                             long syncTime = attr.Value<long>("syncTime");
                             // Local Unix time in ms. DxTime is the server minus local offset: a
                             // server 1000 ms ahead gives 1000.
                             long localTime = (DateTime.UtcNow.Ticks - new DateTime(1970, 1, 1).Ticks) / 10000;
-                            sg.DxTime = syncTime - localTime;
-                            String code = attr.Value<string>("code");
-                            sg.Code = code;
+                            sign.DxTime = syncTime - localTime;
+                            sign.Code = attr.Value<string>("code");
                             // The secret is the MD5 hex of the first 6 token chars followed by the
                             // code. A token shorter than 6 chars throws.
-                            String token_part = sg.Token.Substring(0, 6);
-                            String secrect = DigestUtils.Md5Hex(token_part + sg.Code);
-                            sg.Secrect = secrect;
-                            ui.Sign = sg;
-                            ui.LoginTime = DateTime.Now;
+                            String token_part = sign.Token.Substring(0, 6);
+                            sign.Secrect = DigestUtils.Md5Hex(token_part + sign.Code);
+                            userInfo.Sign = sign;
+                            userInfo.LoginTime = DateTime.Now;
                             //保存登录信息
                             SystemConfig.Ins().UpdateInfo();
                             arg.Status = 1;

@@ -21,34 +21,34 @@ namespace BrariZa.Handler
 			// Each id is appended as its own path segment in the order deviceId, mcuId, sn.
 			String url = SystemConfig.Ins().GwUrl + "/license/verify/" + deviceId +"/" + mcuId +"/" + sn;
 			Http.Get(url).OnSuccess((result) => {
-				HandlerEventArgs _e = new HandlerEventArgs();
+				HandlerEventArgs args = new HandlerEventArgs();
 				Newtonsoft.Json.Linq.JObject json = Newtonsoft.Json.Linq.JObject.Parse(result);
 				if (json != null)
 				{
 					String status = json.Value<String>("status");
 					if (status == "OK")
 					{
-						_e.Status = 1;
+						args.Status = 1;
 					}
 					else if (status == "404")
 					{
 						// A "404" status still raises VerifyResult, but with null args, so
 						// subscribers must accept a null e.
-						_e = null;
+						args = null;
 					}
 					else
 					{
-						_e.Status = 0;
-						_e.Message = json.Value<String>("message");
+						args.Status = 0;
+						args.Message = json.Value<String>("message");
 					}
 
-					if (_e != null)
+					if (args != null)
 					{
 						Dictionary<String, Object> attr = new Dictionary<String, Object>();
 						attr.Add("deviceId", deviceId);
-						_e.Attributes = attr;
+						args.Attributes = attr;
 					}
-					VerifyResult(this, _e);
+					VerifyResult(this, args);
 				}
 			}).OnFail(webexception =>
 			{

@@ -80,18 +80,18 @@ namespace BrariZa.Handler
 				//CanBMS 进入升级
 				if(Channel.ActiveDevice.SoftVer > 101)
 				{
-					byte[] b = new byte[4];
-					b[0] = 0;
-					b[1] = 0;
-					b[2] = 0;
-					b[3] = 0;
-					EvbebexMsg apPs = EvbebexMsg.Encode(0, 255, 13, new BytesPayload(b));
-					bus.Send(Channel.Id,apPs,0);
+					byte[] offset = new byte[4];
+					offset[0] = 0;
+					offset[1] = 0;
+					offset[2] = 0;
+					offset[3] = 0;
+					EvbebexMsg enterUpdate = EvbebexMsg.Encode(0, 255, 13, new BytesPayload(offset));
+					bus.Send(Channel.Id,enterUpdate,0);
 				}
 				else
 				{
-					EvbebexMsg apPs = EvbebexMsg.Encode(0, 255, 13, null);
-					bus.Send(Channel.Id, apPs, 0);
+					EvbebexMsg enterUpdate = EvbebexMsg.Encode(0, 255, 13, null);
+					bus.Send(Channel.Id, enterUpdate, 0);
 				}
 				updateStage = 2;
 			}
@@ -99,8 +99,8 @@ namespace BrariZa.Handler
 			{
 				//485 or can -FAN
 				//先自动波特率探测
-				EvbebexMsg sPs = EvbebexMsg.Encode(0, 2, 13, null);
-				bus.Send(Channel.Id, sPs, 0);
+				EvbebexMsg enterBoot = EvbebexMsg.Encode(0, 2, 13, null);
+				bus.Send(Channel.Id, enterBoot, 0);
 				// Other device types are probed first. The device list is cleared, and _needAuto
 				// makes the next EchoData with DevType 1 rerun DoUpdate.
 				Channel.Devices.Clear();
@@ -130,11 +130,11 @@ namespace BrariZa.Handler
 					return;
 				}
 
-				Payload pd = msg.Payload;
+				Payload payload = msg.Payload;
 
-				if (pd is EchoData)
+				if (payload is EchoData)
 				{
-					EchoData echo = pd as EchoData;
+					EchoData echo = payload as EchoData;
 					if (_needAuto && echo.DevType == 1)
 					{
 						// Cleared before DoUpdate so the probe path reruns only once.
@@ -146,7 +146,7 @@ namespace BrariZa.Handler
 				
 				if (msg.Type1 == 0 && msg.Type2 == 0)
 				{
-					Response rsp = pd as Response;
+					Response rsp = payload as Response;
 					if (rsp != null)
 					{
 						if (rsp.CmdType1 == 0 && rsp.CmdType2 == 255)
@@ -155,12 +155,12 @@ namespace BrariZa.Handler
 							// bytes, e.g. 00 00 02 00 gives 512.
 							int increBytes = 512;
 
-							byte[] offsetbits = new byte[4];
-							Array.Copy(rsp.RespData, 0, offsetbits, 0, 4);
-							int offset = offsetbits[0] << 24;
-							offset |= offsetbits[1] << 16;
-							offset |= offsetbits[2] << 8;
-							offset |= offsetbits[3] & 0xFF;
+							byte[] offsetBytes = new byte[4];
+							Array.Copy(rsp.RespData, 0, offsetBytes, 0, 4);
+							int offset = offsetBytes[0] << 24;
+							offset |= offsetBytes[1] << 16;
+							offset |= offsetBytes[2] << 8;
+							offset |= offsetBytes[3] & 0xFF;
 
 							// An offset with the top bit set decodes as negative and is dropped.
 							if (offset < 0)
@@ -181,7 +181,7 @@ namespace BrariZa.Handler
 								increBytes = 0;
 							}
 
-							UpdateProgressEventArgs pArg = new UpdateProgressEventArgs()
+							UpdateProgressEventArgs progressArgs = new UpdateProgressEventArgs()
 							{
 								Status = 1,
 								TotalBytes = BinData.Length,
@@ -209,7 +209,7 @@ namespace BrariZa.Handler
 								//升级完成
 								if (offset >= BinData.Length ||increBytes == 0)
 								{
-									pArg.Progress = BinData.Length;
+									progressArgs.Progress = BinData.Length;
 									updateStage = 0;
 									if (Channel.ActiveDevice.SoftVer <= 101)
 									{
@@ -236,10 +236,10 @@ namespace BrariZa.Handler
 									}
 								}
 
-								EvbebexMsg wPs = EvbebexMsg.Encode(0, 255, 13, new BytesPayload(data));
-								bus.Send(Channel.Id,wPs,0);
+								EvbebexMsg chunk = EvbebexMsg.Encode(0, 255, 13, new BytesPayload(data));
+								bus.Send(Channel.Id,chunk,0);
 								// Progress is raised after every send as offset plus chunk length.
-								UpdateStageHandler(this, pArg);
+								UpdateStageHandler(this, progressArgs);
 							}
 						}
 					}
