@@ -23,7 +23,7 @@ namespace BrariZa.Ptcl.Codec
             EvbebexMsg ret = new EvbebexMsg();
             int msgLen = msg.Length;
             // A frame must start with 0xDD and end with 0x77, or it is rejected with null.
-            if (msg[0] != (byte)0xDD || msg[msgLen - 1] != (byte)0x77) {
+            if (msg[0] != 0xDD || msg[msgLen - 1] != 0x77) {
                 return null;
             }
             int ver = msg[1];
@@ -44,10 +44,8 @@ namespace BrariZa.Ptcl.Codec
                     return null;
                 }
                 ret.Version = ver;
-                int type1 = msg[2];
-                int type2 = msg[3];
-                ret.Type1 = type1;
-                ret.Type2 = type2;
+                ret.Type1 = msg[2];
+                ret.Type2 = msg[3];
                 // Single-byte length that counts the id-length byte, the id and the payload.
                 int len = msg[4] & 0xFF;
                 int devIdLen = msg[5] & 0xFF;

@@ -336,13 +336,13 @@ namespace ZenviRix.Ptcl
             }
             temp.TempValues = temps;
 
-            short discharge_time = (short)((payload[19 + ntc * 2] & 0xFF) << 8);
-            discharge_time |= (short)(payload[20 + ntc * 2] & 0xFF);
-            data.ProtectCount = discharge_time;
+            short protectCount = (short)((payload[19 + ntc * 2] & 0xFF) << 8);
+            protectCount |= (short)(payload[20 + ntc * 2] & 0xFF);
+            data.ProtectCount = protectCount;
 
-            short charge_time = (short)((payload[21 + ntc * 2] & 0xFF) << 8);
-            charge_time |= (short)(payload[22 + ntc * 2] & 0xFF);
-            data.RestartCount = charge_time;
+            short restartCount = (short)((payload[21 + ntc * 2] & 0xFF) << 8);
+            restartCount |= (short)(payload[22 + ntc * 2] & 0xFF);
+            data.RestartCount = restartCount;
 
             //get temepreature status
             int tempIndex = 23 + ntc * 2;
@@ -396,9 +396,9 @@ namespace ZenviRix.Ptcl
             {
                 tempIndex += 2;
                 List<int> tempNo = new List<int>();
-                double dbd = Math.Ceiling((double)ntc / 2);
+                double noBytes = Math.Ceiling((double)ntc / 2);
                 int start = 0;
-                for (int j = 0; j < dbd && tempIndex + j < payload.Length; j++)
+                for (int j = 0; j < noBytes && tempIndex + j < payload.Length; j++)
                 {
                     byte tempb = payload[tempIndex + j];
                     tempNo.Add(tempb >> 4);
@@ -514,12 +514,12 @@ namespace ZenviRix.Ptcl
                                     decoded = false;
                                     break;
                                 }
-                                byte[] wifiBytes = new byte[6];
+                                byte[] deviceId = new byte[6];
                                 for (int i = 0; i < 6; i++)
                                 {
-                                    wifiBytes[i] = payload[i + startIndex + 3];
+                                    deviceId[i] = payload[i + startIndex + 3];
                                 }
-                                strData = ByteHexUtil.ByteArrayToHexString(wifiBytes);
+                                strData = ByteHexUtil.ByteArrayToHexString(deviceId);
                                 startIndex += 6 + 3;
                                 break;
                             case 7:
@@ -528,12 +528,12 @@ namespace ZenviRix.Ptcl
                                     decoded = false;
                                     break;
                                 }
-                                byte[] deviceId = new byte[8];
+                                byte[] sn = new byte[8];
                                 for (int i = 0; i < 8; i++)
                                 {
-                                    deviceId[i] = payload[i + startIndex + 3];
+                                    sn[i] = payload[i + startIndex + 3];
                                 }
-                                strData = ByteHexUtil.ByteArrayToHexString(deviceId);
+                                strData = ByteHexUtil.ByteArrayToHexString(sn);
                                 startIndex += 8 + 3;
                                 break;
                             case 140:
