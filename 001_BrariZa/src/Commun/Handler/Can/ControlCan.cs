@@ -114,7 +114,7 @@ namespace BrariZa.Commun.Handler.Can
         public bool OpenCan()
         {
             // Only STATUS_ERR counts as failure; any other return counts as success.
-            if (VCI_OpenDevice(canDevice.DevType, canDevice.DevID, 0) == (uint)Constants.STATUS_ERR)
+            if (VCI_OpenDevice(canDevice.DevType, canDevice.DevID, 0) == Constants.STATUS_ERR)
             {
                 Console.WriteLine("Failed to open CAN device");
                 return false;
@@ -145,7 +145,7 @@ namespace BrariZa.Commun.Handler.Can
             {
                 logger.Error("[ERROR]-[ControlCan] 波特率设置失败");
             }
-            if (VCI_StartCAN(canDevice.DevType, canDevice.DevID, canDevice.CanID) == (uint)Constants.STATUS_ERR)
+            if (VCI_StartCAN(canDevice.DevType, canDevice.DevID, canDevice.CanID) == Constants.STATUS_ERR)
             {
                 return false;
             }
@@ -164,7 +164,7 @@ namespace BrariZa.Commun.Handler.Can
                 throw new ObjectDisposedException("CanDevice already disposed");
             }
 
-            if (VCI_ResetCAN(canDevice.DevType, canDevice.DevID, canDevice.CanID) == (uint)Constants.STATUS_ERR)
+            if (VCI_ResetCAN(canDevice.DevType, canDevice.DevID, canDevice.CanID) == Constants.STATUS_ERR)
             {
                 return false;
             }
@@ -219,7 +219,7 @@ namespace BrariZa.Commun.Handler.Can
 
             try
             {
-                if (VCI_SetReference2(canDevice.DevType, canDevice.DevID, canDevice.CanID, REF_TYPE, ptr) == (uint)Constants.STATUS_ERR)
+                if (VCI_SetReference2(canDevice.DevType, canDevice.DevID, canDevice.CanID, REF_TYPE, ptr) == Constants.STATUS_ERR)
                 {
                     logger.Error("[ERROR]-[ControlCan] Failed to set CAN baud rate");
                     return false;
@@ -261,7 +261,7 @@ namespace BrariZa.Commun.Handler.Can
             try
             {
                 Marshal.WriteInt32(ptr, (int)timeout);
-                if (VCI_SetReference2(canDevice.DevType, canDevice.DevID, canDevice.CanID, 4, ptr) == (uint)Constants.STATUS_ERR)
+                if (VCI_SetReference2(canDevice.DevType, canDevice.DevID, canDevice.CanID, 4, ptr) == Constants.STATUS_ERR)
                 {
                     Console.WriteLine("Failed to set CAN send timeout");
                     return false;
@@ -284,11 +284,11 @@ namespace BrariZa.Commun.Handler.Can
                 throw new ObjectDisposedException("CanDevice already disposed");
             }
             int len = frames.Length;
-            VCI_CAN_OBJ[] m_sendObj = new VCI_CAN_OBJ[len];
+            VCI_CAN_OBJ[] sendObjs = new VCI_CAN_OBJ[len];
 
             for (int i = 0; i < len; i++)
             {
-                m_sendObj[i] = new VCI_CAN_OBJ
+                sendObjs[i] = new VCI_CAN_OBJ
                 {
                     ID = frames[i].ID,
                     TimeFlag = frames[i].TimeFlag,
@@ -303,7 +303,7 @@ namespace BrariZa.Commun.Handler.Can
             }
 
             // Any result other than STATUS_ERR returns true.
-            return VCI_Transmit(canDevice.DevType, canDevice.DevID, canDevice.CanID, m_sendObj, (uint)len) != (uint)Constants.STATUS_ERR;
+            return VCI_Transmit(canDevice.DevType, canDevice.DevID, canDevice.CanID, sendObjs, (uint)len) != Constants.STATUS_ERR;
         }
 
         /// <summary>
@@ -316,8 +316,8 @@ namespace BrariZa.Commun.Handler.Can
                 throw new ObjectDisposedException("CanDevice already disposed");
             }
 
-            VCI_CAN_OBJ[] m_sendObj = new VCI_CAN_OBJ[1];
-            m_sendObj[0] = new VCI_CAN_OBJ
+            VCI_CAN_OBJ[] sendObjs = new VCI_CAN_OBJ[1];
+            sendObjs[0] = new VCI_CAN_OBJ
             {
                 ID = frame.ID,
                 TimeFlag = frame.TimeFlag,
@@ -330,7 +330,7 @@ namespace BrariZa.Commun.Handler.Can
                 Reserved = frame.Reserved
             };
 
-            return VCI_Transmit(canDevice.DevType, canDevice.DevID, canDevice.CanID, m_sendObj, (uint)m_sendObj.Length) != (uint)Constants.STATUS_ERR;
+            return VCI_Transmit(canDevice.DevType, canDevice.DevID, canDevice.CanID, sendObjs, (uint)sendObjs.Length) != Constants.STATUS_ERR;
 
         }
 
@@ -346,7 +346,7 @@ namespace BrariZa.Commun.Handler.Can
 
             // The native config is rebuilt from CanConfig on every call, so the caller's object is
             // never passed to the driver.
-            VCI_INIT_CONFIG config_temp = new VCI_INIT_CONFIG
+            VCI_INIT_CONFIG initConfig = new VCI_INIT_CONFIG
             {
                 AccCode = config.AccCode,
                 AccMask = config.AccMask,
@@ -357,7 +357,7 @@ namespace BrariZa.Commun.Handler.Can
                 Reserved = config.Reserved
             };
 
-            if (VCI_InitCAN(canDevice.DevType, canDevice.DevID, canDevice.CanID, ref config_temp) == (uint)Constants.STATUS_ERR)
+            if (VCI_InitCAN(canDevice.DevType, canDevice.DevID, canDevice.CanID, ref initConfig) == Constants.STATUS_ERR)
             {
                 ClearBuffer();
                 return false;
@@ -487,7 +487,7 @@ namespace BrariZa.Commun.Handler.Can
                 throw new ObjectDisposedException("CanDevice already disposed");
             }
 
-            if (VCI_ClearBuffer(canDevice.DevType, canDevice.DevID, canDevice.CanID) == (uint)Constants.STATUS_ERR)
+            if (VCI_ClearBuffer(canDevice.DevType, canDevice.DevID, canDevice.CanID) == Constants.STATUS_ERR)
             {
                 Console.WriteLine("Failed to clear can.");
                 return false;
@@ -502,7 +502,7 @@ namespace BrariZa.Commun.Handler.Can
         {
             // Closes the whole device, not just the channel. The disposed flag is not set, so
             // OpenCan can be called again on this instance.
-            if (VCI_CloseDevice(canDevice.DevType, canDevice.DevID) == (uint)Constants.STATUS_ERR)
+            if (VCI_CloseDevice(canDevice.DevType, canDevice.DevID) == Constants.STATUS_ERR)
             {
                 return false;
             }
@@ -518,7 +518,7 @@ namespace BrariZa.Commun.Handler.Can
                 if (disposing)
                 {
                     //关闭 CAN 设备
-                    if (VCI_CloseDevice(canDevice.DevType, canDevice.DevID) == (uint)Constants.STATUS_ERR)
+                    if (VCI_CloseDevice(canDevice.DevType, canDevice.DevID) == Constants.STATUS_ERR)
                     {
                         Console.WriteLine("Failed to close CAN device");
                     }
