@@ -43,7 +43,7 @@ namespace BrariZa.System
                 var obj = JsonConvert.DeserializeObject(json);
                 if (obj != null)
                 {
-                    JObject jObject = (JObject)JObject.Parse(obj.ToString());
+                    JObject jObject = JObject.Parse(obj.ToString());
                     SystemConfig sys_info = jObject.ToObject<SystemConfig>();
                     if (sys_info.UserInfo != null && sys_info.UserInfo.Password != null)
                     {

@@ -2,7 +2,7 @@ namespace BrariZa.Util
 {
     public class CRC16Util
     {
-        #region du1 Modbus数据校验
+        #region Modbus数据校验
         /// <summary>
         /// Cyclical Redundancy Check
         /// </summary>

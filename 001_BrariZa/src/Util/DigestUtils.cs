@@ -15,9 +15,9 @@ namespace BrariZa.Util
         public static String Md5Hex(String data)
         {
             MD5 md5 = new MD5CryptoServiceProvider();
-            byte[] enbytearr = md5.ComputeHash(Encoding.UTF8.GetBytes(data));
+            byte[] hash = md5.ComputeHash(Encoding.UTF8.GetBytes(data));
             StringBuilder sb = new StringBuilder();
-            foreach (byte b in enbytearr)
+            foreach (byte b in hash)
             {
                 sb.Append(b.ToString("x2").ToLower());
             }
@@ -26,8 +26,7 @@ namespace BrariZa.Util
 
         public static string Sha256Hex(string data)
         {
-            byte[] ss = Encoding.UTF8.GetBytes(data);
-            byte[] textBytes = SHA256.Create().ComputeHash(ss);
+            byte[] textBytes = SHA256.Create().ComputeHash(Encoding.UTF8.GetBytes(data));
             StringBuilder sb = new StringBuilder();
             for (int i = 0; i < textBytes.Length; i++)
             {

@@ -48,7 +48,7 @@ namespace BrariZa.Util
                     object obj = JsonConvert.DeserializeObject(json);
                     if (obj != null)
                     {
-                        JObject jObject = (JObject)JObject.Parse(obj.ToString());
+                        JObject jObject = JObject.Parse(obj.ToString());
                         settings = jObject.ToObject<IDictionary<int, Setting>>();
                     }
                 }

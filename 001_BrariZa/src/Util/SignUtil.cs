@@ -19,15 +19,15 @@ namespace BrariZa.Util
         {
             if (sign == null) return null;
             
-            ArrayList Keys = new ArrayList();
+            ArrayList keys = new ArrayList();
             foreach (String key in parms.Keys)
             {
-                Keys.Add(key);
+                keys.Add(key);
             }
-            Keys.Sort();
+            keys.Sort();
 
             StringBuilder sb = new StringBuilder();
-            foreach (String key in Keys)
+            foreach (String key in keys)
             {
                 sb.Append(key);
                 sb.Append(parms[key].ToString());
@@ -35,18 +35,17 @@ namespace BrariZa.Util
 
             long now = (DateTime.UtcNow.Ticks - new DateTime(1970, 1, 1).Ticks) / 10000;
             long time = now + sign.DxTime;
-            String testsign = DigestUtils.Md5Hex(sb.ToString() + time + sign.Secrect);
+            String signature = DigestUtils.Md5Hex(sb.ToString() + time + sign.Secrect);
             if (sign.Token == null) sign.Token = "";
             parms.Add("token", sign.Token);
             parms.Add("time", time.ToString());
-            parms.Add("sign", testsign);
+            parms.Add("sign", signature);
 
             int n = 0, size = parms.Keys.Count - 1;
             sb.Clear();
             foreach (String key in parms.Keys)
             {
-                String tmp = key + "=" + Uri.EscapeDataString(parms[key]);
-                sb.Append(tmp);
+                sb.Append(key + "=" + Uri.EscapeDataString(parms[key]));
                 if (n != size) sb.Append("&");
                 n++;
             }
@@ -60,15 +59,15 @@ namespace BrariZa.Util
 
             Dictionary<String, String> newParam = new Dictionary<String, String>();
             
-            ArrayList Keys = new ArrayList();
+            ArrayList keys = new ArrayList();
             foreach (String key in parms.Keys)
             {
-                Keys.Add(key);
+                keys.Add(key);
             }
-            Keys.Sort();
+            keys.Sort();
 
             StringBuilder sb = new StringBuilder();
-            foreach (String key in Keys)
+            foreach (String key in keys)
             {
                 sb.Append(key);
                 sb.Append(parms[key].ToString());
@@ -76,18 +75,17 @@ namespace BrariZa.Util
 
             long now = (DateTime.UtcNow.Ticks - new DateTime(1970, 1, 1).Ticks) / 10000;
             long time = now + sign.DxTime;
-            String testsign = DigestUtils.Md5Hex(sb.ToString() + time + sign.Secrect);
+            String signature = DigestUtils.Md5Hex(sb.ToString() + time + sign.Secrect);
             
             if (sign.Token == null) sign.Token = "";
             newParam.Add("token", sign.Token);
             newParam.Add("time", time.ToString());
-            newParam.Add("sign", testsign);
+            newParam.Add("sign", signature);
             int n = 0, size = newParam.Keys.Count - 1;
             sb.Clear();
             foreach (String key in newParam.Keys)
             {
-                String tmp = key + "=" + Uri.EscapeDataString(newParam[key]);
-                sb.Append(tmp);
+                sb.Append(key + "=" + Uri.EscapeDataString(newParam[key]));
                 if (n != size)
                     sb.Append("&");
                 n++;
