@@ -5,6 +5,7 @@ using BrariZa.Util;
 using BrariZa.Ptcl;
 using BrariZa.Commun;
 using BrariZa.System;
+using BrariZa.JsonModel;
 namespace BrariZa.Handler
 {
     /// <summary>
@@ -195,7 +196,7 @@ namespace BrariZa.Handler
             if (_communBus != null && channel != null && channel.ActiveDevice != null)
             {
                 EvbebexMsg msg = EvbebexMsg.Encode(0, type2, 13, new BytesPayload(request));
-                msg.Identifier = SystemConfig.Ins().AppMode == 0 ? null : channel.ActiveDevice.Identifier;
+                msg.Identifier = SystemConfig.Ins().AppMode == AppModeEnum.Single ? null : channel.ActiveDevice.Identifier;
                 _communBus.Send(channel.Id, msg, 1);
             }
         }

@@ -7,6 +7,7 @@ using System.IO;
 using System.Xml.Serialization;
 using BrariZa.Model;
 using BrariZa.Util;
+using BrariZa.JsonModel;
 
 namespace BrariZa.System
 {
@@ -29,7 +30,7 @@ namespace BrariZa.System
             UserInfo = new UserInfo();
             GwUrl = "http://gw.vendor.example";
             SoftUrl = "http://www.vendor.example//download//";
-            AppMode = 0;
+            AppMode = AppModeEnum.Single;
         }
 
         // 加载配置文件

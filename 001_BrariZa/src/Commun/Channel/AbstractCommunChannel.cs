@@ -9,6 +9,7 @@ using BrariZa.Ptcl.Codec;
 using BrariZa.Tsk;
 using BrariZa.Data;
 using BrariZa.Commun.Handler;
+using BrariZa.JsonModel;
 
 namespace BrariZa.Commun.Channel
 {
@@ -83,7 +84,7 @@ namespace BrariZa.Commun.Channel
 						// is the device keyed by the message identifier.
 						if (msg.Type1 == 0 && (msg.Type2 == 1 || msg.Type2 == 5))
 						{
-	                        if(SystemConfig.Ins().AppMode == 0)
+	                        if(SystemConfig.Ins().AppMode == AppModeEnum.Single)
 							{
 	                            Device activeDevice = SystemContext.ActiveChannel.ActiveDevice;
 	                            if (activeDevice != null)

@@ -3,6 +3,7 @@ using BrariZa.Commun;
 using BrariZa.Dev;
 using BrariZa.Ptcl;
 using BrariZa.System;
+using BrariZa.JsonModel;
 
 namespace TeView.ViewModel.Base
 {
@@ -30,7 +31,7 @@ namespace TeView.ViewModel.Base
             if (channel != null && channel.ActiveDevice!=null)
             {
                 // Mode 0 sends with no device identifier.
-                if (SystemConfig.Ins().AppMode == 0)
+                if (SystemConfig.Ins().AppMode == AppModeEnum.Single)
                 {//清空设备ID
                     msg.Identifier = null;
                 }

@@ -10,6 +10,7 @@ using BrariZa.System;
 using TeView.Common;
 using TeView.View.Module;
 using TeView.ViewModel.Base;
+using BrariZa.JsonModel;
 
 namespace TeView.ViewModel.Framework
 {
@@ -34,7 +35,7 @@ namespace TeView.ViewModel.Framework
             DevListWidth = 0;
             // The text names the mode the button switches to. Mode 0 shows the parallel label, and
             // any other mode shows the single label.
-            if (SystemConfig.Ins().AppMode == 0)
+            if (SystemConfig.Ins().AppMode == AppModeEnum.Single)
             {
                 ChgAppModeText = ResourcesHelper.GetResource("app_mode_parallel");
             }
@@ -204,13 +205,13 @@ namespace TeView.ViewModel.Framework
             get => Cmd() ?? RegCmd(tabName =>
             {
                 // Any mode other than 0 becomes 0.
-                if (SystemConfig.Ins().AppMode == 0)
+                if (SystemConfig.Ins().AppMode == AppModeEnum.Single)
                 {
                     SystemConfig.Ins().AppMode = 1;
                 }
                 else
                 {
-                    SystemConfig.Ins().AppMode = 0;
+                    SystemConfig.Ins().AppMode = AppModeEnum.Single;
                 }
                 // The mode is saved before the new process starts, so the new instance can read
                 // it, and then this one shuts down. The exe is expected as "Teview.exe" in the

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using BrariZa.System;
 using BrariZa.Util;
+using BrariZa.JsonModel;
 
 namespace BrariZa.Commun.Handler.Can
 {
@@ -30,8 +31,7 @@ namespace BrariZa.Commun.Handler.Can
 
         public CanBusHandler(ConnectInfo connectInfo)
         {
-            // 1 selects extended frames, according to the ExternFlag comment in Send.
-            CanIdMode = 1;
+            CanIdMode = (int)CanIdModeData.ExtendedFrame;
             this.info = connectInfo;
         }
 
@@ -57,7 +57,7 @@ namespace BrariZa.Commun.Handler.Can
                 if (CanConfig == null)
                 {
                     CanConfig = new CanConfig();
-                    if (SystemConfig.Ins().AppMode == 0)
+                    if (SystemConfig.Ins().AppMode == AppModeEnum.Single)
                     {
                         CanConfig.AccCode = 0x02B2;
                         CanConfig.AccMask = 0xFFFFFFFF;
