@@ -1,6 +1,7 @@
 using NLog;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
@@ -84,26 +85,26 @@ namespace TeView.ViewModel.Bms.Setting
             if (this.BlacModeList == null)
             {
                 BlacModeList = new List<ComboxItem>();
-                var tmpName = Common.ResourcesHelper.GetResource("setting_code_50_0");
-                BlacModeList.Add(new ComboxItem(tmpName,"1"));
-                tmpName = Common.ResourcesHelper.GetResource("setting_code_50_1");
-                BlacModeList.Add(new ComboxItem(tmpName, "2"));
-                tmpName = Common.ResourcesHelper.GetResource("setting_code_50_2");
-                BlacModeList.Add(new ComboxItem(tmpName, "4"));
-                tmpName = Common.ResourcesHelper.GetResource("setting_code_50_3");
-                BlacModeList.Add(new ComboxItem(tmpName, "16"));
+                var name = Common.ResourcesHelper.GetResource("setting_code_50_0");
+                BlacModeList.Add(new ComboxItem(name,"1"));
+                name = Common.ResourcesHelper.GetResource("setting_code_50_1");
+                BlacModeList.Add(new ComboxItem(name, "2"));
+                name = Common.ResourcesHelper.GetResource("setting_code_50_2");
+                BlacModeList.Add(new ComboxItem(name, "4"));
+                name = Common.ResourcesHelper.GetResource("setting_code_50_3");
+                BlacModeList.Add(new ComboxItem(name, "16"));
                 BlacMode = BlacModeList[0];
             }
 
             if (CellTypeList == null)
             {
                 CellTypeList = new List<ComboxItem>();
-                var tmpName = Common.ResourcesHelper.GetResource("setting_code_22_0");
-                CellTypeList.Add(new ComboxItem(tmpName, "1"));
-                tmpName = Common.ResourcesHelper.GetResource("setting_code_22_1");
-                CellTypeList.Add(new ComboxItem(tmpName, "2"));
-                tmpName = Common.ResourcesHelper.GetResource("setting_code_22_2");
-                CellTypeList.Add(new ComboxItem(tmpName, "3"));
+                var name = Common.ResourcesHelper.GetResource("setting_code_22_0");
+                CellTypeList.Add(new ComboxItem(name, "1"));
+                name = Common.ResourcesHelper.GetResource("setting_code_22_1");
+                CellTypeList.Add(new ComboxItem(name, "2"));
+                name = Common.ResourcesHelper.GetResource("setting_code_22_2");
+                CellTypeList.Add(new ComboxItem(name, "3"));
 
                 CellType = CellTypeList[0];
             }
@@ -111,14 +112,14 @@ namespace TeView.ViewModel.Bms.Setting
             if (CanBaudRateList == null)
             {
                 this.CanBaudRateList = new List<ComboxItem>();
-                var tmpName = Common.ResourcesHelper.GetResource("setting_code_16_4");
-                CanBaudRateList.Add(new ComboxItem(tmpName,"4"));
-                tmpName = Common.ResourcesHelper.GetResource("setting_code_16_1");
-                CanBaudRateList.Add(new ComboxItem(tmpName,"1"));
-                tmpName = Common.ResourcesHelper.GetResource("setting_code_16_2");
-                CanBaudRateList.Add(new ComboxItem(tmpName,"2"));
-                tmpName = Common.ResourcesHelper.GetResource("setting_code_16_3");
-                CanBaudRateList.Add(new ComboxItem(tmpName,"3"));
+                var name = Common.ResourcesHelper.GetResource("setting_code_16_4");
+                CanBaudRateList.Add(new ComboxItem(name,"4"));
+                name = Common.ResourcesHelper.GetResource("setting_code_16_1");
+                CanBaudRateList.Add(new ComboxItem(name,"1"));
+                name = Common.ResourcesHelper.GetResource("setting_code_16_2");
+                CanBaudRateList.Add(new ComboxItem(name,"2"));
+                name = Common.ResourcesHelper.GetResource("setting_code_16_3");
+                CanBaudRateList.Add(new ComboxItem(name,"3"));
                 CanBaudRate = CanBaudRateList[0];
             }
             
@@ -134,12 +135,11 @@ namespace TeView.ViewModel.Bms.Setting
             {
                 if (msg.Payload is Settings)
                 {
-                    var setings = msg.Payload as Settings;
+                    var settings = msg.Payload as Settings;
                     // Each entry is matched against every code independently, so order within the
                     // message does not matter. If a code appears twice, the later entry wins in
                     // both the field and _lastValues.
-                    var lst = setings.ToList();
-                    foreach (var setting in lst)
+                    foreach (var setting in settings.ToList())
                     {
                         #region CAN波特率
                         if (setting.Code == 16)
@@ -169,12 +169,12 @@ namespace TeView.ViewModel.Bms.Setting
                         #region CAN扩展ID
                         if (setting.Code == 19)
                         {
-                            string tmpFw = "";
+                            string hex = "";
                             if (setting.Value != null)
                             {
                                 // The device sends the ID as a decimal string, and it is shown as
                                 // "0x" plus uppercase hex, so "26" shows as "0x1A".
-                                tmpFw = int.Parse(setting.Value).ToString("X");
+                                hex = int.Parse(setting.Value).ToString("X");
                             }
                             else
                             {
@@ -183,9 +183,9 @@ namespace TeView.ViewModel.Bms.Setting
                                 // The stored Value stays null, so the next save sees the default
                                 // as a change and sends it.
                                 setting.Name = "19";
-                                tmpFw = "1A1";
+                                hex = "1A1";
                             }
-                            this.CanExtId = "0x" + tmpFw;
+                            this.CanExtId = "0x" + hex;
                             _lastValues[19] = setting;
                         }
                         #endregion
@@ -222,35 +222,35 @@ namespace TeView.ViewModel.Bms.Setting
                         {
                             // The device value is in thousandths and is shown with three decimals,
                             // so "50000" shows as "50.000" and "1234" shows as "1.234".
-                            var tmpxx = float.Parse(setting.Value)/1000.0f;
-                            this.StdCap = tmpxx.ToString("f3");
+                            var capacity = float.Parse(setting.Value)/1000.0f;
+                            this.StdCap = capacity.ToString("f3");
                             _lastValues[23] = setting;
                         }
                         #endregion
                         #region ModBus通信地址
                         if (setting.Code == 43)
                         {
-                            string tmpFw = "";
+                            string hex = "";
                             if (setting.Value != null)
                             {
-                                tmpFw = int.Parse(setting.Value).ToString("X");
+                                hex = int.Parse(setting.Value).ToString("X");
                             }
                             else
                             {
                                 // Same rule as code 19: the entry is kept with Name set to the
                                 // code text, and the default shown is sent on the next save.
                                 setting.Name = "43";
-                                tmpFw = "AA";
+                                hex = "AA";
                             }
-                            this.ModbusAddr = "0x"+tmpFw;
+                            this.ModbusAddr = "0x"+hex;
                             _lastValues[43] = setting;
                         }
                         #endregion
                         #region 有效容量
                         if (setting.Code == 120)
                         {
-                            var tmpxx = float.Parse(setting.Value) / 1000.0f;
-                            this.UseCap = tmpxx.ToString("f3");
+                            var capacity = float.Parse(setting.Value) / 1000.0f;
+                            this.UseCap = capacity.ToString("f3");
                             _lastValues[120] = setting;
                         }
                         #endregion
@@ -408,16 +408,16 @@ namespace TeView.ViewModel.Bms.Setting
                         // write reply that comes before any save leaves LogInfo untouched.
                         if (saveSetting != 0)
                         {
-                            var tmpState = Common.ResourcesHelper.GetResource("error_update_settting_ok");
-                            int tmpValue = 0;
+                            var okText = Common.ResourcesHelper.GetResource("error_update_settting_ok");
+                            int okCount = 0;
                             // On Result 1 the first byte of RespData is taken as the count
                             // applied. Any other result reports 0. With 3 of 4 changes applied,
                             // the line reads "<text> [3/4]".
                             if (response.Result == 1)
                             {
-                                tmpValue = response.RespData[0];
+                                okCount = response.RespData[0];
                             }
-                            LogInfo = tmpState +" [" + tmpValue.ToString() + "/" + _chg.Count.ToString() + "]";
+                            LogInfo = okText +" [" + okCount + "/" + _chg.Count + "]";
                         }
                         // _chg is emptied only after its Count has been used as the denominator
                         // above.
@@ -440,14 +440,14 @@ namespace TeView.ViewModel.Bms.Setting
         /// <summary>
         /// 获取设置参数
         /// </summary>
-        public ICommand LoadSetting => Cmd(nameof(LoadSetting)) ?? RegCmd(() =>
+        public ICommand LoadSetting => Cmd() ?? RegCmd(() =>
         {
             // Clear runs first so values from an earlier read do not stay on screen for codes the
             // device leaves out of its reply. It does not empty _lastValues.
             Clear();
             // Codes requested from the device. Only codes that come back land in _lastValues, and
             // only those can be saved.
-            short[] arrGetCodes = new short[]
+            short[] codes = new short[]
                 {
                     21,22,23,43,120,
                     65,69,
@@ -455,19 +455,19 @@ namespace TeView.ViewModel.Bms.Setting
                     50, 51, 52, 53, 56
                 };
             SettingCodes request = new SettingCodes();
-            request.AddCodes(arrGetCodes);
+            request.AddCodes(codes);
 
             //获取参数
             var msg = EvbebexMsg.Encode(0, 0xA1, 13, request);
             // 0xA1 requests the listed codes, and the reply arrives in DataReceived as a Settings
             // payload.
             SendMsgToActiveDevice(msg);
-        }, TimeSpan.FromMilliseconds(300), true, ex => logger.Error("->> " + ex?.ToString()));
+        }, TimeSpan.FromMilliseconds(300), true, ex => logger.Error("->> " + ex));
 
         /// <summary>
         /// 保存参数
         /// </summary>
-        public ICommand SaveSetting => Cmd(nameof(SaveSetting)) ?? RegCmd(() =>
+        public ICommand SaveSetting => Cmd() ?? RegCmd(() =>
         {
             // The result line and change list are reset, so _chg holds only what this save sends.
             LogInfo = "";
@@ -500,12 +500,12 @@ namespace TeView.ViewModel.Bms.Setting
                             // below.
                             if (this.CanExtId != null && this.CanExtId != "")
                             {
-                                string tmpId = "0";
+                                string newValue = "0";
                                 if (this.CanExtId.StartsWith("0x"))
                                 {
                                     // Turns the hex text back into the decimal string the device
                                     // uses, so "0x1A" gives "26".
-                                    tmpId = System.Int32.Parse(this.CanExtId.Substring(2), System.Globalization.NumberStyles.HexNumber).ToString();
+                                    newValue = int.Parse(this.CanExtId.Substring(2), NumberStyles.HexNumber).ToString();
                                 }
                                 else
                                 {
@@ -513,17 +513,17 @@ namespace TeView.ViewModel.Bms.Setting
                                     // saved as "16", not "10".
                                     try
                                     {
-                                        tmpId = System.Int32.Parse(this.CanExtId, System.Globalization.NumberStyles.HexNumber).ToString();
+                                        newValue = int.Parse(this.CanExtId, NumberStyles.HexNumber).ToString();
                                     }
                                     catch
                                     {
                                         // Text that is not hex leaves the stored value, so nothing is sent.
-                                        tmpId = item.Value;
+                                        newValue = item.Value;
                                     }
                                 }
-                                if (tmpId != item.Value)
+                                if (newValue != item.Value)
                                 {
-                                    item.Value = tmpId;
+                                    item.Value = newValue;
                                     _chg.Add(item);
                                 }
                             }
@@ -563,11 +563,11 @@ namespace TeView.ViewModel.Bms.Setting
                             {
                                 // Reverses the thousandths scaling, rounded, so "50.00" gives 50000
                                 // and "50.0049" gives 50005.
-                                var tmpxx = float.Parse(this.StdCap);
-                                var tmpnxx = (int)System.Math.Round(tmpxx * 1000);
-                                if (tmpnxx.ToString() != item.Value)
+                                var capacity = float.Parse(this.StdCap);
+                                var scaled = (int)Math.Round(capacity * 1000);
+                                if (scaled.ToString() != item.Value)
                                 {
-                                    item.Value = tmpnxx.ToString();
+                                    item.Value = scaled.ToString();
                                     _chg.Add(item);
                                 }
                             }
@@ -575,27 +575,27 @@ namespace TeView.ViewModel.Bms.Setting
                         case 43:
                             if (this.ModbusAddr != null && this.ModbusAddr != "")
                             {
-                                string tmpId = "0";
+                                string newValue = "0";
                                 if (this.ModbusAddr.StartsWith("0x"))
                                 {
                                     // Same conversion as the CAN extended ID: "0x10" gives "16".
-                                    tmpId = System.Int32.Parse(this.ModbusAddr.Substring(2), System.Globalization.NumberStyles.HexNumber).ToString();
+                                    newValue = int.Parse(this.ModbusAddr.Substring(2), NumberStyles.HexNumber).ToString();
                                 }
                                 else
                                 {
                                     try
                                     {
                                         // Text without the prefix is read as hex here too.
-                                        tmpId = System.Int32.Parse(this.ModbusAddr, System.Globalization.NumberStyles.HexNumber).ToString();
+                                        newValue = int.Parse(this.ModbusAddr, NumberStyles.HexNumber).ToString();
                                     }
                                     catch
                                     {
-                                        tmpId = item.Value;
+                                        newValue = item.Value;
                                     }
                                 }
-                                if (tmpId != item.Value)
+                                if (newValue != item.Value)
                                 {
-                                    item.Value = tmpId;
+                                    item.Value = newValue;
                                     _chg.Add(item);
                                 }
                             }
@@ -603,11 +603,11 @@ namespace TeView.ViewModel.Bms.Setting
                         case 120:
                             if (this.UseCap != null && this.UseCap != "")
                             {
-                                var tmpxx = float.Parse(this.UseCap);
-                                var tmpnxx = (int)System.Math.Round(tmpxx * 1000);
-                                if (tmpnxx.ToString() != item.Value)
+                                var capacity = float.Parse(this.UseCap);
+                                var scaled = (int)Math.Round(capacity * 1000);
+                                if (scaled.ToString() != item.Value)
                                 {
-                                    item.Value = tmpnxx.ToString();
+                                    item.Value = scaled.ToString();
                                     _chg.Add(item);
                                 }
                             }
@@ -785,9 +785,9 @@ namespace TeView.ViewModel.Bms.Setting
             if (_chg.Count > 0)
             {
                 Settings settings = new Settings();
-                foreach (var tmp in _chg)
+                foreach (var setting in _chg)
                 {
-                    settings.Add(tmp);
+                    settings.Add(setting);
                 }
                 // The write carries only the changed entries. Their count is what the reply's
                 // applied count is shown against.
@@ -804,7 +804,7 @@ namespace TeView.ViewModel.Bms.Setting
                 LogInfo = Common.ResourcesHelper.GetResource("error_update_settting_no_update");
             }
 
-        }, TimeSpan.FromMilliseconds(300), true, ex => logger.Error("->> " + ex?.ToString()));
+        }, TimeSpan.FromMilliseconds(300), true, ex => logger.Error("->> " + ex));
         #endregion
 
         #region 属性
@@ -814,176 +814,176 @@ namespace TeView.ViewModel.Bms.Setting
         /// </summary>
         public string LogInfo
         {
-            get => this.Get<string>(null, nameof(LogInfo));
-            set => this.Set<string>(value, true, true, nameof(LogInfo));
+            get => Get<string>();
+            set => Set(value);
         }
 
         public ComboxItem CellType
         {
-            get => this.Get<ComboxItem>(null, nameof(CellType));
-            set => this.Set<ComboxItem>(value, true, true, nameof(CellType));
+            get => Get<ComboxItem>();
+            set => Set(value);
         }
 
         public List<ComboxItem> CellTypeList
         {
-            get => this.Get<List<ComboxItem>>(null, nameof(CellTypeList));
-            set => this.Set<List<ComboxItem>>(value, true, true, nameof(CellTypeList));
+            get => Get<List<ComboxItem>>();
+            set => Set(value);
         }
 
         public string StdCap
         {
-            get => this.Get<string>(null, nameof(StdCap));
-            set => this.Set<string>(value, true, true, nameof(StdCap));
+            get => Get<string>();
+            set => Set(value);
         }
 
         public string UseCap
         {
-            get => this.Get<string>(null, nameof(UseCap));
-            set => this.Set<string>(value, true, true, nameof(UseCap));
+            get => Get<string>();
+            set => Set(value);
         }
 
         public string PwrOffVolt
         {
-            get => this.Get<string>(null, nameof(PwrOffVolt));
-            set => this.Set<string>(value, true, true, nameof(PwrOffVolt));
+            get => Get<string>();
+            set => Set(value);
         }
 
         public string PwrOffDelay
         {
-            get => this.Get<string>(null, nameof(PwrOffDelay));
-            set => this.Set<string>(value, true, true, nameof(PwrOffDelay));
+            get => Get<string>();
+            set => Set(value);
         }
 
         public string Ov1rd
         {
-            get => this.Get<string>(null, nameof(Ov1rd));
-            set => this.Set<string>(value, true, true, nameof(Ov1rd));
+            get => Get<string>();
+            set => Set(value);
         }
 
         public string Ov2rd
         {
-            get => this.Get<string>(null, nameof(Ov2rd));
-            set => this.Set<string>(value, true, true, nameof(Ov2rd));
+            get => Get<string>();
+            set => Set(value);
         }
 
         public string Ov1rdDelay
         {
-            get => this.Get<string>(null, nameof(Ov1rdDelay));
-            set => this.Set<string>(value, true, true, nameof(Ov1rdDelay));
+            get => Get<string>();
+            set => Set(value);
         }
 
         public string Ov2rdRec
         {
-            get => this.Get<string>(null, nameof(Ov2rdRec));
-            set => this.Set<string>(value, true, true, nameof(Ov2rdRec));
+            get => Get<string>();
+            set => Set(value);
         }
 
         public string DxVoltWarn
         {
-            get => this.Get<string>(null, nameof(DxVoltWarn));
-            set => this.Set<string>(value, true, true, nameof(DxVoltWarn));
+            get => Get<string>();
+            set => Set(value);
         }
 
         public string Uv1rd
         {
-            get => this.Get<string>(null, nameof(Uv1rd));
-            set => this.Set<string>(value, true, true, nameof(Uv1rd));
+            get => Get<string>();
+            set => Set(value);
         }
 
         public string Uv2rd
         {
-            get => this.Get<string>(null, nameof(Uv2rd));
-            set => this.Set<string>(value, true, true, nameof(Uv2rd));
+            get => Get<string>();
+            set => Set(value);
         }
 
         public string Uv1rdDelay
         {
-            get => this.Get<string>(null, nameof(Uv1rdDelay));
-            set => this.Set<string>(value, true, true, nameof(Uv1rdDelay));
+            get => Get<string>();
+            set => Set(value);
         }
 
         public string Uv2rdRec
         {
-            get => this.Get<string>(null, nameof(Uv2rdRec));
-            set => this.Set<string>(value, true, true, nameof(Uv2rdRec));
+            get => Get<string>();
+            set => Set(value);
         }
 
         public string DxWarnRec
         {
-            get => this.Get<string>(null, nameof(DxWarnRec));
-            set => this.Set<string>(value, true, true, nameof(DxWarnRec));
+            get => Get<string>();
+            set => Set(value);
         }
 
         public ComboxItem BlacMode
         {
-            get => this.Get<ComboxItem>(null, nameof(BlacMode));
-            set => this.Set<ComboxItem>(value, true, true, nameof(BlacMode));
+            get => Get<ComboxItem>();
+            set => Set(value);
         }
 
         public List<ComboxItem> BlacModeList
         {
-            get => this.Get<List<ComboxItem>>(null, nameof(BlacModeList));
-            set => this.Set<List<ComboxItem>>(value, true, true, nameof(BlacModeList));
+            get => Get<List<ComboxItem>>();
+            set => Set(value);
         }
 
         public string StartBlacVolt
         {
-            get => this.Get<string>(null, nameof(StartBlacVolt));
-            set => this.Set<string>(value, true, true, nameof(StartBlacVolt));
+            get => Get<string>();
+            set => Set(value);
         }
 
         public string BlacDxVolt
         {
-            get => this.Get<string>(null, nameof(BlacDxVolt));
-            set => this.Set<string>(value, true, true, nameof(BlacDxVolt));
+            get => Get<string>();
+            set => Set(value);
         }
 
         public string StopBlacDxVolt
         {
-            get => this.Get<string>(null, nameof(StopBlacDxVolt));
-            set => this.Set<string>(value, true, true, nameof(StopBlacDxVolt));
+            get => Get<string>();
+            set => Set(value);
         }
 
         public string BlacTime
         {
-            get => this.Get<string>(null, nameof(BlacTime));
-            set => this.Set<string>(value, true, true, nameof(BlacTime));
+            get => Get<string>();
+            set => Set(value);
         }
 
         public List<ComboxItem> CanBaudRateList
         {
-            get => this.Get<List<ComboxItem>>(null, nameof(CanBaudRateList));
-            set => this.Set<List<ComboxItem>>(value, true, true, nameof(CanBaudRateList));
+            get => Get<List<ComboxItem>>();
+            set => Set(value);
         }
 
         public ComboxItem CanBaudRate
         {
-            get => this.Get<ComboxItem>(null, nameof(CanBaudRate));
-            set => this.Set<ComboxItem>(value, true, true, nameof(CanBaudRate));
+            get => Get<ComboxItem>();
+            set => Set(value);
         }
 
         public string CanId
         {
-            get => this.Get<string>(null, nameof(CanId));
-            set => this.Set<string>(value, true, true, nameof(CanId));
+            get => Get<string>();
+            set => Set(value);
         }
 
         public string CanExtId
         {
-            get => this.Get<string>(null, nameof(CanExtId));
-            set => this.Set<string>(value, true, true, nameof(CanExtId));
+            get => Get<string>();
+            set => Set(value);
         }
 
         public string ModbusAddr
         {
-            get => this.Get<string>(null, nameof(ModbusAddr));
-            set => this.Set<string>(value, true, true, nameof(ModbusAddr));
+            get => Get<string>();
+            set => Set(value);
         }
 
         public string BunchNum
         {
-            get => this.Get<string>(null, nameof(BunchNum));
-            set => this.Set<string>(value, true, true, nameof(BunchNum));
+            get => Get<string>();
+            set => Set(value);
         }
         #endregion
     }
