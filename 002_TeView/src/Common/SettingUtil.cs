@@ -4,24 +4,24 @@ namespace TeView.Common
     public class SettingUtil
     {
         /// <summary>
-        /// Returns null when the resource "setting_code_&lt;Code&gt;" is missing or empty, so the
+        /// Returns null when the resource "setting_code_&lt;code&gt;" is missing or empty, so the
         /// language resources decide which codes exist.
         /// </summary>
-        public static Setting CreateByCode(int Code, int CellType,string Value = null)
+        public static Setting CreateByCode(int code, int cellType,string value = null)
         {
-            string name = ResourcesHelper.GetResource("setting_code_" + Code);
+            string name = ResourcesHelper.GetResource("setting_code_" + code);
 
-            // A null Value falls back to GetDefaultValue, which returns "0" for every code.
-            if(Value == null)
+            // A null value falls back to GetDefaultValue, which returns "0" for every code.
+            if(value == null)
             {
-                Value = GetDefaultValue(Code, CellType);
+                value = GetDefaultValue(code, cellType);
             }
 
-            int length = GetLengthByCode(Code);
+            int length = GetLengthByCode(code);
 
             if (name!=null && name != "") {
-                Setting setting = new Setting(Code, Value, length);
-                return setting;
+                return new Setting(code, value, length);
+
             }
             return null;
         }
@@ -64,10 +64,10 @@ namespace TeView.Common
             return len;
         }
 
-        public static string GetDefaultValue(int Code,int CellType)
+        public static string GetDefaultValue(int code,int cellType)
         {
             string value = "0";
-            switch (Code)    {
+            switch (code)    {
                 case 93:
                 case 94:
                     break;

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
 using BrariZa.Commun;
+using BrariZa.Model;
 using BrariZa.Ptcl;
 using TeView.Common;
 using TeView.ViewModel.Base;
@@ -49,7 +50,7 @@ namespace TeView.ViewModel.Bms.Setting
             ParmAB = "";
             index = 0;
             //读取ad 的系数
-            LoadParmsCmd();
+            LoadParms();
         }
         /// <summary>
         /// Ad_R holds the reference (real) currents and Ad_M the measured ones. Slot Vn of both
@@ -95,7 +96,7 @@ namespace TeView.ViewModel.Bms.Setting
         }
 
         //读取ad 的系数
-        private void LoadParmsCmd() {
+        private void LoadParms() {
             // Discharge a/b codes. Message type 161 requests these codes, and the values are
             // picked up in DataReceived.
             short[] codes = { 124, 126 };
@@ -235,12 +236,12 @@ namespace TeView.ViewModel.Bms.Setting
 
             // Writes a=100000 and b=0, which read back as 1.0 and 0.0. UpdateAdSelect then
             // requests the coefficients again.
-            var setting_a = SettingUtil.CreateByCode(124, 1, "100000");
-            var setting_b = SettingUtil.CreateByCode(126, 1, "0");
+            var setting_a = SettingUtil.CreateByCode(124, CellType.LI_O2, "100000");
+            var setting_b = SettingUtil.CreateByCode(126, CellType.LI_O2, "0");
             if (ChgSelected)
             {
-                setting_a = SettingUtil.CreateByCode(129, 1, "100000");
-                setting_b = SettingUtil.CreateByCode(131, 1, "0");
+                setting_a = SettingUtil.CreateByCode(129, CellType.LI_O2, "100000");
+                setting_b = SettingUtil.CreateByCode(131, CellType.LI_O2, "0");
             }
 
             //把需要修改的配置项打包  
@@ -268,12 +269,12 @@ namespace TeView.ViewModel.Bms.Setting
                 return;
             }
            
-            var setting_a = SettingUtil.CreateByCode(124, 1, ai.ToString());
-            var setting_b = SettingUtil.CreateByCode(126, 1, bi.ToString());
+            var setting_a = SettingUtil.CreateByCode(124, CellType.LI_O2, ai.ToString());
+            var setting_b = SettingUtil.CreateByCode(126, CellType.LI_O2, bi.ToString());
             if (ChgSelected)
             {
-                setting_a = SettingUtil.CreateByCode(129, 1, ai.ToString());
-                setting_b = SettingUtil.CreateByCode(131, 1, bi.ToString());
+                setting_a = SettingUtil.CreateByCode(129, CellType.LI_O2, ai.ToString());
+                setting_b = SettingUtil.CreateByCode(131, CellType.LI_O2, bi.ToString());
             }
 
             //把需要修改的配置项打包
@@ -381,7 +382,7 @@ namespace TeView.ViewModel.Bms.Setting
             Console.WriteLine("-->> " + ex);
             ErrorInfo = ResourcesHelper.GetResource("error_current_input_null");
         });
-        internal void CmdRespone(Response cmdResp)
+        internal void CmdResponse(Response cmdResp)
         {
             //写入电流系数回应
             if ((cmdResp.CmdType1 == 0) && (cmdResp.CmdType2 == 160))
@@ -405,8 +406,7 @@ namespace TeView.ViewModel.Bms.Setting
             //回应
             if (msg.Payload is Response)
             {
-                var res = (Response)msg.Payload;
-                CmdRespone(res);
+                CmdResponse((Response)msg.Payload);
             }
             if (msg.Payload is Settings)
             {

@@ -206,16 +206,16 @@ namespace TeView.ViewModel.Bms.Setting
                 {
                     if (saveSetting != 0)
                     {
-                        string sk = ResourcesHelper.GetResource("error_update_settting_ok");
-                        int result = 0;
+                        string okText = ResourcesHelper.GetResource("error_update_settting_ok");
+                        int okCount = 0;
                         // With Result 1, the first RespData element is shown as the accepted
-                        // count; e.g. 3 sent and 3 accepted gives "[3/3]". Any other result shows
+                        // count; e.g. 3 sent and 3 accepted gives "[3/3]". Any other okCount shows
                         // 0.
                         if (res.Result == 1)
                         {
-                            result  = res.RespData[0];
+                            okCount  = res.RespData[0];
                         }
-                        LogInfo = sk + " [" + result + "/" + _chg.Count + "]";
+                        LogInfo = okText + " [" + okCount + "/" + _chg.Count + "]";
                     }
                     // Cleared on every write reply, even one this view did not send.
                     _chg.Clear();

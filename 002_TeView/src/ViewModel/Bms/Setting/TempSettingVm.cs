@@ -58,11 +58,11 @@ namespace TeView.ViewModel.Bms.Setting
 
             var codes = new short[]{90,91,92,93,94,95,96,97,99,100,102,103,98,101,54,55,108,110,111,112};
 
-            var cos = new SettingCodes();
-            cos.AddCodes(codes);
+            var cds = new SettingCodes();
+            cds.AddCodes(codes);
             // 161 is the read here. SaveSetting sends 160, and DataReceived matches replies to
             // that write on 0/160.
-            var req = EvbebexMsg.Encode(0, 161, 13, cos);
+            var req = EvbebexMsg.Encode(0, 161, 13, cds);
             SendMsgToActiveDevice(req);
 
         }, actionException: (ex) =>
@@ -76,17 +76,16 @@ namespace TeView.ViewModel.Bms.Setting
         /// that is not a number, or an index outside 0 to 7, throws and is only logged. The change
         /// is local until SaveSetting packs it into code 108.
         /// </summary>
-        public ICommand ChangeTempFun => Cmd() ?? RegCmd<object>((num) =>
+        public ICommand ChangeTempFun => Cmd() ?? RegCmd<object>((sensorNo) =>
         {
-            var selstr = num.ToString(); 
-            var sindex = int.Parse(selstr)-1;
+            var index = int.Parse(sensorNo.ToString())-1;
             // Each press moves the role one step, 0 to 1 to 2 to 3, then wraps to 0.
-            var ssi = _curTempSts[sindex] + 1;
-            if (ssi>3)
+            var role = _curTempSts[index] + 1;
+            if (role>3)
             {
-                ssi = 0;
+                role = 0;
             }
-            UpdateTemp(sindex, ssi);
+            UpdateTemp(index, role);
 
         }, actionException: (ex) =>
         {
@@ -311,17 +310,17 @@ namespace TeView.ViewModel.Bms.Setting
                         // Sensor i takes bits 2i and 2i+1. For example, roles {1,2,0,0,0,0,0,3}
                         // give 1 + (2<<2) + (3<<14) = 1 + 8 + 49152 = 49161. All eight at 3 give
                         // 65535.
-                        var gt = 0;
+                        var packed = 0;
                         for(var i=0;i< _curTempSts.Count; i++)
                         {
-                            var four = _curTempSts[i] << i*2;
-                            gt += four;
+                            var bits = _curTempSts[i] << i*2;
+                            packed += bits;
                         }
                         // This works because DataReceived rewrote the received 108 value into the
                         // same unsigned 16-bit decimal form.
-                        if (gt.ToString() != se.Value)
+                        if (packed.ToString() != se.Value)
                         {
-                            se.Value = gt.ToString();
+                            se.Value = packed.ToString();
                             _chg.Add(se);
                         }
                         
@@ -368,9 +367,9 @@ namespace TeView.ViewModel.Bms.Setting
             if (_chg.Count > 0)
             {
                 var settings = new Settings();
-                foreach (var z in _chg)
+                foreach (var setting in _chg)
                 {
-                    settings.Add(z);
+                    settings.Add(setting);
                 }
                 var req = EvbebexMsg.Encode(0, 160, 13, settings);
                 SendMsgToActiveDevice(req);
@@ -429,12 +428,12 @@ namespace TeView.ViewModel.Bms.Setting
             if (HotModeList == null)
             {
                 HotModeList = new List<ComboxItem>();
-                var lsit = Common.ResourcesHelper.GetResource("setting_hot_mode_0");
-                HotModeList.Add(new ComboxItem(lsit, "0"));
-                lsit = Common.ResourcesHelper.GetResource("setting_hot_mode_1");
-                HotModeList.Add(new ComboxItem(lsit, "1"));
-                lsit = Common.ResourcesHelper.GetResource("setting_hot_mode_2");
-                HotModeList.Add(new ComboxItem(lsit, "2"));
+                var name = Common.ResourcesHelper.GetResource("setting_hot_mode_0");
+                HotModeList.Add(new ComboxItem(name, "0"));
+                name = Common.ResourcesHelper.GetResource("setting_hot_mode_1");
+                HotModeList.Add(new ComboxItem(name, "1"));
+                name = Common.ResourcesHelper.GetResource("setting_hot_mode_2");
+                HotModeList.Add(new ComboxItem(name, "2"));
                 HotMode = HotModeList[0];
             }
             // The sensor badges show "--" in gray until a code 108 reply arrives. The role list
@@ -464,9 +463,9 @@ namespace TeView.ViewModel.Bms.Setting
         /// Temp8. Values above 3 fall back to 0, and an index outside 0 to 7 throws at the list
         /// access.
         /// </summary>
-        private void UpdateTemp(int index,int vlu)
+        private void UpdateTemp(int index,int role)
         {
-            _curTempSts[index] = vlu;
+            _curTempSts[index] = role;
             if (_curTempSts[index] > 3)
             {
                 _curTempSts[index] = 0;
@@ -558,9 +557,9 @@ namespace TeView.ViewModel.Bms.Setting
             {
                 // The received setting objects themselves go into the last-value table, so a later
                 // save changes these same objects.
-                Settings s = (Settings)msg.Payload;
-                var set = s.ToList();
-                foreach(var e in set)
+                Settings settings = (Settings)msg.Payload;
+                var list = settings.ToList();
+                foreach(var e in list)
                 {
                     if (e.Code == 90)
                     {
@@ -673,16 +672,16 @@ namespace TeView.ViewModel.Bms.Setting
                         // Int32.Parse throws on text that is not a number. The cast keeps the low
                         // 16 bits: 70000 becomes 4464 and -1 becomes 65535. Storing this form lets
                         // the text comparison against the packed value in SaveSetting match.
-                        var ssint = Int32.Parse(e.Value);
-                        var boort = (ushort)ssint;
-                        e.Value = boort.ToString();
+                        var raw = Int32.Parse(e.Value);
+                        var roles = (ushort)raw;
+                        e.Value = roles.ToString();
 
                         for(var i=0;i<8;i++)
                         {
                             var offs = i * 2;
                             // Takes bits 2i and 2i+1 for sensor i. For example, 49161 gives sensor
                             // 1 = 1, sensor 2 = 2 and sensor 8 = 3.
-                            var val =  ((boort >> offs) & 3);
+                            var val =  ((roles >> offs) & 3);
                             UpdateTemp(i, val);
                         }
                         _lastValues[108] = e;

@@ -15,44 +15,44 @@ namespace TeView.ViewModel.Bms.Setting
     /// </summary>
     public class VoltSettingVm : CommunBusVm
     {
-        private List<Ptcl.Setting> _firstTemp = null;
-        private List<Ptcl.Setting> _secondTemp = null;
-        private List<Ptcl.Setting> _thirdTemp = null;
+        private List<Ptcl.Setting> _firstColumn = null;
+        private List<Ptcl.Setting> _secondColumn = null;
+        private List<Ptcl.Setting> _thirdColumn = null;
 
         public VoltSettingVm()
         {
             // Only the first column goes through the notifying property store.
-            FirstClum = new List<Ptcl.Setting>();
-            FirstClum.Add(Common.SettingUtil.CreateByCode(22, CellType.LI_O2));
-            FirstClum.Add(Common.SettingUtil.CreateByCode(23, CellType.LI_O2));
-            FirstClum.Add(Common.SettingUtil.CreateByCode(25, CellType.LI_O2));
-            FirstClum.Add(Common.SettingUtil.CreateByCode(65, CellType.LI_O2));
-            FirstClum.Add(Common.SettingUtil.CreateByCode(69, CellType.LI_O2));
+            FirstColumn = new List<Ptcl.Setting>();
+            FirstColumn.Add(Common.SettingUtil.CreateByCode(22, CellType.LI_O2));
+            FirstColumn.Add(Common.SettingUtil.CreateByCode(23, CellType.LI_O2));
+            FirstColumn.Add(Common.SettingUtil.CreateByCode(25, CellType.LI_O2));
+            FirstColumn.Add(Common.SettingUtil.CreateByCode(65, CellType.LI_O2));
+            FirstColumn.Add(Common.SettingUtil.CreateByCode(69, CellType.LI_O2));
 
-            _secondTemp = new List<Ptcl.Setting>();
-            _secondTemp.Add(Common.SettingUtil.CreateByCode(57, CellType.LI_O2));
-            _secondTemp.Add(Common.SettingUtil.CreateByCode(62, CellType.LI_O2));
-            _secondTemp.Add(Common.SettingUtil.CreateByCode(63, CellType.LI_O2));
-            _secondTemp.Add(Common.SettingUtil.CreateByCode(64, CellType.LI_O2));
-            _secondTemp.Add(Common.SettingUtil.CreateByCode(70, CellType.LI_O2));
-            SecondClum = _secondTemp;
+            _secondColumn = new List<Ptcl.Setting>();
+            _secondColumn.Add(Common.SettingUtil.CreateByCode(57, CellType.LI_O2));
+            _secondColumn.Add(Common.SettingUtil.CreateByCode(62, CellType.LI_O2));
+            _secondColumn.Add(Common.SettingUtil.CreateByCode(63, CellType.LI_O2));
+            _secondColumn.Add(Common.SettingUtil.CreateByCode(64, CellType.LI_O2));
+            _secondColumn.Add(Common.SettingUtil.CreateByCode(70, CellType.LI_O2));
+            SecondColumn = _secondColumn;
 
-            _thirdTemp = new List<Ptcl.Setting>();
-            _thirdTemp.Add(Common.SettingUtil.CreateByCode(58, CellType.LI_O2));
-            _thirdTemp.Add(Common.SettingUtil.CreateByCode(66, CellType.LI_O2));
-            _thirdTemp.Add(Common.SettingUtil.CreateByCode(67, CellType.LI_O2));
-            _thirdTemp.Add(Common.SettingUtil.CreateByCode(68, CellType.LI_O2));
-            _thirdTemp.Add(Common.SettingUtil.CreateByCode(71, CellType.LI_O2));
-            ThirdClum = _thirdTemp;
+            _thirdColumn = new List<Ptcl.Setting>();
+            _thirdColumn.Add(Common.SettingUtil.CreateByCode(58, CellType.LI_O2));
+            _thirdColumn.Add(Common.SettingUtil.CreateByCode(66, CellType.LI_O2));
+            _thirdColumn.Add(Common.SettingUtil.CreateByCode(67, CellType.LI_O2));
+            _thirdColumn.Add(Common.SettingUtil.CreateByCode(68, CellType.LI_O2));
+            _thirdColumn.Add(Common.SettingUtil.CreateByCode(71, CellType.LI_O2));
+            ThirdColumn = _thirdColumn;
         }
 
-        public List<Ptcl.Setting> FirstClum { get => Get<List<Ptcl.Setting>>(); set => Set(value); }
+        public List<Ptcl.Setting> FirstColumn { get => Get<List<Ptcl.Setting>>(); set => Set(value); }
         /// <summary>
         /// The second and third columns are backed by plain fields, so assigning them raises no
         /// change notification.
         /// </summary>
-        public List<Ptcl.Setting> SecondClum { get => _secondTemp; set => _secondTemp = value; }
-        public List<Ptcl.Setting> ThirdClum { get => _thirdTemp; set => _thirdTemp = value; }
+        public List<Ptcl.Setting> SecondColumn { get => _secondColumn; set => _secondColumn = value; }
+        public List<Ptcl.Setting> ThirdColumn { get => _thirdColumn; set => _thirdColumn = value; }
 
 
         public ICommand SaveSetting => Cmd() ?? RegCmd(() =>
