@@ -93,10 +93,10 @@ namespace TeView.ViewModel.Bms
                     // later lookups still use the original identifier.
                     db.IdStr = bdd.BmsId;
                     
-                    var chanel = SystemContext.ActiveChannel;
-                    if (chanel != null
-                        && chanel.ActiveDevice != null
-                        && chanel.ActiveDevice.Identifier == msg.Identifier)
+                    var activeChannel = SystemContext.ActiveChannel;
+                    if (activeChannel != null
+                        && activeChannel.ActiveDevice != null
+                        && activeChannel.ActiveDevice.Identifier == msg.Identifier)
                     {
                         // Highlights the board whose device is the active device of the active
                         // channel.
@@ -125,14 +125,14 @@ namespace TeView.ViewModel.Bms
                     // These bounds lie outside any expected reading, so the first valid value
                     // replaces both. With no valid readings the display shows "-200.0 / 200.0".
                     float max = -200, min = 200;
-                    bool realTemp = false;
+                    bool hasInvalidTemp = false;
                     if (bdd.TempStatus != null)
                     {
                         TempStatus ts = bdd.TempStatus;
                         if (ts.TempNo != null)
                         {
                             int tIndex = 0;
-                            foreach (int ss in ts.TempNo)
+                            foreach (int tempNo in ts.TempNo)
                             {
                                 // TempValues is read by position alongside TempNo, so it must hold
                                 // at least as many entries as TempNo.
@@ -152,7 +152,7 @@ namespace TeView.ViewModel.Bms
                                 }
                                 else
                                 {
-                                    realTemp = true;
+                                    hasInvalidTemp = true;
                                 }
                                 tIndex++;
                             }
@@ -162,7 +162,7 @@ namespace TeView.ViewModel.Bms
                     // Each condition group below adds at most one, so the count ranges from 0 to
                     // 7.
                     int warnNum = 0;
-                    if (realTemp)
+                    if (hasInvalidTemp)
                     {
                         warnNum++;
                     }

@@ -40,12 +40,12 @@ namespace TeView.ViewModel.Bms
             }
             else if (busStatus == CommunBusStatus.CHANNEL_DEV_LOST)
             {
-                var chanel = SystemContext.ActiveChannel;
+                var activeChannel = SystemContext.ActiveChannel;
                 // Displays are cleared only when the dropped device is the active device on the
                 // active channel.
-                if (chanel != null && chanel.Id == channel)
+                if (activeChannel != null && activeChannel.Id == channel)
                 {
-                    if (chanel.ActiveDevice != null && chanel.ActiveDevice.Identifier == dev.Identifier)
+                    if (activeChannel.ActiveDevice != null && activeChannel.ActiveDevice.Identifier == dev.Identifier)
                     {
                         BaseDataVm.Clear();
                         VoltChartVm.Clear();

@@ -35,7 +35,7 @@ namespace TeView.ViewModel.Bms.Real
         private BmsData bdd = null;
         private int MaxCnt = 50;
         private int Idx = 0;
-        private int Status = 0;
+        private int _lastRunStatus = 0;
 
         private double _volt = 0;
         private double _current = 0;
@@ -64,22 +64,22 @@ namespace TeView.ViewModel.Bms.Real
                 if (bdd != null)
                 {
                     // The raw value is divided by 100, e.g. 5230 gives 52.3.
-                    var bVlu = bdd.Volt / 100d;
+                    var volt = bdd.Volt / 100d;
                     // A sample more than 10 away from the last accepted voltage is dropped whole:
                     // no axis change and no point. 0 means nothing has been accepted yet.
-                    if(lastVolt!=0 && Math.Abs(bVlu-lastVolt)>10)
+                    if(lastVolt!=0 && Math.Abs(volt-lastVolt)>10)
                     {
                         return;
                     }
-                    lastVolt = bVlu;
-                    if (maxV < bVlu)
+                    lastVolt = volt;
+                    if (maxV < volt)
                     {
-                        maxV = bVlu;
+                        maxV = volt;
                         MaxVolt = maxV + 1;
                     }
-                    if (minV > bVlu)
+                    if (minV > volt)
                     {
-                        minV = bVlu;
+                        minV = volt;
                         // The voltage axis gets 1 above the peak and 9 below the low, floored at
                         // 0. For example, a low of 48 gives 39 and a low of 5 gives 0.
                         MinVolt = minV - 9;
@@ -90,18 +90,18 @@ namespace TeView.ViewModel.Bms.Real
 
                     }
                     // The raw current is divided by 1000, e.g. 2500 gives 2.5.
-                    var bVluCur = bdd.Electric / 1000d;
+                    var current = bdd.Electric / 1000d;
 
-                    if (maxC < bVluCur)
+                    if (maxC < current)
                     {
-                        maxC = bVluCur;
+                        maxC = current;
                         // The current axis gets a margin of 2 either side, and its lower bound
                         // never goes below 0.
                         MaxCur = maxC + 2;
                     }
-                    if (minC > bVluCur)
+                    if (minC > current)
                     {
-                        minC = bVluCur;
+                        minC = current;
                         MinCur = minC - 2;
                         if (MinCur < 0)
                         {
@@ -118,7 +118,7 @@ namespace TeView.ViewModel.Bms.Real
                     if (bdd.RunStatus != (int)EnumRunMode.RM_CLOSE)
                     {
 
-                        if (Status != bdd.RunStatus)
+                        if (_lastRunStatus != bdd.RunStatus)
                         {
                             VoltValues.Clear();
                             CurrentValues.Clear();
@@ -129,19 +129,19 @@ namespace TeView.ViewModel.Bms.Real
                             }
 
                             Idx++;
-                            Status = bdd.RunStatus;
+                            _lastRunStatus = bdd.RunStatus;
                         }
 
 
-                        VoltValues.Add(bVlu);
-                        CurrentValues.Add(bVluCur);
+                        VoltValues.Add(volt);
+                        CurrentValues.Add(current);
                         Idx++;
                     }
                     else
                     {
-                        _volt = bVlu;
-                        _current = bVluCur;
-                        Status = bdd.RunStatus;
+                        _volt = volt;
+                        _current = current;
+                        _lastRunStatus = bdd.RunStatus;
                     }
 
                 }
