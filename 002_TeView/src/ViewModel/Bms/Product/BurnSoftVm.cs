@@ -49,10 +49,10 @@ namespace TeView.ViewModel.Bms.Product
         private string softTarget = null;
 
         /// <summary>
-        /// num holds the last progress step (percent divided by 5) and goes back to 0 when an
-        /// upgrade completes.
+        /// progressSteps holds the last progress step (percent divided by 5) and goes back to 0
+        /// when an upgrade completes.
         /// </summary>
-        private int num = 0;
+        private int progressSteps = 0;
 
         /// <summary>
         /// Starts in local mode with only the local panel shown. Online lookups begin only when
@@ -322,10 +322,10 @@ namespace TeView.ViewModel.Bms.Product
                     //查询本地固件信息
                     if (e.Tag == "0")
                     {
-                        DeviceSoft test = null;
+                        DeviceSoft soft = null;
                         if (e.Result is DeviceSoft)
                         {
-                            test = (DeviceSoft)e.Result;
+                            soft = (DeviceSoft)e.Result;
                         }
                         else if (e.Result is List<DeviceSoft>)
                         {
@@ -334,17 +334,17 @@ namespace TeView.ViewModel.Bms.Product
                             {
                                 // When a list is returned, its last entry is taken as the latest
                                 // firmware.
-                                test = list[list.Count - 1];
+                                soft = list[list.Count - 1];
                             }
                         }
-                        if (test != null)
+                        if (soft != null)
                         {
-                            DevType = test.DevType.ToString();
+                            DevType = soft.DevType.ToString();
                             CurSoftVer = SystemContext.ActiveChannel.ActiveDevice.SoftVer.ToString().Insert(1, ".");
-                            NewSoftVer = test.VersionStr;
-                            NewSoftDate = test.ReleaseTime.ToShortDateString();
-                            string softurl = test.SoftUrl;
-                            string name = test.Name;
+                            NewSoftVer = soft.VersionStr;
+                            NewSoftDate = soft.ReleaseTime.ToShortDateString();
+                            string entryUrl = soft.SoftUrl;
+                            string name = soft.Name;
                             // The download address is the entry's own SoftUrl, or else the
                             // configured SoftUrl plus the name, and the target is the name inside
                             // SoftPath, e.g. "D:\fw" and "a.bin" give "D:\fw\a.bin". An entry
@@ -357,7 +357,7 @@ namespace TeView.ViewModel.Bms.Product
                             }
                             else
                             {
-                                softUrl = (softurl == null || softurl == "") ? SystemConfig.Ins().SoftUrl + test.Name : softurl;
+                                softUrl = (entryUrl == null || entryUrl == "") ? SystemConfig.Ins().SoftUrl + soft.Name : entryUrl;
                                 softTarget = SystemConfig.Ins().SoftPath + "\\" + name;
                             }
                         }
@@ -455,15 +455,15 @@ namespace TeView.ViewModel.Bms.Product
                     if (e.Status == 1)
                     {
                         //进度条
-                        float s = e.Progress * 100 / e.TotalBytes;
-                        string n = "";
-                        UpdateProgress = s.ToString("0.#") + "%";
+                        float percent = e.Progress * 100 / e.TotalBytes;
+                        string bar = "";
+                        UpdateProgress = percent.ToString("0.#") + "%";
                         // One step per 5 percent, so 25 percent gives 5.
-                        num = (int)s / 5;
-                        n = "- ";
-                        for (int i = 0; i < num; i++)
+                        progressSteps = (int)percent / 5;
+                        bar = "- ";
+                        for (int i = 0; i < progressSteps; i++)
                         {
-                            n = n + "- ";
+                            bar = bar + "- ";
                         }
                         // On completion the device is dropped from the channel's device list and
                         // update mode ends before BinFile is cleared. The identifier is read from
@@ -471,7 +471,7 @@ namespace TeView.ViewModel.Bms.Product
                         if (e.Progress == e.TotalBytes)
                         {
 
-                            num = 0;
+                            progressSteps = 0;
                             startUpdateCmd = false;
                             ShowProgress = false;
                             ErrorInfo = ResourcesHelper.GetResource("error_update_wait_restart");
@@ -531,9 +531,9 @@ namespace TeView.ViewModel.Bms.Product
                         // arrives as Tag "0" in DeviceSoftApi_ApiResult.
                         if (SystemContext.ActiveChannel != null && SystemContext.ActiveChannel.ActiveDevice != null)
                         {
-                            Device dd = SystemContext.ActiveChannel.ActiveDevice;
-                            string url = SystemConfig.Ins().GwUrl + "/device/soft/of/type/" + dd.DevType + "/latest";
-                            deviceSoftApi.LoadLatestDeviceSoft(url, dd.DevType);
+                            Device dev = SystemContext.ActiveChannel.ActiveDevice;
+                            string url = SystemConfig.Ins().GwUrl + "/device/soft/of/type/" + dev.DevType + "/latest";
+                            deviceSoftApi.LoadLatestDeviceSoft(url, dev.DevType);
                         }
                     }
                     // The message is reset only when no progress is showing, so a running upgrade
