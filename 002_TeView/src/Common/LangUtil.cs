@@ -19,13 +19,13 @@ namespace TeView.Common
                 uri = "Resources\\Lang\\StringResources.zh-CN.xaml";
             }
             //加载资源XAML文件
-            List<ResourceDictionary> ReourceDictionaryList = new List<ResourceDictionary>();
+            List<ResourceDictionary> resourceDictionaryList = new List<ResourceDictionary>();
             foreach (ResourceDictionary i in Application.Current.Resources.MergedDictionaries)
             {
-                ReourceDictionaryList.Add(i);
+                resourceDictionaryList.Add(i);
             }
             ResourceDictionary resourceDictionary = null;
-            foreach (ResourceDictionary i in ReourceDictionaryList)
+            foreach (ResourceDictionary i in resourceDictionaryList)
             {
                 if (i != null && i.Source != null  && i.Source.OriginalString != null && i.Source.OriginalString.Equals(uri))
                 {

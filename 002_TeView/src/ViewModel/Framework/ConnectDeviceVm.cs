@@ -32,7 +32,7 @@ namespace TeView.ViewModel.Framework
         private List<string> _serialRate = null;
 
         //定时器，每两秒刷新串口
-        private System.Timers.Timer timer;
+        private Timer timer;
 
         private bool start_connect = false;
         private EchoData lastEchoData = null;
@@ -46,7 +46,7 @@ namespace TeView.ViewModel.Framework
             // Elapsed fires every 2000 ms and repeats because AutoReset is true. The handler is
             // attached after Start, but the first tick is two seconds away. Without a
             // SynchronizingObject the handler runs on a thread-pool thread.
-            timer = new System.Timers.Timer();
+            timer = new Timer();
             // Setting CurrentMethod also picks the baud-rate list and default rate, so it must
             // come after _canRate and _serialRate are created.
             this.CurrentMethod = "UsbCan";
@@ -111,37 +111,37 @@ namespace TeView.ViewModel.Framework
         }
 
         //是否显示等待条
-        public bool ShowProgress { get => this.Get<bool>(false); set => this.Set(value); }
+        public bool ShowProgress { get => Get<bool>(); set => Set(value); }
         //连接按钮命令
 
         public ICommand ConnectDeviceCmd
         {
             get
             {
-                return this.Cmd("ConnectDeviceCmd") ??
+                return Cmd() ??
                     this.RegCmd(
                         () =>
                         {
                             // The channel key is the method and the baud label: "UsbCan_500K" or
                             // "COM3_9600". A different baud rate gives a separate channel. Both
                             // branches build the key the same way.
-                            string chanel = null;
+                            string channelId = null;
                             if (CurrentMethod == "UsbCan")
                             {
-                                chanel = CurrentMethod + "_" + CurrentBaudRate;
+                                channelId = CurrentMethod + "_" + CurrentBaudRate;
                             }
                             else
                             {
-                                chanel = CurrentMethod + "_" + CurrentBaudRate;
+                                channelId = CurrentMethod + "_" + CurrentBaudRate;
                             }
                             // Reuses a channel already on the bus under that key; otherwise one is
                             // created and registered.
-                            CommunChannel ch = BrariZa.System.SystemContext.CommunBus.GetChannel(chanel);
+                            CommunChannel ch = SystemContext.CommunBus.GetChannel(channelId);
                             if (ch == null)
                             {
-                                ch = this.CreateChannel(chanel, CurrentMethod, CurrentBaudRate);
+                                ch = this.CreateChannel(channelId, CurrentMethod, CurrentBaudRate);
                                 
-                                BrariZa.System.SystemContext.CommunBus.AddChannel(ch);
+                                SystemContext.CommunBus.AddChannel(ch);
                             }
 
                             // Connected: close and reset. Not connected and no attempt pending:
@@ -193,7 +193,7 @@ namespace TeView.ViewModel.Framework
             }
         }
         
-        private CommunChannel CreateChannel(string chanel, string method, string baudRate)
+        private CommunChannel CreateChannel(string channelId, string method, string baudRate)
         {
             CommunChannel ch = null;
 
@@ -201,8 +201,8 @@ namespace TeView.ViewModel.Framework
             if (method == "UsbCan")
             {
                 // Maps the CAN label to bit/s, for example "250K" gives 250000; an unknown label
-                // falls back to 125000. It reads CurrentBaudRate, which at the only call shown is
-                // the value passed as baudRate.
+                // falls back to 125000. It reads CurrentBaudRate, which at its only call is the
+                // value passed as baudRate.
                 int rate = 125000;
                 if (this.CurrentBaudRate == "125K")
                 {
@@ -231,50 +231,50 @@ namespace TeView.ViewModel.Framework
 
                 CanBusHandler handler = new CanBusHandler(con);
 
-                ch = new CanbusChannel(chanel, handler);
+                ch = new CanbusChannel(channelId, handler);
             }
             else
             {
                 // The serial label is parsed as an integer, so a non-numeric label throws
                 // FormatException, which the command's error handler logs.
-                int rate1 = Int32.Parse(baudRate);
+                int rate = Int32.Parse(baudRate);
 
                 ConnectInfo con = new ConnectInfo();
                 // Only the serial connect info gets a Name, the port name.
                 con.Name = method;
                 con.Method = method;
-                con.BaudRate = rate1;
+                con.BaudRate = rate;
 
                 SerialPortHandler handler = new SerialPortHandler(con);
 
-                ch = new SerialPortChannel(chanel, handler);
+                ch = new SerialPortChannel(channelId, handler);
             }
             return ch;
         }
 
         //串口方式
-        public string CurrentMethod { get => this.Get<string>(default(string)); set { this.Set(value); if (value == "UsbCan") { this.BaudRate = _canRate; CurrentBaudRate = "500K"; } else { this.BaudRate = _serialRate; CurrentBaudRate = "9600"; } } }
+        public string CurrentMethod { get => Get<string>(); set { Set(value); if (value == "UsbCan") { this.BaudRate = _canRate; CurrentBaudRate = "500K"; } else { this.BaudRate = _serialRate; CurrentBaudRate = "9600"; } } }
         /// <summary>
         /// Replaced as a whole list by Timer_Elapsed every two seconds.
         /// </summary>
-        public List<string> Method { get => this.Get<List<string>>(default(List<string>)); set => this.Set(value); }
+        public List<string> Method { get => Get<List<string>>(); set => Set(value); }
         //波特率率
-        public string CurrentBaudRate { get => this.Get<string>(default(string)); set => this.Set(value); }
+        public string CurrentBaudRate { get => Get<string>(); set => Set(value); }
         /// <summary>
         /// Switched by the CurrentMethod setter: CAN labels with default "500K" for UsbCan, serial
         /// rates with default "9600" for anything else.
         /// </summary>
-        public List<string> BaudRate { get => this.Get<List<string>>(default(List<string>)); set => this.Set(value); }
+        public List<string> BaudRate { get => Get<List<string>>(); set => Set(value); }
 
 
-        public string ConnectText { get => this.Get<string>(default(string)); set => this.Set(value); }
-        public string ConnectTipText { get => this.Get<string>(default(string)); set => this.Set(value); }
+        public string ConnectText { get => Get<string>(); set => Set(value); }
+        public string ConnectTipText { get => Get<string>(); set => Set(value); }
 
-        public string ConnectColor { get => this.Get<string>(default(string)); set => this.Set(value); }
+        public string ConnectColor { get => Get<string>(); set => Set(value); }
         /// <summary>
         /// False while an attempt or a connection is active, true once the button is reset.
         /// </summary>
-        public bool CanChange { get => this.Get<bool>(default(bool)); set => this.Set(value); }
+        public bool CanChange { get => Get<bool>(); set => Set(value); }
 
         public bool IsExtCanId
         {

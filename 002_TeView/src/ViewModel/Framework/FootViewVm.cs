@@ -37,14 +37,13 @@ namespace TeView.ViewModel.Framework
             ConnectDevVm = new ConnectDeviceVm();
             ConnectedDeviceInfo = ResourcesHelper.GetResource("welcome_using_soft");
             DevCompany = "--- " + ResourcesHelper.GetResource("evbebex_company_name") + " ---";
-            DataCenter dataCenter = SystemContext.DataCenter;
-            DataStore ds = dataCenter.GetStore(DataStoreType.FIlE);
+            DataStore store = SystemContext.DataCenter.GetStore(DataStoreType.FIlE);
             // Only a FileDataStore is subscribed. With any other store type, or none, store
             // changes do not update the saved-record count.
-            if (ds != null && ds is FileDataStore)
+            if (store != null && store is FileDataStore)
             {
-                fileStore = (FileDataStore)ds;
-                fileStore.OnStoreChanged += Fds_OnStoreChanged;
+                fileStore = (FileDataStore)store;
+                fileStore.OnStoreChanged += FileStore_OnStoreChanged;
             }
             Clear();
             // App mode 1 disables the footer operations. Any other mode enables them.
@@ -79,7 +78,7 @@ namespace TeView.ViewModel.Framework
         /// BaseDataVm must be assigned before the store raises a change, because it is dereferenced
         /// here.
         /// </summary>
-        private void Fds_OnStoreChanged(object sender, StoreChangedEvent e)
+        private void FileStore_OnStoreChanged(object sender, StoreChangedEvent e)
         {
             BaseDataVm.SaveRecCount = e.TotalCount.ToString();
         }
@@ -109,7 +108,7 @@ namespace TeView.ViewModel.Framework
             DisconnectProgress = false;
         }
 
-        private void DataOutputHandler(object sender, ProgressEventArgs e)
+        private void OutputHandler_OutputProgress(object sender, ProgressEventArgs e)
         {
             if (BaseDataVm != null)
             {
@@ -221,7 +220,7 @@ namespace TeView.ViewModel.Framework
                     {
                         // A dot is inserted after the first digit of the version, so SoftVer 123
                         // gives "V1.23".
-                        SnSts = "EVBEBEX-BMS V" + dev.SoftVer.ToString().Insert(1, "."); ;
+                        SnSts = "EVBEBEX-BMS V" + dev.SoftVer.ToString().Insert(1, ".");
                         DevId = "IMEI: " + dev.DeviceId;
                     }
                     else
@@ -371,7 +370,7 @@ namespace TeView.ViewModel.Framework
                     if (m_save_rec)
                     {
                         outputHandler = new BmsDataOutputHandler();
-                        outputHandler.OutputProgressHandler += DataOutputHandler;
+                        outputHandler.OutputProgressHandler += OutputHandler_OutputProgress;
                         outputHandler.Start(1);
                         RecDataColor = ColorUtil.OnColor;
                     }

@@ -15,7 +15,7 @@ namespace TeView.ViewModel.Framework
         public UserControl SettingView { get; set; }
         public UserControl ProductView { get; set; }
        
-        private string _currentCM = null;
+        private string _content = null;
 
         public MainContentVm()
         {
@@ -30,33 +30,33 @@ namespace TeView.ViewModel.Framework
         {
             get
             {
-                return _currentCM;
+                return _content;
             }
             set
             {
-                _currentCM = value;
-                if (_currentCM == "device_list_view")
+                _content = value;
+                if (_content == "device_list_view")
                 {
                     DeviceListView.Visibility = Visibility.Visible;
                     RealDataView.Visibility = Visibility.Collapsed;
                     SettingView.Visibility = Visibility.Collapsed;
                     ProductView.Visibility = Visibility.Collapsed;
                 }
-                else if (_currentCM == "real_data_view")
+                else if (_content == "real_data_view")
                 {
                     DeviceListView.Visibility = Visibility.Collapsed;
                     RealDataView.Visibility = Visibility.Visible;
                     SettingView.Visibility = Visibility.Collapsed;
                     ProductView.Visibility = Visibility.Collapsed;
                 }
-                else if (_currentCM == "setting_view")
+                else if (_content == "setting_view")
                 {
                     DeviceListView.Visibility = Visibility.Collapsed;
                     RealDataView.Visibility = Visibility.Collapsed;
                     SettingView.Visibility = Visibility.Visible;
                     ProductView.Visibility = Visibility.Collapsed;
                 }
-                else if (_currentCM == "program_sn_view")
+                else if (_content == "program_sn_view")
                 {
                     DeviceListView.Visibility = Visibility.Collapsed;
                     RealDataView.Visibility = Visibility.Collapsed;

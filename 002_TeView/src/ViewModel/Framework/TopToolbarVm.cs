@@ -63,7 +63,7 @@ namespace TeView.ViewModel.Framework
 
         public ICommand LoginOutCmd
         {
-            get => Cmd() ?? RegCmd(tabName => 
+            get => Cmd() ?? RegCmd(param => 
                 {
                     // One command serves both purposes: it logs out when logged in and otherwise
                     // opens the login dialog. ShowDialog blocks until the dialog closes.
@@ -166,7 +166,7 @@ namespace TeView.ViewModel.Framework
 
         public ICommand AboutCmd
         {
-            get => Cmd() ?? RegCmd(tabName =>
+            get => Cmd() ?? RegCmd(param =>
                 {
                     string title = ResourcesHelper.GetResource("app_title");
                     MessageBox.Show(title + " " + Assembly.GetExecutingAssembly().GetName().Version, title);
@@ -202,7 +202,7 @@ namespace TeView.ViewModel.Framework
 
         public ICommand ChageAppModeCmd
         {
-            get => Cmd() ?? RegCmd(tabName =>
+            get => Cmd() ?? RegCmd(param =>
             {
                 // Any mode other than 0 becomes 0.
                 if (SystemConfig.Ins().AppMode == AppModeEnum.Single)
@@ -243,7 +243,7 @@ namespace TeView.ViewModel.Framework
         }
         public ICommand CloseCommand
         {
-            get => Cmd() ?? RegCmd(tabName =>
+            get => Cmd() ?? RegCmd(param =>
                 {
 
                     Application.Current.Shutdown();
@@ -255,7 +255,7 @@ namespace TeView.ViewModel.Framework
 
         public ICommand FullSrceenCommand
         {
-            get => Cmd() ?? RegCmd(tabName =>
+            get => Cmd() ?? RegCmd(param =>
                 {
                     // The view must assign Window. While it is null, the button does nothing.
                     if (Window != null)
@@ -277,7 +277,7 @@ namespace TeView.ViewModel.Framework
 
         public ICommand MinSrceenCommand
         {
-            get => Cmd() ?? RegCmd(tabName =>
+            get => Cmd() ?? RegCmd(param =>
                 {
                     if (Window != null)
                     {
