@@ -11,7 +11,7 @@ namespace TeView.View.Module
             LoginVm vm = new LoginVm();
             // LoginVm closes this window when the sign-in succeeds.
             vm.Win = this;
-            Closed += (s, e) => vm.LoginHandler.LoginResult -= vm.handler_LoginResult;
+            Closed += (s, e) => vm.LoginHandler.LoginResult -= vm.LoginHandler_LoginResult;
             DataContext = vm;
         }
     }

@@ -40,17 +40,17 @@ namespace TeView.ViewModel.Module
              {
                  // Commands are looked up by name, so registration happens only on the first get
                  // and later gets return the same instance.
-                 ICommand ICmd = this.Cmd("CloseWindowCmd");
-                 if (ICmd == null)
+                 ICommand cmd = Cmd();
+                 if (cmd == null)
                  {
-                     ICmd = this.RegCmd(
-                         loginWin =>
+                     cmd = RegCmd(
+                         window =>
                          {
                              // The command parameter must be the window to close; null or a
                              // non-Window is ignored.
-                             if (loginWin != null)
+                             if (window != null)
                              {
-                                 Window win = loginWin as Window;
+                                 Window win = window as Window;
                                  if (win != null)
                                  {
                                      win.Close();
@@ -62,11 +62,9 @@ namespace TeView.ViewModel.Module
                          ex =>
                          {
                              logger.Error(ex.ToString());
-                         },
-                         null,
-                         "CloseWindowCmd");
+                         });
                  }
-                 return ICmd;
+                 return cmd;
              }
          }
 
@@ -74,8 +72,8 @@ namespace TeView.ViewModel.Module
         {
             get
             {
-                return this.Cmd("FullSrceenCommand") ??
-                    this.RegCmd(
+                return Cmd() ??
+                    RegCmd(
                         () =>
                         {
                             if (Window != null)

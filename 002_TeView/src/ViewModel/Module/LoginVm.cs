@@ -42,13 +42,13 @@ namespace TeView.ViewModel.Module
             // The handler is shared through SystemContext, so every LoginVm created adds its own
             // LoginResult subscriber to it; LoginView removes it when the window closes.
             LoginHandler = SystemContext.LoginHandler;
-            LoginHandler.LoginResult += handler_LoginResult;
+            LoginHandler.LoginResult += LoginHandler_LoginResult;
           
         }
 
         //用户名输入框
-        public string UserName { get => this.Get<string>(default(string)); set => this.Set(value); }
-        public string Password { get => this.Get<string>(default(string)); set => this.Set(value); }
+        public string UserName { get => Get<string>(); set => Set(value); }
+        public string Password { get => Get<string>(); set => Set(value); }
  
 
         #endregion 
@@ -61,9 +61,9 @@ namespace TeView.ViewModel.Module
          {
              get
              {
-                 return this.Cmd("LoginCmd") ??
-                     this.RegCmd(
-                         pwdTxt =>
+                 return Cmd() ??
+                     RegCmd(
+                         passwordBox =>
                          {
                              // Cleared first so an old message does not stay after a retry.
                              ErrorMsg = "";
@@ -75,7 +75,7 @@ namespace TeView.ViewModel.Module
                              // The command parameter must be the PasswordBox. Its Password is read
                              // here because PasswordBox.Password is not a dependency property and
                              // cannot be bound.
-                             PasswordBox pwd = pwdTxt as PasswordBox;
+                             PasswordBox pwd = passwordBox as PasswordBox;
                              if (pwd.Password == null || pwd.Password == "")
                              {
                                  ErrorMsg = ResourcesHelper.GetResource("user_login_error_pwd_null");
@@ -88,9 +88,8 @@ namespace TeView.ViewModel.Module
                              string deviceId = PCSystemInfo.GetCpuID();
                              // The login endpoint is the configured gateway URL with
                              // "/verify/sign/login" appended.
-                             string Url = SystemConfig.Ins().GwUrl + "/verify/sign/login";
                              LoginParms parms = new LoginParms();
-                             parms.GwUrl = Url;
+                             parms.GwUrl = SystemConfig.Ins().GwUrl + "/verify/sign/login";
                              parms.UserId = UserName;
                              parms.Password = Password;
                              parms.DeviceId = deviceId;
@@ -116,7 +115,7 @@ namespace TeView.ViewModel.Module
         /// <summary>
         /// Status 1 means success; any other status shows the handler's message.
         /// </summary>
-        internal void handler_LoginResult(object sender, LoginEventArgs e)
+        internal void LoginHandler_LoginResult(object sender, LoginEventArgs e)
         {
             if(e.Status ==1)
             {
@@ -146,7 +145,7 @@ namespace TeView.ViewModel.Module
         {
         }
 
-        public string ErrorMsg { get => this.Get<string>(default(string)); set => this.Set(value); }
+        public string ErrorMsg { get => Get<string>(); set => Set(value); }
 
 
          public Window Win
@@ -159,10 +158,10 @@ namespace TeView.ViewModel.Module
          {
              get
              {
-                 ICommand ICmd = this.Cmd("CloseWindowCmd");
-                 if (ICmd == null)
+                 ICommand cmd = Cmd();
+                 if (cmd == null)
                  {
-                     ICmd = this.RegCmd(
+                     cmd = RegCmd(
                          loginWin =>
                          {
                              if (loginWin != null)
@@ -179,11 +178,9 @@ namespace TeView.ViewModel.Module
                          ex =>
                          {
                              logger.Error(ex.ToString());
-                         },
-                         null,
-                         "CloseWindowCmd");
+                         });
                  }
-                 return ICmd;
+                 return cmd;
              }
          }
 
@@ -194,10 +191,10 @@ namespace TeView.ViewModel.Module
          {
              get
              {
-                 ICommand ICmd = this.Cmd("ModifyPwdCmd");
-                 if (ICmd == null)
+                 ICommand cmd = Cmd();
+                 if (cmd == null)
                  {
-                     ICmd = this.RegCmd(
+                     cmd = RegCmd(
                          loginWin =>
                          {
                              // The login window is closed first, then the password dialog opens
@@ -222,11 +219,9 @@ namespace TeView.ViewModel.Module
                          ex =>
                          {
                              logger.Error(ex.ToString());
-                         },
-                         null,
-                         "ModifyPwdCmd");
+                         });
                  }
-                 return ICmd;
+                 return cmd;
              }
          }
         public LoginHandler LoginHandler { get; set; }

@@ -69,22 +69,22 @@ namespace TeView.ViewModel.Module
         {
             get
             {
-                return this.Cmd("ModifyPwdCmd") ??
-                       this.RegCmd(
-                           MdfPwdWin =>
+                return Cmd() ??
+                       RegCmd(
+                           mdfPwdWin =>
                            {
-                               if (MdfPwdWin != null)
+                               if (mdfPwdWin != null)
                                {
-                                   MdfPwdView win = MdfPwdWin as MdfPwdView;
+                                   MdfPwdView win = mdfPwdWin as MdfPwdView;
                                    if (win != null)
                                    {
-                                        string pwdTxt = win.PwdTxt.Password;
-                                        string pwdTxt2= win.PwdTxt2.Password;
-                                        string pwdTxt3= win.PwdTxt3.Password;
+                                        string oldPwd = win.PwdTxt.Password;
+                                        string newPwd= win.PwdTxt2.Password;
+                                        string newPwdAgain= win.PwdTxt3.Password;
                                        // The second and third boxes must match, otherwise no
                                        // request is sent.
                                        winMdf = win;
-                                       if(pwdTxt2!=pwdTxt3)
+                                       if(newPwd!=newPwdAgain)
                                        {
                                             this.ErrorMsg = "new password not ";
                                             return;
@@ -92,7 +92,7 @@ namespace TeView.ViewModel.Module
                                        // Sends the first and second box values with this view
                                        // model's own UserName, which must be set before the
                                        // command runs.
-                                       this.userApi.ModifyPassword(this.UserName, pwdTxt, pwdTxt2);
+                                       this.userApi.ModifyPassword(this.UserName, oldPwd, newPwd);
                                    }
                                }
                            },
@@ -101,9 +101,7 @@ namespace TeView.ViewModel.Module
                            ex =>
                            {
                                logger.Error(ex.ToString());
-                           },
-                           null,
-                           "ModifyPwdCmd");
+                           });
             }
         }
 
@@ -111,17 +109,17 @@ namespace TeView.ViewModel.Module
         {
             get
             {
-                ICommand ICmd = this.Cmd("CloseWindowCmd");
-                if (ICmd == null)
+                ICommand cmd = Cmd();
+                if (cmd == null)
                 {
-                    ICmd = this.RegCmd(
-                        loginWin =>
+                    cmd = RegCmd(
+                        window =>
                         {
                             // The command parameter must be the window to close; null or a
                             // non-Window is ignored.
-                            if (loginWin != null)
+                            if (window != null)
                             {
-                                Window win = loginWin as Window;
+                                Window win = window as Window;
                                 if (win != null)
                                 {
                                     win.Close();
@@ -133,18 +131,16 @@ namespace TeView.ViewModel.Module
                         ex =>
                         {
                             logger.Error(ex.ToString());
-                        },
-                        null,
-                        "CloseWindowCmd");
+                        });
                 }
-                return ICmd;
+                return cmd;
             }
         }
 
-        public string UserName { get => this.Get<string>(default(string)); set => this.Set(value); }
-        public string Password { get => this.Get<string>(default(string)); set => this.Set(value); }
+        public string UserName { get => Get<string>(); set => Set(value); }
+        public string Password { get => Get<string>(); set => Set(value); }
 
-        public string ErrorMsg { get => this.Get<string>(default(string)); set => this.Set(value); }
+        public string ErrorMsg { get => Get<string>(); set => Set(value); }
 
         public Window Win
         {
