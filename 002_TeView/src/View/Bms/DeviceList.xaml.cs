@@ -159,8 +159,6 @@ namespace TeView.View.Bms
                                 //判断类型
                                 if (element.GetType() == typeof(DeviceBoard))
                                 {
-                                    DeviceBoard deviceBoard = (DeviceBoard)element;
-
                                 }
                             }
                         }
@@ -168,7 +166,7 @@ namespace TeView.View.Bms
 
                     }
                 }
-                catch (Exception exception)
+                catch (Exception)
                 {
                 }
 
@@ -275,7 +273,7 @@ namespace TeView.View.Bms
                 {
 
                     //偏移
-                    double delete_X1 = width + adjust_Offset_X - mouseX;
+                    double delta_X1 = width + adjust_Offset_X - mouseX;
 
 
 
@@ -288,7 +286,7 @@ namespace TeView.View.Bms
 
                     ColumnDefinition colLeft = DeviceGrid.ColumnDefinitions[adjust_ColNr - 1];
 
-                    double w1 = colLeft.ActualWidth - delete_X1;
+                    double w1 = colLeft.ActualWidth - delta_X1;
                     // GridLength rejects negative sizes, so this step leaves the column as it is.
                     if (w1 >= 0)
                     {
@@ -304,7 +302,7 @@ namespace TeView.View.Bms
                     width = width+DeviceGrid.ColumnDefinitions[adjust_ColNr].ActualWidth;
 
                     //偏移
-                    double delete_X1 = width- adjust_Offset_X - mouseX;
+                    double delta_X1 = width- adjust_Offset_X - mouseX;
 
 
                     //设定右侧列大小
@@ -322,7 +320,7 @@ namespace TeView.View.Bms
                     ColumnDefinition colLeft = DeviceGrid.ColumnDefinitions[adjust_ColNr];
 
                     //计算宽度
-                    double w1 = colLeft.ActualWidth - delete_X1;
+                    double w1 = colLeft.ActualWidth - delta_X1;
                     // Negative widths are skipped, as on the left side.
                     if (w1 >= 0)
                     {
@@ -347,7 +345,7 @@ namespace TeView.View.Bms
                     if (adjust_RowNr < 1 ) return;
                     
                     //偏移
-                    double delete_Y1 = height+ adjust_Offset_Y - mouseY;
+                    double delta_Y1 = height+ adjust_Offset_Y - mouseY;
 
 
                     // The current row becomes star-sized so it absorbs the change to the row
@@ -357,7 +355,7 @@ namespace TeView.View.Bms
 
                     RowDefinition rowTop = DeviceGrid.RowDefinitions[adjust_RowNr-1];
 
-                    double h1 = rowTop.ActualHeight - delete_Y1;
+                    double h1 = rowTop.ActualHeight - delta_Y1;
                     // GridLength rejects negative sizes.
                     if (h1 < 0) return;
 
@@ -373,7 +371,7 @@ namespace TeView.View.Bms
                     height = height + DeviceGrid.RowDefinitions[adjust_RowNr].ActualHeight;
 
                     //偏移
-                    double delete_Y1 = height - adjust_Offset_Y - mouseY;
+                    double delta_Y1 = height - adjust_Offset_Y - mouseY;
 
                     //调整上侧(要先调整上侧，然后下侧才会同步缩短)
                     if(adjust_RowNr< DeviceGrid.RowDefinitions.Count)
@@ -385,7 +383,7 @@ namespace TeView.View.Bms
 
                     RowDefinition rowTop = DeviceGrid.RowDefinitions[adjust_RowNr];
 
-                    double h1 = rowTop.ActualHeight - delete_Y1;
+                    double h1 = rowTop.ActualHeight - delta_Y1;
                     // Negative heights are skipped.
                     if (h1 < 0) return;
 

@@ -22,13 +22,9 @@ namespace TeView.View.Bms
 
             // RealDataVm holds the same instances the child views bind to. If a child's
             // DataContext is of another type, `as` yields null.
-            BaseDataVm baseDataVm = baseDataView.DataContext as BaseDataVm;
+            realDataVm.BaseDataVm = baseDataView.DataContext as BaseDataVm;
 
-            realDataVm.BaseDataVm = baseDataVm; 
-
-            VoltChartVm voltChartVm  = voltChartView.DataContext as VoltChartVm;  
-
-            realDataVm.VoltChartVm = voltChartVm;
+            realDataVm.VoltChartVm = voltChartView.DataContext as VoltChartVm;
 
             realDataVm.WarnStatusVm = warnStatusView.DataContext as WarnStatusVm;
 

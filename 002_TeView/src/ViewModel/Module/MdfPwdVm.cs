@@ -78,9 +78,9 @@ namespace TeView.ViewModel.Module
                                    MdfPwdView win = mdfPwdWin as MdfPwdView;
                                    if (win != null)
                                    {
-                                        string oldPwd = win.PwdTxt.Password;
-                                        string newPwd= win.PwdTxt2.Password;
-                                        string newPwdAgain= win.PwdTxt3.Password;
+                                        string oldPwd = win.OldPwdTxt.Password;
+                                        string newPwd= win.NewPwdTxt.Password;
+                                        string newPwdAgain= win.NewPwdAgainTxt.Password;
                                        // The second and third boxes must match, otherwise no
                                        // request is sent.
                                        winMdf = win;

@@ -20,9 +20,9 @@ namespace TeView.View.Bms.Parallel
     /// <summary>
     /// DeviceBoard.xaml 的交互逻辑
     /// </summary>
-    public partial class DeviceBoard : System.Windows.Controls.UserControl
+    public partial class DeviceBoard : UserControl
     {
-        private TeView.ViewModel.Bms.Parallel.DeviceBoardVm vm = null;
+        private DeviceBoardVm vm = null;
 
         /// <summary>
         /// Each board builds its own view model and makes it the DataContext, so bindings inside
@@ -31,7 +31,7 @@ namespace TeView.View.Bms.Parallel
         public DeviceBoard()
         {
             InitializeComponent();
-            vm = new TeView.ViewModel.Bms.Parallel.DeviceBoardVm();
+            vm = new DeviceBoardVm();
             this.DataContext = vm;
         }
         private void devPanel_MouseEnter(object sender, MouseEventArgs e)
@@ -45,7 +45,6 @@ namespace TeView.View.Bms.Parallel
             else
             {
                 pnlBackground.BorderThickness = new Thickness(1);
-                // Hidden rather than Collapsed keeps the handles' layout space reserved.
                 gridAdj.Visibility = Visibility.Visible;
             }
         }
@@ -59,6 +58,7 @@ namespace TeView.View.Bms.Parallel
             else
             {
                 pnlBackground.BorderThickness =new Thickness(0);
+                // Hidden rather than Collapsed keeps the handles' layout space reserved.
                 gridAdj.Visibility = Visibility.Hidden;
             }
         }
@@ -79,14 +79,12 @@ namespace TeView.View.Bms.Parallel
                 if (SystemContext.ActiveChannel.Devices.ContainsKey(addr))
                 {
                     Device dev = SystemContext.ActiveChannel.Devices[addr];
-                    // Inside this block vm is the list's view model; the board's own one is
-                    // this.vm.
-                    ViewModel.Bms.DeviceListVm vm = deviceList.DataContext as ViewModel.Bms.DeviceListVm;
+                    ViewModel.Bms.DeviceListVm deviceListVm = deviceList.DataContext as ViewModel.Bms.DeviceListVm;
                     // Resets boards "00" to "0F" to the normal colour before colouring this one.
                     for (int i = 0; i < 16; i++)
                     {
                         string id = i.ToString("X2");
-                        DeviceBoardVm dbVm = vm.GetDeviceBoard(id);
+                        DeviceBoardVm dbVm = deviceListVm.GetDeviceBoard(id);
                         dbVm.SelectedColor = "#1CB2FC";
                     }
                     this.vm.SelectedColor = "#f07b16";

@@ -18,7 +18,7 @@ namespace TeView.View.Bms.Parallel
     /// <summary>
     /// GridAdjuster.xaml 的交互逻辑
     /// </summary>
-    public partial class GridAdjuster : System.Windows.Controls.UserControl
+    public partial class GridAdjuster : UserControl
     {
         /// <summary>
         /// Holds an EdgeTypes value; 0 means no corner has been pressed yet.

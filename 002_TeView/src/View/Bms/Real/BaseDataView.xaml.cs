@@ -22,9 +22,7 @@ namespace TeView.View.Bms.Real
         {
             this.InitializeComponent();
 
-            BaseDataVm baseDataVm = new BaseDataVm();
-
-            this.DataContext = baseDataVm;
+            this.DataContext = new BaseDataVm();
 
         }
 

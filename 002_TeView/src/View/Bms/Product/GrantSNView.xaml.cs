@@ -6,7 +6,7 @@ namespace TeView.View.Bms.Product
     using TeView.ViewModel.Bms.Product;
 
     /// <summary>
-    /// GrantSnView.xaml 的交互逻辑
+    /// GrantSNView.xaml 的交互逻辑
     /// </summary>
     public partial class GrantSNView : UserControl
     {
