@@ -2,10 +2,10 @@ namespace BrariZa.Common
 {
     public class ComboxItem
     {
-        public ComboxItem(string _text, string _value)
+        public ComboxItem(string text, string value)
         {
-            this.Text = _text;
-            this.Value = _value;
+            this.Text = text;
+            this.Value = value;
         }
 
         public string Text { get; set; }

@@ -24,42 +24,42 @@ namespace BrariZa.Ptcl
         }
         public  byte[] ToBytes(int softVer){
             int payload_len = 0;
-            byte[] datas = null;
+            byte[] payloadBytes = null;
             if (Payload != null) {
-                datas = Payload.ToBytes(this.Version, softVer);
-                if (datas != null) {
-                    payload_len = datas.Length;
+                payloadBytes = Payload.ToBytes(this.Version, softVer);
+                if (payloadBytes != null) {
+                    payload_len = payloadBytes.Length;
                 }
             }
             // Frame layout: 0xDD, 0x0D, Type1, Type2, length, id length, id, payload, CRC high,
             // CRC low, 0x77. That makes 9 fixed bytes.
-            int num = 9 + payload_len;
+            int frameLen = 9 + payload_len;
             // Type 0/0xFF uses a two-byte length field, which needs one extra byte.
             if (Type1 == 0 && Type2 == 255)
             {
-                num++;
+                frameLen++;
             }
             byte[] tid = new byte[0];
             if (Identifier != null && !Identifier.Equals("")) {
                 tid = ByteHexUtil.HexStringToByteArray(Identifier);
-                num += tid.Length;
+                frameLen += tid.Length;
             }
-            byte[] ret = new byte[num];
+            byte[] ret = new byte[frameLen];
             ret[0] = 0xDD;
             ret[1] = 0x0D;
             ret[2] = (byte)Type1;
             ret[3] = (byte)Type2;
             // The length counts the id-length byte, the id and the payload. With no id and 3
-            // payload bytes: num 12, length 4. Values above 255 are truncated.
-            ret[4] = (byte)(num - 8);
+            // payload bytes: frameLen 12, length 4. Values above 255 are truncated.
+            ret[4] = (byte)(frameLen - 8);
             int offset = 0;
             if (Type1 == 0 && Type2 == 0xFF)
             {
                 offset = 1;
                 // Extended form stores the same count high byte first, shifting every later field
                 // by one.
-                ret[4] = (byte)((num - 9) >> 8);
-                ret[5] = (byte)((num - 9) & 0xFF);
+                ret[4] = (byte)((frameLen - 9) >> 8);
+                ret[5] = (byte)((frameLen - 9) & 0xFF);
             }
             ret[5 + offset] = (byte)tid.Length;
             for (int i = 0; i < tid.Length; i++)
@@ -68,16 +68,16 @@ namespace BrariZa.Ptcl
             }
             if (Payload != null)
             {
-                Array.Copy(datas, 0, ret, 6 + tid.Length + offset, datas.Length);
+                Array.Copy(payloadBytes, 0, ret, 6 + tid.Length + offset, payloadBytes.Length);
             }
             // The CRC-16/Modbus covers every byte between the start byte and the CRC and is stored
             // high byte first. The decoder checks the same range.
-            byte[] chk = new byte[num - 4];
+            byte[] chk = new byte[frameLen - 4];
             Array.Copy(ret,1, chk,0, chk.Length );
             int crc = BrariZa.Util.CRC16Util.getCrc16Modbus(chk);
-            ret[num - 3] = (byte)(crc >> 8);
-            ret[num - 2] = (byte)(crc & 0xFF);
-            ret[num - 1] = 0x77;
+            ret[frameLen - 3] = (byte)(crc >> 8);
+            ret[frameLen - 2] = (byte)(crc & 0xFF);
+            ret[frameLen - 1] = 0x77;
             return ret;
         }
     }

@@ -30,11 +30,11 @@ namespace BrariZa.Ptcl
         /// <summary>
         /// MinValue and MaxValue stay 0 here, so IsValid returns true for settings built this way.
         /// </summary>
-        public Setting(int Code, string Value, int Length)
+        public Setting(int code, string value, int length)
         {
-            this.Code = Code;
-            this.Value = Value;
-            this.Length = Length;
+            Code = code;
+            Value = value;
+            Length = length;
         }
         /// <summary>
         /// True only when both bounds are 0. Any non-zero bound makes this false, whatever Value

@@ -41,7 +41,7 @@ namespace BrariZa.System
                     List<DeviceType> devTypes = e.Result as List<DeviceType>;
                     devTypes.RemoveAll(found => found.DevType == 9 || found.DevType == 10);
 
-                    SystemConfig.Ins().DevTypeList = e.Result as List<DeviceType>;
+                    SystemConfig.Ins().DevTypeList = devTypes;
                 }
             }
         }

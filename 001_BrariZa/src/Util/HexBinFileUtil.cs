@@ -13,10 +13,10 @@ namespace BrariZa.Util
         public static byte[] DecryptFile(string inPath)
         {
             int readBytesCount = 0;
-            FileStream _stream = new FileStream(inPath, FileMode.Open);
-            byte[] allBytes = new byte[_stream.Length];
-            readBytesCount = _stream.Read(allBytes, 0, allBytes.Length);
-            _stream.Close();
+            FileStream stream = new FileStream(inPath, FileMode.Open);
+            byte[] allBytes = new byte[stream.Length];
+            readBytesCount = stream.Read(allBytes, 0, allBytes.Length);
+            stream.Close();
             byte flag=allBytes[100];
             if (flag==0x0a)         //自动升级标志
             {

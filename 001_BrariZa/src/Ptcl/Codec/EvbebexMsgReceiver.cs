@@ -16,15 +16,15 @@ namespace BrariZa.Ptcl.Codec
         public List<EvbebexMsg> Receive(byte[] data)
         {
             List<EvbebexMsg> ret = new List<EvbebexMsg>();
-            int num = data.Length;
+            int count = data.Length;
             string datastr = BitConverter.ToString(data, 0, data.Length).Replace("-", string.Empty).ToUpper();
-            logger.Info("[RECV]:[" + num + "]<--" + datastr);
+            logger.Info("[RECV]:[" + count + "]<--" + datastr);
             
                 try
                 {
                     // On overflow, everything buffered so far is discarded. A single read longer
                     // than 1024 bytes throws, and the catch below clears the buffer.
-                    if (idx + num > buffer.Length)
+                    if (idx + count > buffer.Length)
                     {
                         idx = 0;
                     }

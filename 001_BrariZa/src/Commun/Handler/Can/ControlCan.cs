@@ -406,18 +406,18 @@ namespace BrariZa.Commun.Handler.Can
         {
             // Returns null when nothing is pending. Otherwise the memory block is sized for every
             // pending frame.
-            uint num = VCI_GetReceiveNum(canDevice.DevType, canDevice.DevID, canDevice.CanID);
-            if (num == 0) return null;
-            uint len = (num > MaxFrames) ? MaxFrames : num;
-            IntPtr pt = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(VCI_CAN_OBJ)) * (int)num);
+            uint count = VCI_GetReceiveNum(canDevice.DevType, canDevice.DevID, canDevice.CanID);
+            if (count == 0) return null;
+            uint len = (count > MaxFrames) ? MaxFrames : count;
+            IntPtr ptr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(VCI_CAN_OBJ)) * (int)count);
             string str = "";
             try
             {
-                num = VCI_Receive(canDevice.DevType, canDevice.DevID, canDevice.CanID, pt, num, 100);
-                for (int i = 0; i < num; i++)
+                count = VCI_Receive(canDevice.DevType, canDevice.DevID, canDevice.CanID, ptr, count, 100);
+                for (int i = 0; i < count; i++)
                 {
 
-                    VCI_CAN_OBJ msg = (VCI_CAN_OBJ)Marshal.PtrToStructure(pt + (i * Marshal.SizeOf(typeof(VCI_CAN_OBJ))), typeof(VCI_CAN_OBJ));
+                    VCI_CAN_OBJ msg = (VCI_CAN_OBJ)Marshal.PtrToStructure(ptr + (i * Marshal.SizeOf(typeof(VCI_CAN_OBJ))), typeof(VCI_CAN_OBJ));
                     // All 8 data bytes are printed, whatever DataLen says. Each byte is lowercase
                     // hex with no padding and a leading space. For example, 0x0A followed by 0xFF
                     // gives " a ff".
@@ -430,7 +430,7 @@ namespace BrariZa.Commun.Handler.Can
             }
             finally
             {
-                Marshal.FreeHGlobal(pt);
+                Marshal.FreeHGlobal(ptr);
             }
             return str;
         }
@@ -441,12 +441,12 @@ namespace BrariZa.Commun.Handler.Can
                 throw new ObjectDisposedException("CanDevice already disposed");
             }
             VCI_CAN_OBJ[] canData = new VCI_CAN_OBJ[MaxFrames];
-            // Waits up to 2000 ms, unlike Receive's 100 ms. Only the first num entries are
+            // Waits up to 2000 ms, unlike Receive's 100 ms. Only the first count entries are
             // converted.
-            uint num = VCI_Receive(canDevice.DevType, canDevice.DevID, canDevice.CanID, canData, (uint)canData.Length, 2000);
+            uint count = VCI_Receive(canDevice.DevType, canDevice.DevID, canDevice.CanID, canData, (uint)canData.Length, 2000);
 
-            VCI_CAN_OBJ[] destinationArray =new VCI_CAN_OBJ[num];
-            Array.Copy(canData, destinationArray, (int)num);
+            VCI_CAN_OBJ[] destinationArray =new VCI_CAN_OBJ[count];
+            Array.Copy(canData, destinationArray, (int)count);
 
             List<CanData> frames = new List<CanData>();
             foreach (VCI_CAN_OBJ msg in destinationArray)
