@@ -117,11 +117,11 @@ namespace TeView.ViewModel.Framework
         }
 
         public bool CanOp { get => Get(false); set => Set(value); }
-        public ConnectDeviceVm ConnectDevVm { get => Get<ConnectDeviceVm>(null); set => Set(value); }
-        public string DevCompany { get => Get<string>(null); set => Set(value); }
-        public string DevId { get => Get<string>(null); set => Set(value); }
-        public string SnSts { get => Get<string>(null); set => Set(value); }
-        public string ConnectedDeviceInfo { get => Get<string>(null); set => Set(value); }
+        public ConnectDeviceVm ConnectDevVm { get => Get<ConnectDeviceVm>(); set => Set(value); }
+        public string DevCompany { get => Get<string>(); set => Set(value); }
+        public string DevId { get => Get<string>(); set => Set(value); }
+        public string SnSts { get => Get<string>(); set => Set(value); }
+        public string ConnectedDeviceInfo { get => Get<string>(); set => Set(value); }
 
 
         /// <summary>
@@ -238,13 +238,13 @@ namespace TeView.ViewModel.Framework
             }
         }
 
-        public string RestartColor { get => Get<string>(null); set => Set(value); }
-        public string ChgMosColor { get => Get<string>(null); set => Set(value); }
-        public string DsgMosColor { get => Get<string>(null); set => Set(value); }
-        public string RecDataColor { get => Get<string>(null); set => Set(value); }
-        public string CloudLockColor { get => Get<string>(null); set => Set(value); }
-        public string ResetParmColor { get => Get<string>(null); set => Set(value); }
-        public string HelpParmColor { get => Get<string>(null); set => Set(value); }
+        public string RestartColor { get => Get<string>(); set => Set(value); }
+        public string ChgMosColor { get => Get<string>(); set => Set(value); }
+        public string DsgMosColor { get => Get<string>(); set => Set(value); }
+        public string RecDataColor { get => Get<string>(); set => Set(value); }
+        public string CloudLockColor { get => Get<string>(); set => Set(value); }
+        public string ResetParmColor { get => Get<string>(); set => Set(value); }
+        public string HelpParmColor { get => Get<string>(); set => Set(value); }
         public BaseDataVm BaseDataVm { get; set; }
 
 

@@ -47,16 +47,16 @@ namespace TeView.ViewModel.Framework
 
         }
 
-        public int DevListWidth { get => Get<int>(0); set => Set(value); }
-        public string DeviceListColor { get => Get<string>(null); set => Set(value); }
-        public string RealColor { get => Get<string>(null); set => Set(value); }
-        public string SettingColor { get => Get<string>(null); set => Set(value); }
-        public string ProductColor { get => Get<string>(null); set => Set(value); }
+        public int DevListWidth { get => Get<int>(); set => Set(value); }
+        public string DeviceListColor { get => Get<string>(); set => Set(value); }
+        public string RealColor { get => Get<string>(); set => Set(value); }
+        public string SettingColor { get => Get<string>(); set => Set(value); }
+        public string ProductColor { get => Get<string>(); set => Set(value); }
 
-        public string WelcomeTxt { get => Get<string>(null); set => Set(value); }
-        public string LangBtnText { get => Get<string>(null); set => Set(value); }
-        public string LoginBtnText { get => Get<string>(null); set => Set(value); }
-        public string ChgAppModeText { get => Get<string>(null); set => Set(value); }
+        public string WelcomeTxt { get => Get<string>(); set => Set(value); }
+        public string LangBtnText { get => Get<string>(); set => Set(value); }
+        public string LoginBtnText { get => Get<string>(); set => Set(value); }
+        public string ChgAppModeText { get => Get<string>(); set => Set(value); }
 
         public MainContentVm MainContentVm { get; set; }
         

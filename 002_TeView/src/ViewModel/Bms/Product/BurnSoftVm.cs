@@ -33,7 +33,7 @@ namespace TeView.ViewModel.Bms.Product
         private object lockObj = new object();
         public bool CanBurn
         {
-            get { return Get<bool>(false); }
+            get { return Get<bool>(); }
             set { Set(value); }
         }
         private bool startUpdateCmd = false;
