@@ -94,8 +94,7 @@ namespace TeView.ViewModel.Framework
             if (SystemConfig.Ins().IsLogin())
             {
                 LoginBtnText = ResourcesHelper.GetResource("user_logout");
-                string wt = ResourcesHelper.GetResource("welcome_user");
-                WelcomeTxt = wt + SystemConfig.Ins().UserInfo.NickName;
+                WelcomeTxt = ResourcesHelper.GetResource("welcome_user") + SystemConfig.Ins().UserInfo.NickName;
                 
             }
             else

@@ -410,8 +410,8 @@ namespace TeView.ViewModel.Bms.Setting
             }
             if (msg.Payload is Settings)
             {
-                var ts = (Settings)msg.Payload;
-                var _ls = ts.ToList();
+                var settings = (Settings)msg.Payload;
+                var list = settings.ToList();
                 // The mode is checked when the reply arrives, not when the values were requested.
                 int ad_code_a = 124;
                 int ad_code_b = 126;
@@ -420,7 +420,7 @@ namespace TeView.ViewModel.Bms.Setting
                     ad_code_a = 129;
                     ad_code_b = 131;
                 }
-                foreach (var setting in _ls)
+                foreach (var setting in list)
                 {
                     // Code 85 is divided by 1000 for display, e.g. 12500 becomes "12.5".
                     if (setting.Code==85)

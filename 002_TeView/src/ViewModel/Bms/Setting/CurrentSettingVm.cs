@@ -224,9 +224,9 @@ namespace TeView.ViewModel.Bms.Setting
 
             if (msg.Payload is Settings)
             {
-                var ts = (Settings)msg.Payload;
-                var _ls = ts.ToList();
-                foreach (var setting in _ls)
+                var settings = (Settings)msg.Payload;
+                var list = settings.ToList();
+                foreach (var setting in list)
                 {
                     // Each known code updates its field and replaces the cached object with the
                     // one just received.
