@@ -209,7 +209,7 @@ namespace TeView.ViewModel.Bms.Setting
                         string okText = ResourcesHelper.GetResource("error_update_settting_ok");
                         int okCount = 0;
                         // With Result 1, the first RespData element is shown as the accepted
-                        // count; e.g. 3 sent and 3 accepted gives "[3/3]". Any other okCount shows
+                        // count; e.g. 3 sent and 3 accepted gives "[3/3]". Any other result shows
                         // 0.
                         if (res.Result == 1)
                         {
