@@ -188,7 +188,7 @@ namespace BrariZa.Handler
         }
 
         /// <summary>
-        /// Sent as the settings pages send: no identifier in single mode, priority 1.
+        /// Sent as SendMsgToActiveDevice sends by default: no identifier in single mode, priority 1.
         /// </summary>
         private void SendToActiveDevice(int type2, byte[] request)
         {

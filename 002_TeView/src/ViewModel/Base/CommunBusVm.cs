@@ -24,9 +24,10 @@ namespace TeView.ViewModel.Base
         public CommunBus CommunBus { get; set; }
 
         /// <summary>
-        /// With no active channel or device, the message is dropped silently.
+        /// With no active channel or device, the message is dropped silently. A priority of 0 queues
+        /// the message behind those already waiting.
         /// </summary>
-        protected void SendMsgToActiveDevice(EvbebexMsg msg) {
+        protected void SendMsgToActiveDevice(EvbebexMsg msg, int priority = 1) {
             CommunChannel channel = SystemContext.ActiveChannel;
             if (channel != null && channel.ActiveDevice!=null)
             {
@@ -39,7 +40,7 @@ namespace TeView.ViewModel.Base
                 {
                     msg.Identifier = channel.ActiveDevice.Identifier;
                 }
-                CommunBus.Send(SystemContext.ActiveChannel.Id, msg, 1);
+                CommunBus.Send(SystemContext.ActiveChannel.Id, msg, priority);
             }
         }
 

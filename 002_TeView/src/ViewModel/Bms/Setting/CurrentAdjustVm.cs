@@ -98,7 +98,8 @@ namespace TeView.ViewModel.Bms.Setting
         //读取ad 的系数
         private void LoadParms() {
             // Discharge a/b codes. Message type 161 requests these codes, and the values are
-            // picked up in DataReceived.
+            // picked up in DataReceived. Priority 0 keeps a write that is still queued, such as
+            // Start's, and the read follows it.
             short[] codes = { 124, 126 };
             if (ChgSelected)
             {
@@ -108,7 +109,7 @@ namespace TeView.ViewModel.Bms.Setting
             var cds = new SettingCodes();
             cds.AddCodes(codes);
             var msg = EvbebexMsg.Encode(0, 161, 13, cds);
-            SendMsgToActiveDevice(msg);
+            SendMsgToActiveDevice(msg, 0);
         }
         public List<CurAdData> AdList
         {
@@ -235,7 +236,7 @@ namespace TeView.ViewModel.Bms.Setting
         public ICommand StartAdParms => Cmd()?? RegCmd(() => {
 
             // Writes a=100000 and b=0, which read back as 1.0 and 0.0. UpdateAdSelect then
-            // requests the coefficients again.
+            // requests the coefficients again, queued behind the write.
             var setting_a = SettingUtil.CreateByCode(124, CellType.LI_O2, "100000");
             var setting_b = SettingUtil.CreateByCode(126, CellType.LI_O2, "0");
             if (ChgSelected)
